@@ -1,0 +1,30 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+[CreateAssetMenu(menuName = "SO/Events/EventIntIntByte")]
+
+//This is based upon the tutorials found at:
+//https://unity.com/how-to/architect-game-code-scriptable-objects
+
+
+public class GameEventIntIntByteSO : ScriptableObject
+{
+    /// <summary>
+    /// Runs from the last listener to the first, so a listener can unregister itself during Raise
+    /// without another one being skipped.
+    /// </summary>
+    public virtual void Raise(int num1, int num2, byte _event)
+    {
+        for (int i = listeners.Count - 1; i >= 0; i--)
+            listeners[i].OnEventRaised(num1, num2, _event);
+    }
+
+    /// <summary>
+    /// Duplicates are not checked; a listener added twice is called twice.
+    /// </summary>
+    public virtual void RegisterListener(GameEventIntIntByteListener listener) { listeners.Add(listener); }
+
+    public virtual void UnregisterListener(GameEventIntIntByteListener listener) { listeners.Remove(listener); }
+
+    private List<GameEventIntIntByteListener> listeners = new List<GameEventIntIntByteListener>();
+}

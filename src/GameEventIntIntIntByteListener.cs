@@ -1,0 +1,34 @@
+using UnityEngine;
+
+//This is based upon the tutorials found at:
+//https://unity.com/how-to/architect-game-code-scriptable-objects
+
+public class GameEventIntIntIntByteListener : MonoBehaviour
+{
+    [Tooltip("Event to register with.")]
+    public GameEventIntIntIntByteSO Event;
+
+    [Tooltip("Response to invoke when Event is raised.")]
+    public IntIntIntByteEvent Response;
+
+    /// <summary>
+    /// Registered only while enabled, so a disabled listener is never called.
+    /// </summary>
+    private void OnEnable()
+    {
+        Event.RegisterListener(this);
+    }
+
+    private void OnDisable()
+    {
+        Event.UnregisterListener(this);
+    }
+
+    /// <summary>
+    /// Forwards the raised values unchanged to whatever handlers are set up in the inspector.
+    /// </summary>
+    public void OnEventRaised(int num1, int num2, int num3, byte _event)
+    {
+        Response.Invoke(num1, num2, num3, _event);
+    }
+}

@@ -1,0 +1,30 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+[CreateAssetMenu(menuName = "SO/Events/EventInt")]
+
+//This is based upon the tutorials found at:
+//https://unity.com/how-to/architect-game-code-scriptable-objects
+
+
+public class GameEventIntSO : ScriptableObject
+{
+    /// <summary>
+    /// Runs from the last listener to the first, so a listener can unregister itself during Raise
+    /// without another one being skipped.
+    /// </summary>
+    public virtual void Raise(int num)
+    {
+        for (int i = listeners.Count - 1; i >= 0; i--)
+            listeners[i].OnEventRaised(num);
+    }
+
+    /// <summary>
+    /// Duplicates are not checked; a listener added twice is called twice.
+    /// </summary>
+    public virtual void RegisterListener(GameEventIntListener listener) { listeners.Add(listener); }
+
+    public virtual void UnregisterListener(GameEventIntListener listener) { listeners.Remove(listener); }
+
+    private List<GameEventIntListener> listeners = new List<GameEventIntListener>();
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+using UnityEngine.Events;
+
+
+//This is based upon the tutorials found at:
+//https://unity.com/how-to/architect-game-code-scriptable-objects
+
+[System.Serializable]
+public class IntIntIntByteEvent : UnityEvent<int,int, int, byte > { }
