@@ -31,7 +31,18 @@ public class Escena
             .Select(l => l.Trim()).Where(l => l.Length > 0 && !l.StartsWith("#"))
             .Select(l => l.Split(new[] { ' ' }, 2)).ToList();
         escena.Raiz.SetActive(false);
+        escena.Objetos["Escena"] = escena.Raiz;
         escena.prefabs.SetActive(false);
+        foreach (var l in lineas.Where(l => l[0] == "activo"))
+        {
+            var p = l[1].Split(' ');
+            var activo = escena.Activo(p[0], Tipo(p[1]));
+            foreach (var valor in p.Skip(2).Select(x => x.Split('=')))
+            {
+                var campo = activo.GetType().GetField(valor[0]);
+                campo.SetValue(activo, Convertir(valor[1], campo.FieldType));
+            }
+        }
         var ventanas = new List<GameObject>();
         foreach (var l in lineas.Where(l => l[0] == "objeto"))
             escena.CrearObjeto(l[1].Split(' '), ventanas);
@@ -50,12 +61,14 @@ public class Escena
         return escena;
     }
 
-    /// <summary>objeto Nombre [Componente...] [inactivo] [ventana]: one scene object; with no component
-    /// named, the class of its own name if there is one.</summary>
+    /// <summary>objeto [Padre/]Nombre [Componente...] [inactivo] [ventana]: one scene object; with no
+    /// component named, the class of its own name if there is one.</summary>
     void CrearObjeto(string[] p, List<GameObject> ventanas)
     {
+        var nombre = p[0].Split('/');
+        p[0] = nombre.Last();
         var objeto = new GameObject(p[0]);
-        objeto.transform.SetParent(Raiz.transform, false);
+        objeto.transform.SetParent(nombre.Length > 1 ? Objetos[nombre[0]].transform : Raiz.transform, false);
         Objetos[p[0]] = objeto;
         var clases = p.Skip(1).Where(x => x != "inactivo" && x != "ventana").ToList();
         if (clases.Count == 0 && Tipo(p[0]) != null) clases.Add(p[0]);
@@ -69,7 +82,7 @@ public class Escena
     }
 
     static Type Tipo(string nombre) => Programa.GetType(nombre) ?? typeof(GameObject).Assembly.GetTypes()
-        .FirstOrDefault(t => t.Name == nombre && typeof(Component).IsAssignableFrom(t));
+        .FirstOrDefault(t => t.Name == nombre && typeof(Object).IsAssignableFrom(t));
 
     /// <summary>Fills the serialized fields as the scene holds them: a value for each empty one, a
     /// new child for each widget, the scene's own component for another screen, a template for a row,
@@ -172,23 +185,31 @@ public class Escena
         if (valor is Component c && tipo == typeof(GameObject)) return c.gameObject;
         if (valor is Component k && typeof(Component).IsAssignableFrom(tipo)) return k.GetComponent(tipo);
         if (tipo.IsEnum) return Enum.Parse(tipo, valor.ToString(), true);
+        if (valor is string texto && tipo.GetConstructor(new[] { typeof(string) }) is ConstructorInfo conTexto) return conTexto.Invoke(new object[] { texto });
         var destino = Nullable.GetUnderlyingType(tipo) ?? tipo;
         return System.Convert.ChangeType(valor, destino, CultureInfo.InvariantCulture);
     }
 
-    /// <summary>unir Origen Destino [argumento]: a scene listener. Origen is an event asset (a
-    /// GameEvent*SO, heard by its GameEvent*Listener on the destination's object, or on the scene root
-    /// when the destination is SetActive) or the path of a UnityEvent; Destino is a method or property.</summary>
+    /// <summary>unir Origen Destino [argumento] [en Objeto]: a scene listener. Origen is an event asset
+    /// (a GameEvent*SO, heard by its GameEvent*Listener on the destination's object, on the scene root
+    /// when the destination is SetActive, or on the object after "en") or the path of a UnityEvent;
+    /// Destino is a method or property.</summary>
     void Unir(string[] p)
     {
-        var argumento = p.Length > 2 ? p[2] : null;
+        var resto = p.Length > 2 ? p[2].Split(' ').ToList() : new List<string>();
+        string anfitrion = null, argumento = null;
+        if (resto.Count >= 2 && resto[resto.Count - 2] == "en")
+        {
+            anfitrion = resto.Last();
+            resto.RemoveRange(resto.Count - 2, 2);
+        }
+        if (resto.Count > 0) argumento = string.Join(" ", resto);
         var (dueño, metodo) = Dueño(p[1]);
         if (Activos.ContainsKey(p[0]) || !Objetos.ContainsKey(p[0].Split('.')[0]))
         {
             var evento = Activos.TryGetValue(p[0], out var a) ? a : throw new Exception("Evento sin uso: " + p[0]);
             var tipoOyente = Programa.GetType(evento.GetType().Name.Replace("SO", "Listener"));
-            var anfitrion = metodo == "SetActive" ? Raiz : Objetos[p[1].Split('.', '[')[0]];
-            var oyente = anfitrion.AddComponent(tipoOyente);
+            var oyente = Objetos[anfitrion ?? (metodo == "SetActive" ? "Escena" : p[1].Split('.', '[')[0])].AddComponent(tipoOyente);
             tipoOyente.GetField("Event").SetValue(oyente, evento);
             var respuesta = (UnityEventBase)Activator.CreateInstance(tipoOyente.GetField("Response").FieldType);
             tipoOyente.GetField("Response").SetValue(oyente, respuesta);
