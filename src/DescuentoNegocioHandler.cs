@@ -76,7 +76,7 @@ public class DescuentoNegocioHandler : MonoBehaviour
         Decimal valorActual = DataManager.Instance.NegocioConsultado.PrecioFinal;
         // Percentage is a whole number, e.g. price 2000 at 15% gives a discount of 300 and a final
         // value of 1700, shown with no decimals.
-        Decimal valorDescuento = valorActual * (s.PorcentajeDescuento / 100m);
+        Decimal valorDescuento = valorActual * ((decimal)s.PorcentajeDescuento / 100m);
         Decimal valorConDescuento = valorActual - valorDescuento;
 
         f.SetId(s.IdDescuento);

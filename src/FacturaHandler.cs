@@ -7,6 +7,7 @@ using UnityEngine.UI;
 using ZXing.QrCode.Internal;
 public class FacturaHandler : MonoBehaviour
 {
+    public enum TipoItem { Producto = 1, Servicio = 2 }
 
     [SerializeField]
     private TMP_Text Output_Text;

@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class Cargo
+{
+    public int id;
+    public string cargo;
+}

@@ -1,0 +1,9 @@
+using System;
+
+[Serializable]
+public class Direccion
+{
+    public string direccion;
+    public string comuna;
+    public string ciudad;
+}

@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class DocumentoPorTipoViewModel
+{
+    public int IdSucursal { get; set; }
+    public int IdTipoDocumento { get; set; }
+}

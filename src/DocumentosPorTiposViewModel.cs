@@ -1,0 +1,9 @@
+using System;
+using System.Collections.Generic;
+
+[Serializable]
+public class DocumentosPorTiposViewModel
+{
+    public int IdSucursal { get; set; }
+    public List<int> IdsTipoDocumento { get; set; }
+}

@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public class IdDocumentoViewModel
+{
+    public int IdDocumento { get; set; }
+}

@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public class IdListaItemViewModel
+{
+    public int IdListaItem { get; set; }
+}

@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public class IdOperarioViewModel
+{
+    public int IdOperario { get; set; }
+}

@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public class IdOrdenTrabajoViewModel
+{
+    public int IdOrdenTrabajo { get; set; }
+}

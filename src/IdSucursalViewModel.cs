@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public class IdSucursalViewModel
+{
+    public int IdSucursal { get; set; }
+}

@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public class IdVehiculoViewModel
+{
+    public int IdVehiculo { get; set; }
+}

@@ -1,0 +1,22 @@
+using System;
+
+[Serializable]
+public class NegocioCargaViewModel
+{
+    public string CodigoInterno { get; set; }
+    public decimal? Flete { get; set; }
+    public float? FletePorcentaje { get; set; }
+    public decimal? LeyRep { get; set; }
+    public float? LeyRepPorcentaje { get; set; }
+    public float? CreditoPorcentaje { get; set; }
+    public decimal? OtrosCostos { get; set; }
+    public decimal CostoFacturaNeto { get; set; }
+    public decimal CostoTotal { get; set; }
+    public decimal PrecioFinal { get; set; }
+    public int Cantidad { get; set; }
+    public int StockCritico { get; set; }
+    public int IdUbicacionStock { get; set; }
+    public int IdSucursal { get; set; }
+    public decimal Neto { get; set; }
+    public decimal Iva { get; set; }
+}

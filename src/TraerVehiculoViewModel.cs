@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public class TraerVehiculoViewModel
+{
+    public string Patente { get; set; }
+}
