@@ -7,6 +7,7 @@ using System.Threading;
 using Newtonsoft.Json;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public class Consola
@@ -78,13 +79,13 @@ public class Consola
         Asentar();
     }
 
-    void Escribir(TMP_InputField campo, string texto)
+    /// <summary>Types as the user does: the field takes the focus, its text changes, and leaving it ends the edit.</summary>
+    static void Escribir(TMP_InputField campo, string texto)
     {
-        if (!campo.interactable) throw new Exception("El campo no admite escritura.");
-        campo.onSelect.Invoke(campo.text);
+        if (!campo.IsInteractable() || !campo.gameObject.activeInHierarchy) throw new Exception("El campo no admite escritura.");
+        EventSystem.current.SetSelectedGameObject(campo.gameObject);
         campo.text = texto;
-        campo.onEndEdit.Invoke(campo.text);
-        campo.onDeselect.Invoke(campo.text);
+        EventSystem.current.SetSelectedGameObject(null);
     }
 
     static void Elegir(TMP_Dropdown lista, string opcion)
@@ -104,8 +105,8 @@ public class Consola
         var boton = objetivo is Button b ? b : (objetivo as GameObject)?.GetComponent<Button>();
         if (boton != null)
         {
-            if (!boton.interactable || !boton.gameObject.activeInHierarchy) throw new Exception("El botón no está disponible.");
-            boton.onClick.Invoke();
+            if (!boton.IsInteractable() || !boton.gameObject.activeInHierarchy) throw new Exception("El botón no está disponible.");
+            boton.OnSubmit(null);
         }
         else escena.Llamar(dueño, miembro, args);
     }
@@ -130,24 +131,25 @@ public class Consola
     {
         if (ruta == null)
         {
-            foreach (Transform t in escena.Raiz.transform)
-                if (t.gameObject.activeSelf) salida.WriteLine(t.name);
+            foreach (var objeto in escena.Objetos.Values)
+                if (objeto.activeSelf && objeto.transform.parent == escena.Raiz.transform) salida.WriteLine(objeto.name);
             return;
         }
         var o = escena.Resolver(ruta);
         var go = o as GameObject ?? (o as Component)?.gameObject;
         if (go == null) salida.WriteLine(ruta + ": " + (o is string || o is ValueType ? o : JsonConvert.SerializeObject(o, Formatting.Indented)));
         else if (!go.activeInHierarchy) salida.WriteLine(ruta + ": (oculto)");
-        else Mostrar(go, ruta);
+        else if (!Mostrar(go, ruta)) salida.WriteLine(ruta + ": (visible)");
     }
 
-    void Mostrar(GameObject go, string ruta)
+    bool Mostrar(GameObject go, string ruta)
     {
+        var algo = false;
         foreach (var c in go.GetComponents<Component>())
         {
             var linea = c switch
             {
-                TMP_InputField i => "= \"" + i.text + "\"" + (i.contentType == TMP_InputField.ContentType.Password ? " (oculto)" : "") + (i.interactable ? "" : " (bloqueado)"),
+                TMP_InputField i => " = \"" + i.text + "\"" + (i.contentType == TMP_InputField.ContentType.Password ? " (oculto)" : "") + (i.interactable ? "" : " (bloqueado)"),
                 TMP_Dropdown d => ": " + (d.options.Count > 0 ? d.options[d.value].text : "") + " (" + d.value + " de " + string.Join(" | ", d.options.Select(x => x.text)) + ")",
                 Toggle t => ": [" + (t.isOn ? "x" : " ") + "]",
                 Button b when !b.interactable => ": (botón desactivado)",
@@ -155,13 +157,15 @@ public class Consola
                 _ => null
             };
             if (linea != null) salida.WriteLine(ruta + linea);
+            algo |= linea != null;
         }
         var n = 0;
         foreach (Transform hijo in go.transform)
         {
             if (hijo.gameObject.activeSelf)
-                Mostrar(hijo.gameObject, ruta + (hijo.name.EndsWith("(Clone)") ? "[" + n + "]" : "." + hijo.name));
+                algo |= Mostrar(hijo.gameObject, ruta + (hijo.name.EndsWith("(Clone)") ? "[" + n + "]" : "." + hijo.name));
             n++;
         }
+        return algo;
     }
 }

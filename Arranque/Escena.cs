@@ -33,6 +33,7 @@ public class Escena
         escena.Raiz.SetActive(false);
         escena.Objetos["Escena"] = escena.Raiz;
         escena.prefabs.SetActive(false);
+        escena.prefabs.transform.SetParent(escena.Raiz.transform, false);
         foreach (var l in lineas.Where(l => l[0] == "activo"))
         {
             var p = l[1].Split(' ');
@@ -61,13 +62,20 @@ public class Escena
         return escena;
     }
 
+    /// <summary>Unloads the scene: every object of it is destroyed at the end of the next frame.</summary>
+    public void Descargar()
+    {
+        Object.Destroy(Raiz);
+        EngineLoop.RunFrame();
+    }
+
     /// <summary>objeto [Padre/]Nombre [Componente...] [inactivo] [ventana]: one scene object; with no
     /// component named, the class of its own name if there is one.</summary>
     void CrearObjeto(string[] p, List<GameObject> ventanas)
     {
         var nombre = p[0].Split('/');
         p[0] = nombre.Last();
-        var objeto = new GameObject(p[0]);
+        var objeto = new GameObject(p[0], typeof(RectTransform));
         objeto.transform.SetParent(nombre.Length > 1 ? Objetos[nombre[0]].transform : Raiz.transform, false);
         Objetos[p[0]] = objeto;
         var clases = p.Skip(1).Where(x => x != "inactivo" && x != "ventana").ToList();
@@ -116,9 +124,9 @@ public class Escena
             if (unicos.TryGetValue(tipo, out var escena) && !EsPlantilla(tipo, nombre)) return escena;
             if (nivel > 3) return null;
             var padre = EsPlantilla(tipo, nombre) ? prefabs.transform : dueño.transform;
-            var hijo = new GameObject(nombre);
+            var hijo = new GameObject(nombre, typeof(RectTransform));
             hijo.transform.SetParent(padre, false);
-            var nuevo = hijo.AddComponent(tipo);
+            var nuevo = hijo.AddComponent(tipo.IsAbstract ? Concreto(tipo) : tipo);
             Llenar(nuevo, nivel + 1);
             return nuevo;
         }
@@ -128,13 +136,17 @@ public class Escena
         return null;
     }
 
+    /// <summary>The widget that a field of an abstract type holds in the scene: a TextMeshProUGUI for a
+    /// TMP_Text, an Image for a Graphic.</summary>
+    static Type Concreto(Type tipo) => tipo == typeof(TMPro.TMP_Text) ? typeof(TMPro.TextMeshProUGUI) : typeof(UnityEngine.UI.Image);
+
     static bool EsPlantilla(Type tipo, string campo) => tipo.Name.StartsWith("Fil") || tipo == typeof(ElementoDeTexto)
         || tipo == typeof(PanelCategoria) || campo.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0
         || campo.IndexOf("template", StringComparison.OrdinalIgnoreCase) >= 0;
 
     static Transform Hijo(Component padre, string nombre)
     {
-        var hijo = new GameObject(nombre);
+        var hijo = new GameObject(nombre, typeof(RectTransform));
         hijo.transform.SetParent(padre.transform, false);
         return hijo.transform;
     }
@@ -166,6 +178,12 @@ public class Escena
         if (campo == null && propiedad == null) throw new Exception("No existe " + ruta);
         var tipo = campo?.FieldType ?? propiedad.PropertyType;
         var convertido = Convertir(valor, tipo);
+        var anterior = campo?.GetValue(objetivo) as Object;
+        if (anterior is Component || anterior is GameObject)
+        {
+            var viejo = anterior as GameObject ?? ((Component)anterior).gameObject;
+            if (viejo.name == miembro && viejo != Convertir(convertido, typeof(GameObject)) as GameObject) Object.Destroy(viejo);
+        }
         if (campo != null) campo.SetValue(objetivo, convertido); else propiedad.SetValue(objetivo, convertido);
     }
 
@@ -223,7 +241,7 @@ public class Escena
     {
         var invocar = evento.GetType().GetMethod("Invoke");
         var parametros = invocar.GetParameters().Select(x => x.ParameterType).ToArray();
-        Action<object[]> llamar = args => Llamar(dueño, metodo, argumento != null ? new object[] { argumento } : args);
+        Action<object[]> llamar = args => Llamar(dueño, metodo, argumento != null ? new[] { Valor(argumento) } : args);
         var accion = parametros.Length == 0 ? typeof(UnityAction) : Type.GetType("UnityEngine.Events.UnityAction`" + parametros.Length + ", " + typeof(UnityAction).Assembly.FullName).MakeGenericType(parametros);
         var args = parametros.Select((t, i) => E.Parameter(t, "a" + i)).ToArray();
         var cuerpo = E.Invoke(E.Constant(llamar),
@@ -233,7 +251,8 @@ public class Escena
     }
 
     /// <summary>Calls a method of an object (of its GameObject or any of its components) with the
-    /// arguments converted to the parameters, dropping those it does not take; or sets a property.</summary>
+    /// arguments converted to the parameters, dropping those it does not take; or sets a property. A
+    /// coroutine method is started on its behaviour.</summary>
     public object Llamar(object dueño, string nombre, object[] args)
     {
         foreach (var objetivo in Candidatos(dueño))
@@ -244,7 +263,9 @@ public class Escena
                 var ps = m.GetParameters();
                 if (ps.Length > args.Length && !ps.Skip(args.Length).All(x => x.HasDefaultValue)) continue;
                 var valores = ps.Select((x, i) => i < args.Length ? Convertir(args[i], x.ParameterType) : x.DefaultValue).ToArray();
-                return m.Invoke(objetivo, valores);
+                var resultado = m.Invoke(objetivo, valores);
+                if (resultado is IEnumerator rutina && objetivo is MonoBehaviour comportamiento) comportamiento.StartCoroutine(rutina);
+                return resultado;
             }
             var (o, campo, propiedad) = Miembro(objetivo, nombre);
             if (propiedad != null && propiedad.CanWrite && args.Length == 1)

@@ -19,6 +19,7 @@ public static class Programa
     {
         var objeto = new GameObject("Oyente " + evento);
         objeto.SetActive(false);
+        objeto.transform.SetParent(escena.Raiz.transform, false);
         var oyente = objeto.AddComponent<GameEventStringListener>();
         oyente.Event = (GameEventStringSO)escena.Activos[evento];
         oyente.Response = new StringEvent();

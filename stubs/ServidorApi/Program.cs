@@ -21,6 +21,8 @@ app.Use(async (contexto, siguiente) => { await turno.WaitAsync(); try { await si
 Datos.Cargar(Path.Combine(AppContext.BaseDirectory, "datos.json"));
 foreach (var mapa in typeof(Api).GetMethods().Where(m => m.Name.StartsWith("Map")))
     mapa.Invoke(null, new object[] { app });
+// The server's routes, as a plain JSON array.
+app.MapGet("/api", (EndpointDataSource fuentes) => fuentes.Endpoints.OfType<RouteEndpoint>().Select(e => e.RoutePattern.RawText));
 Console.WriteLine("ServidorApi escuchando en https://localhost:32771");
 app.Run();
 

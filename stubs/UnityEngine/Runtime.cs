@@ -1,3 +1,4 @@
+// Stands in for the engine's .NET Standard 2.1 scripting profile, which has members that .NET Framework 4.8 lacks.
 using System;
 
 /// <summary>
