@@ -127,6 +127,8 @@ public class Escena
             var hijo = new GameObject(nombre, typeof(RectTransform));
             hijo.transform.SetParent(padre, false);
             var nuevo = hijo.AddComponent(tipo.IsAbstract ? Concreto(tipo) : tipo);
+            // A button comes with its label, as the editor makes one.
+            if (nuevo is UnityEngine.UI.Button) Hijo(nuevo, "Texto").gameObject.AddComponent<TMPro.TextMeshProUGUI>();
             Llenar(nuevo, nivel + 1);
             return nuevo;
         }
@@ -204,6 +206,7 @@ public class Escena
         if (valor is Component k && typeof(Component).IsAssignableFrom(tipo)) return k.GetComponent(tipo);
         if (tipo.IsEnum) return Enum.Parse(tipo, valor.ToString(), true);
         if (valor is string texto && tipo.GetConstructor(new[] { typeof(string) }) is ConstructorInfo conTexto) return conTexto.Invoke(new object[] { texto });
+        if (valor is string json && json.StartsWith("{")) return Newtonsoft.Json.JsonConvert.DeserializeObject(json, tipo);
         var destino = Nullable.GetUnderlyingType(tipo) ?? tipo;
         return System.Convert.ChangeType(valor, destino, CultureInfo.InvariantCulture);
     }
