@@ -149,7 +149,7 @@ public class CatalogoTests : Prueba
         Assert.Equal("PASTILLAS", Ver<TMP_InputField>("VistaProducto.SubcategoriaDropdown.inputField").text);
         Assert.Equal("No se encontraron proveedores registrados", Ver<TMP_Text>("VistaProducto.OutTextProveedores").text);
         Assert.Contains("Modal: Producto modificado exitosamente.", Ejecutar("escribir VistaProducto.NombreCorto_field Pastilla del.", "pulsar VistaProducto.AltaProduto"));
-        Assert.Contains("ProductosHandler.ColumnTransform[1].Nombre: PASTILLA DEL.", Ejecutar("ver ProductosHandler.ColumnTransform[1]"));
+        Assert.Contains("ProductosHandler.ColumnTransform[1].Nombre: PASTILLA DEL.", Ejecutar("pulsar ProductosHandler.AplicarFiltros", "ver ProductosHandler.ColumnTransform[1]"));
         Assert.Equal("NP-77", DataManager.Instance.productos.Single(p => p.CodigoInterno == "P-100").NumerosParte.Single());
     }
 
@@ -183,5 +183,126 @@ public class CatalogoTests : Prueba
         Assert.Equal("El número de documento debe ser un valor numérico válido.", Ver<TMP_Text>("ProductosHandler.OutDocumentoConsultaText").text);
         Ejecutar("escribir ProductosHandler.searchNDocumento 4521", "pulsar ProductosHandler.BuscarPorDocumento");
         Assert.Equal("No se encontraron documentos con ese número.", Ver<TMP_Text>("ProductosHandler.OutDocumentoConsultaText").text);
+    }
+
+    /// <summary>Stands in for the company lookup's answer (its endpoint is the clients' area), as ApiController gives it.</summary>
+    void EmpresaEncontrada(string rut, string razonSocial)
+    {
+        DataManager.Instance.EmpresaConsultada = new Empresa { rut_empresa = rut, razon_social = razonSocial };
+        ((GameEventSO)Escena.Activos["RespuestaDatosEmpresa"]).Raise();
+    }
+
+    [Fact]
+    public void ListarCrearYEditarUnProveedorConSusProductos()
+    {
+        IniciarSesion();
+        ConRuta(Llenar("DescargarPlantillaProductos", Producto("PV-1", "Filtro de aire"), Producto("PV-2", "Filtro de cabina")),
+            "pulsar ExcelFileLoader.OpenFileAndLoadPlanillaProductos");
+        Ejecutar("abrir ProductosHandler", "abrir ProveedoresHandler", "abrir VistaProveedor", "pulsar VistaProveedor.FormularioAltaProveedor");
+        EmpresaEncontrada("11111111-1", "EMPRESA DEMO SPA");
+        Assert.Equal("EMPRESA DEMO SPA", Ver<TMP_Text>("VistaProveedor.razonSocial").text);
+        Assert.Contains("Modal: Revisar los siguientes valores :  Debe al menos ingresar un producto por Proveedo.", Ejecutar("pulsar VistaProveedor.AltaProveedor"));
+        Ejecutar("escribir VistaProveedor.CodigoProducto pv-1", "pulsar VistaProveedor.BuscarProducto", "pulsar VistaProveedor.ProductosTransform[1].AgregarProducto");
+        Assert.Equal("PV-1", Ver<TMP_Text>("VistaProveedor.ProductosProveedorTransform[1].CodInterno").text);
+        Ejecutar("pulsar VistaProveedor.AltaProveedor");
+        Assert.False(Ver<GameObject>("VistaProveedor").activeSelf);
+        Assert.Contains("ProveedoresHandler.ColumnTransform[1].Rut: 11111111-1", Ejecutar("ver ProveedoresHandler.ColumnTransform[1]"));
+        Assert.Equal(("EMPRESA DEMO SPA", "1", "Activo"), (Ver<TMP_Text>("ProveedoresHandler.ColumnTransform[1].Nombre").text,
+            Ver<TMP_Text>("ProveedoresHandler.ColumnTransform[1].CantidadProductos").text, Ver<TMP_Text>("ProveedoresHandler.ColumnTransform[1].Estado").text));
+
+        Ejecutar("pulsar ProveedoresHandler.ColumnTransform[1].ModificarProveedor");
+        Assert.Equal("11111111-1", Ver<TMP_Text>("VistaProveedor.rutEmpresa").text);
+        Ejecutar("pulsar VistaProveedor.LimpiarBuscador", "escribir VistaProveedor.DescripccionProducto cabina", "pulsar VistaProveedor.BuscarProducto", "pulsar VistaProveedor.ProductosTransform[1].AgregarProducto",
+            "pulsar VistaProveedor.ProductosProveedorTransform[1].QuitarProducto", "pulsar VistaProveedor.ModificarProveedor");
+        Assert.Equal("1", Ver<TMP_Text>("ProveedoresHandler.ColumnTransform[1].CantidadProductos").text);
+        Ejecutar("escribir ProductosHandler.searchCodigo PV-2", "pulsar ProductosHandler.AplicarFiltros", "pulsar ProductosHandler.ColumnTransform[1].ModificarProducto");
+        Assert.Equal("EMPRESA DEMO SPA", Ver<TMP_Text>("VistaProducto.ProveedoresTransform[1].Nombre").text);
+    }
+
+    [Fact]
+    public void ListarCrearYEditarServiciosYSusTipos()
+    {
+        IniciarSesion();
+        Assert.Contains("Modal: Se creó el tipo de servicio ALINEACION.", Ejecutar("abrir VistaCategoriaServicios", "pulsar VistaCategoriaServicios.FormularioAltaCategoriaServicio",
+            "escribir VistaCategoriaServicios.NombreCategoriaNueva_field alineacion", "pulsar VistaCategoriaServicios.AgregarCatServicio"));
+        Ejecutar("cerrar VistaCategoriaServicios", "abrir VistaCategoriaServicios", "pulsar VistaCategoriaServicios.FormularioModificarCategoriaServicio");
+        Elegir("VistaCategoriaServicios.CategoriaDropdown", "alineacion");
+        Assert.Contains("Modal: Se modificó el tipo de servicio ALINEACION Y BALANCEO.", Ejecutar(
+            "escribir VistaCategoriaServicios.NombreModificaCategoria_field Alineacion y balanceo", "pulsar VistaCategoriaServicios.ModificarCatServicio"));
+
+        Ejecutar("abrir ServiciosHandler", "abrir VistaServicio", "pulsar VistaServicio.FormularioAltaServicio");
+        Assert.Contains("Modal: Revisar los siguientes valores: El precio neto no puede estar vacío,HH en minutos, no puede estar vacío,Debe ingresar un nombre para el servicio,Debe ingresar una descripción para el servicio,Debe seleccionar una categoria.",
+            Ejecutar("pulsar VistaServicio.AltaServicio"));
+        Ejecutar("escribir VistaServicio.NombreServicio_field Alineacion total", "escribir VistaServicio.DescripcionServicio_field Alineacion de 4 ruedas",
+            "escribir VistaServicio.PrecioNeto_field 12500", "escribir VistaServicio.HH_field 90", "escribir VistaServicio.BonificacionPorcentaje_field 10",
+            "escribir VistaServicio.BonificacionValor_field 1000");
+        Elegir("VistaServicio.CategoriaDropdown", "alineacion y");
+        Assert.Contains("Modal: Servicio creado exitosamente.", Ejecutar("pulsar VistaServicio.AltaServicio"));
+        var fila = "ServiciosHandler.ColumnTransform[" + Fila("ServiciosHandler.ColumnTransform", "ALINEACION TOTAL") + "]";
+        Assert.Equal(("ALINEACION Y BALANCEO", "12.500", "1 Hora 30 min"), (Ver<TMP_Text>(fila + ".Categoria").text, Ver<TMP_Text>(fila + ".Precio").text, Ver<TMP_Text>(fila + ".HH").text));
+
+        Ejecutar("cerrar VistaServicio", "pulsar " + fila + ".ModificarServicio");
+        Assert.Equal(("Modificar Servicio", "12500", "Casa Matriz"), (Ver<TMP_Text>("VistaServicio.Titulo").text,
+            Ver<TMP_InputField>("VistaServicio.PrecioNeto_field.Contenido").text, Ver<TMP_Text>("VistaServicio.NombreSucursal").text));
+        Assert.Contains("Modal: Servicio modificado exitosamente.", Ejecutar("escribir VistaServicio.HH_field 45", "pulsar VistaServicio.ModificarServicio"));
+        fila = "ServiciosHandler.ColumnTransform[" + Fila("ServiciosHandler.ColumnTransform", "ALINEACION TOTAL") + "]";
+        Assert.Equal(("12.500", "45 min"), (Ver<TMP_Text>(fila + ".Precio").text, Ver<TMP_Text>(fila + ".HH").text));
+        Ejecutar("pulsar ServiciosHandler.RecargarSucursales");
+        Assert.Contains(DataManager.Instance.servicios, s => s.Nombre == "ALINEACION TOTAL" && s.BonificacionValor == 1000 && s.BonificacionPorcentaje == 10);
+    }
+
+    [Fact]
+    public void DescargarLasPlantillasYLosProductosExistentes()
+    {
+        IniciarSesion();
+        ConRuta(Llenar("DescargarPlantillaProductos", Producto("EX-1", "Amortiguador trasero")), "pulsar ExcelFileLoader.OpenFileAndLoadPlanillaProductos");
+        var productos = Path.Combine(Carpeta, Guid.NewGuid() + ".xlsx");
+        Assert.Contains("Modal: Plantilla descargada exitosamente en: " + productos, ConRuta(productos, "pulsar ApiController.DescargarPlantillaProductos"));
+        Assert.Equal(new[] { "Código Interno", "Código Proveedor", "Código Referencia", "Nombre Corto", "Descripción", "Origen", "Marca", "Categoría", "Subcategoría", "Medida" },
+            Assert.Single(Leer(productos)).Take(10));
+        Assert.Equal(20, Leer(productos)[0].Length);
+        var servicios = Path.Combine(Carpeta, Guid.NewGuid() + ".xlsx");
+        ConRuta(servicios, "pulsar ApiController.DescargarPlantillaServicios");
+        Assert.Equal(new[] { "Nombre", "Descripción", "Precio", "Minutos", "Tipo de Servicio", "Observaciones" }, Assert.Single(Leer(servicios)));
+        var existentes = Path.Combine(Carpeta, Guid.NewGuid() + ".xlsx");
+        Assert.Contains("Modal: Archivo de productos descargado exitosamente en: " + existentes, ConRuta(existentes, "pulsar ApiController.DescargarProductosExistentesExcel"));
+        Assert.Contains(Leer(existentes), f => f[0] == "EX-1" && f[2] == "REF-EX-1" && f[4] == "Amortiguador trasero" && f[10] == "OEM-EX-1");
+    }
+
+    [Fact]
+    public void CargarProductosYServiciosDesdeUnaPlanillaConUnaFilaMala()
+    {
+        IniciarSesion();
+        Clasificar("Ford", "Usa", "Suspension", "Resortes");
+        Ejecutar("abrir VistaCategoriaServicios", "escribir VistaCategoriaServicios.NombreCategoriaNueva_field Lavado", "pulsar VistaCategoriaServicios.AgregarCatServicio");
+        var hoja = Llenar("DescargarPlantillaProductos", Producto("CM-1", "Resorte delantero", "usa", "ford", "suspension", "resortes"),
+            Producto("CM-2", "SIN DESCRIPCIÓN"), Producto("CM-3", "Resorte trasero"));
+        var salida = ConRuta(hoja, "pulsar ExcelFileLoader.OpenFileAndLoadPlanillaProductos");
+        Assert.Contains("Modal: Fila 4: Descripción del Producto inválida. Producto descartado.", salida);
+        Assert.Contains("Modal: Carga masiva de productos: 2 creados, 0 actualizados.", salida);
+        Ejecutar("abrir ProductosHandler");
+        var producto = DataManager.Instance.productos.Single(p => p.CodigoInterno == "CM-1");
+        Assert.Equal(("FORD", "Usa", "RESORTES", "UNIDAD"), (DataManager.Instance.GetMarca(producto.IdMarca.Value), DataManager.Instance.GetNombreOrigenById(producto.IdOrigen.Value),
+            DataManager.Instance.GetSubcategoria(producto.IdCategoria.Value, producto.IdSubcategoria.Value), producto.Medida));
+        Assert.Contains("Modal: No se encontraron productos válidos en el archivo Excel.",
+            ConRuta(Llenar("DescargarPlantillaProductos", Producto("", "Sin codigo")), "pulsar ExcelFileLoader.OpenFileAndLoadPlanillaProductos"));
+
+        var servicios = Llenar("DescargarPlantillaServicios", new object[] { "Lavado full", "Lavado exterior e interior", 15000, 40, "lavado" },
+            new object[] { "Encerado", "", 9000, 30, "lavado" });
+        salida = ConRuta(servicios, "pulsar ExcelFileLoader.OpenFileAndLoadPlanillaServicios");
+        Assert.Contains("Modal: Fila 4: Descripción del servicio inválida. Servicio descartado.", salida);
+        Assert.Contains("Modal: Carga masiva de servicios exitosa.", salida);
+        Ejecutar("abrir ServiciosHandler");
+        Assert.Contains(DataManager.Instance.servicios, s => s.Nombre == "Lavado full" && s.Precio == 15000 && s.Minutos == 40 && s.IdSucursal == 1);
+    }
+
+    [Fact]
+    public void UnOrigenHechoPorSuLlamadaQuedaListado()
+    {
+        IniciarSesion();
+        Assert.Contains("Modal: Se creó el origen ITALIA.", Ejecutar("pulsar ApiController.AltaOModificarOrigen {\"Nombre\":\"ITALIA\"}"));
+        var id = DataManager.Instance.origenes.Single(o => o.Nombre == "ITALIA").Id;
+        Assert.Contains("Modal: Se modificó el origen ITALIA-UE.", Ejecutar("pulsar ApiController.AltaOModificarOrigen {\"Id\":" + id + ",\"Nombre\":\"ITALIA-UE\"}"));
+        Assert.Equal("ITALIA-UE", DataManager.Instance.GetNombreOrigenById(id));
     }
 }
