@@ -305,4 +305,65 @@ public class CatalogoTests : Prueba
         Assert.Contains("Modal: Se modificó el origen ITALIA-UE.", Ejecutar("pulsar ApiController.AltaOModificarOrigen {\"Id\":" + id + ",\"Nombre\":\"ITALIA-UE\"}"));
         Assert.Equal("ITALIA-UE", DataManager.Instance.GetNombreOrigenById(id));
     }
+
+    [Fact]
+    public void LosNombresNoSeRepitenEnSuGrupoYSoloSeRenombraLoQueExiste()
+    {
+        IniciarSesion();
+        Assert.Contains("Modal: Ya existe el origen españa.", Ejecutar("pulsar ApiController.AltaOModificarOrigen {\"Nombre\":\"ESPAÑA\"}",
+            "pulsar ApiController.AltaOModificarOrigen {\"Nombre\":\"españa\"}"));
+        Assert.Contains("Modal: No existe el origen 999.", Ejecutar("pulsar ApiController.AltaOModificarOrigen {\"Id\":999,\"Nombre\":\"CHILE\"}"));
+        Clasificar("Chery", "Chile", "Escape", "Silenciador");
+        Clasificar("Dfsk", "Peru", "Carroceria", "Silenciador");
+        Assert.Equal(2, DataManager.Instance.categorias.Count(c => c.Subcategorias.Any(x => x.Nombre == "SILENCIADOR")));
+        Ejecutar("abrir VistaCategoriaySubcategorias");
+        Elegir("VistaCategoriaySubcategorias.CategoriasDropdown", "Escape");
+        Assert.Contains("Modal: Ya existe la subcategoría SILENCIADOR.", Ejecutar("escribir VistaCategoriaySubcategorias.NombreSubcategoriaIngresado silenciador",
+            "pulsar VistaCategoriaySubcategorias.AgregarSubcategoria"));
+        Elegir("VistaCategoriaySubcategorias.CategoriaAModificarDropdown", "Carroceria");
+        Assert.Contains("Modal: Ya existe la categoría ESCAPE.", Ejecutar("escribir VistaCategoriaySubcategorias.NombreCategoriaModificado escape",
+            "pulsar VistaCategoriaySubcategorias.ModificarNombreCategoria"));
+    }
+
+    [Fact]
+    public void UnCodigoInternoRepetidoSoloAdvierteYNoSeGuarda()
+    {
+        IniciarSesion();
+        var guardados = Contar("ProductoModificacionOAltaExitoso");
+        Ejecutar("abrir ProductosHandler", "abrir VistaProducto", "pulsar VistaProducto.FormularioAltaProducto", "escribir VistaProducto.CodigoInterno_field D-1",
+            "escribir VistaProducto.DescripccionProducto_field Disco de freno", "pulsar VistaProducto.AltaProduto", "pulsar VistaProducto.FormularioAltaProducto",
+            "escribir VistaProducto.CodigoInterno_field D-1", "escribir VistaProducto.DescripccionProducto_field Otro disco");
+        Assert.Contains("Modal: Advertencia: ya existe un producto con el código interno D-1; no se guardó.", Ejecutar("pulsar VistaProducto.AltaProduto"));
+        Assert.Equal(1, guardados());
+        Assert.Equal("DISCO DE FRENO", DataManager.Instance.productos.Single(p => p.CodigoInterno == "D-1").DescripcionProducto);
+    }
+
+    [Fact]
+    public void UnProveedorNuevoPideUnaEmpresaRegistrada()
+    {
+        IniciarSesion();
+        ConRuta(Llenar("DescargarPlantillaProductos", Producto("NE-1", "Correa de distribucion")), "pulsar ExcelFileLoader.OpenFileAndLoadPlanillaProductos");
+        Ejecutar("abrir ProductosHandler", "abrir VistaProveedor", "pulsar VistaProveedor.FormularioAltaProveedor");
+        EmpresaEncontrada("22222222-2", "SIN REGISTRO LTDA");
+        Ejecutar("escribir VistaProveedor.CodigoProducto NE-1", "pulsar VistaProveedor.BuscarProducto", "pulsar VistaProveedor.ProductosTransform[1].AgregarProducto");
+        Assert.Contains("Modal: La empresa 22222222-2 no está registrada.", Ejecutar("pulsar VistaProveedor.AltaProveedor"));
+        Assert.True(Ver<GameObject>("VistaProveedor").activeSelf);
+    }
+
+    [Fact]
+    public void LasCargasMasivasActualizanPorCodigoYNoTomanTiposDeServicioDesconocidos()
+    {
+        IniciarSesion();
+        ConRuta(Llenar("DescargarPlantillaProductos", Producto("AC-1", "Bateria 45 Ah")), "pulsar ExcelFileLoader.OpenFileAndLoadPlanillaProductos");
+        var existentes = Path.Combine(Carpeta, Guid.NewGuid() + ".xlsx");
+        ConRuta(existentes, "pulsar ApiController.DescargarProductosExistentesExcel");
+        Assert.Matches("Modal: Carga masiva de productos: 0 creados, [1-9][0-9]* actualizados.", ConRuta(existentes, "pulsar ExcelFileLoader.OpenFileAndLoadPlanillaProductos"));
+        Ejecutar("abrir ProductosHandler");
+        Assert.Single(DataManager.Instance.productos, p => p.CodigoInterno == "AC-1");
+
+        var servicios = Llenar("DescargarPlantillaServicios", new object[] { "Rotacion", "Rotacion de neumaticos", 8000, 20, "no existe" });
+        Assert.Contains("Modal: Error en la carga masiva de servicios: HTTP/1.1 400 Bad Request", ConRuta(servicios, "pulsar ExcelFileLoader.OpenFileAndLoadPlanillaServicios"));
+        Ejecutar("abrir ServiciosHandler");
+        Assert.DoesNotContain(DataManager.Instance.servicios, s => s.Nombre == "Rotacion");
+    }
 }
