@@ -93,7 +93,8 @@ public class Escena
         .FirstOrDefault(t => t.Name == nombre && typeof(Object).IsAssignableFrom(t));
 
     /// <summary>Fills the serialized fields as the scene holds them: a value for each empty one, a
-    /// new child for each widget, the scene's own component for another screen, a template for a row,
+    /// new child for each widget (a button with its label), the scene's own component for another
+    /// screen, a template for a row, a container (inside the component's scroll view, if it has one),
     /// and one shared asset per field name.</summary>
     void Llenar(Component c, int nivel)
     {
@@ -115,7 +116,9 @@ public class Escena
         if (tipo == typeof(GameObject)) return Hijo(dueño, nombre).gameObject;
         if (typeof(Transform).IsAssignableFrom(tipo))
         {
-            var contenedor = Hijo(dueño, nombre);
+            var desplazable = dueño.GetType().GetFields(Miembros).Select(f => f.GetValue(dueño)).OfType<UnityEngine.UI.ScrollRect>().FirstOrDefault();
+            var contenedor = Hijo(desplazable ?? dueño, nombre);
+            if (desplazable != null) desplazable.content = (RectTransform)contenedor;
             Hijo(contenedor, "Encabezado");
             return contenedor;
         }
@@ -127,6 +130,7 @@ public class Escena
             var hijo = new GameObject(nombre, typeof(RectTransform));
             hijo.transform.SetParent(padre, false);
             var nuevo = hijo.AddComponent(tipo.IsAbstract ? Concreto(tipo) : tipo);
+            if (nuevo is UnityEngine.UI.Button) Hijo(nuevo, "Text (TMP)").gameObject.AddComponent<TMPro.TextMeshProUGUI>();
             Llenar(nuevo, nivel + 1);
             return nuevo;
         }
