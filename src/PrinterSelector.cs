@@ -51,6 +51,7 @@ public class PrinterSelector : MonoBehaviour
     {
         // Printers are listed once, when the component first starts.
         LoadPrinters();
+        LoadLastSelectedPrinter();
     }
 
     public void DesactivarBotones()

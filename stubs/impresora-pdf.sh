@@ -1,0 +1,16 @@
+#!/usr/bin/env bash
+# Stands in for the shop's printer (a device): a virtual PDF printer "PDF" of CUPS; each job lands as a PDF in /var/spool/cups-pdf/salida.
+set -euo pipefail
+paquetes="cups printer-driver-cups-pdf poppler-utils libgdiplus fonts-urw-base35"
+if ! dpkg -s $paquetes >/dev/null 2>&1; then
+  apt-get update
+  DEBIAN_FRONTEND=noninteractive apt-get install -y --no-install-recommends $paquetes
+fi
+salida=/var/spool/cups-pdf/salida
+mkdir -p "$salida"
+chmod 1777 "$salida"
+sed -i -E "s|^#? *Out .*|Out $salida|; s|^#? *AnonDirName .*|AnonDirName $salida|; s|^#? *Label .*|Label 1|" /etc/cups/cups-pdf.conf
+pidof cupsd >/dev/null || cupsd
+for i in $(seq 50); do LC_ALL=C lpstat -r | grep -q "is running" && break; sleep 0.2; done
+lpadmin -p PDF -E -v cups-pdf:/ -P /usr/share/ppd/cups-pdf/CUPS-PDF_opt.ppd
+lpadmin -d PDF
