@@ -45,6 +45,22 @@ public static partial class Api
             id_cargo = c.IdCargo, id_permisos = c.IdCargo, estado = c.Estado, id_sucursal = c.IdSucursal,
             persona = c.Persona?.Json(), cargo = new { id = c.IdCargo, cargo = c.Cargo?.Nombre }, sucursal = c.Sucursal?.Json()
         })));
+        app.MapPost("/api/Colaborador/AltaOModificarColaborador", (JsonObject b) =>
+        {
+            var c = b.IntN("IdColaborador") is int id ? d.Colaboradores.FirstOrDefault(x => x.Id == id) : new Colaborador { Id = Siguiente(d.Colaboradores, x => x.Id), Rut = Rut(b.Str("RutPersona")) };
+            if (c == null) return Falla("El colaborador no existe.");
+            var nuevo = !d.Colaboradores.Contains(c);
+            if (nuevo && d.Colaboradores.Any(x => x.Rut == c.Rut)) return Falla("Ya existe un colaborador con el RUT " + c.Rut + ".");
+            if (nuevo && string.IsNullOrEmpty(b.Str("Password"))) return Falla("Debe ingresar una contraseña.");
+            if (d.Cargos.All(x => x.Id != b.Int("IdCargo"))) return Falla("El cargo no existe.");
+            if (d.Sucursales.All(x => x.Id != b.Int("IdSucursal"))) return Falla("La sucursal no existe.");
+            d.GuardarPersona(c.Rut, b.Str("NombreCompleto"), b.Str("FechaNacimiento"), b.Str("Direccion"), b.Str("Comuna"), b.Str("Ciudad"),
+                b.Str("TelefonoPrincipal"), b.Str("TelefonoSecundario"), b.Str("Email"));
+            (c.IdCargo, c.IdSucursal, c.Password) = (b.Int("IdCargo"), b.Int("IdSucursal"), b.Str("Password") ?? c.Password);
+            if (b["Estado"] != null && b.Bool("Estado") != c.Estado) (c.Estado, c.FechaBaja) = (b.Bool("Estado"), b.Bool("Estado") ? null : DateTime.Now);
+            if (nuevo) d.Colaboradores.Add(c);
+            return Ok(c.Credenciales(), nuevo ? "Colaborador creado con éxito." : "Colaborador actualizado con éxito.");
+        });
         app.MapPost("/api/Login/ColaboradorLogin", (JsonObject b) =>
         {
             var c = d.Autenticar(b);
