@@ -93,8 +93,8 @@ public class Escena
         .FirstOrDefault(t => t.Name == nombre && typeof(Object).IsAssignableFrom(t));
 
     /// <summary>Fills the serialized fields as the scene holds them: a value for each empty one, a
-    /// new child for each widget, the scene's own component for another screen, a template for a row,
-    /// and one shared asset per field name.</summary>
+    /// new child for each widget (a button with its label), the scene's own component for another
+    /// screen, a template for a row, and one shared asset per field name.</summary>
     void Llenar(Component c, int nivel)
     {
         for (var t = c.GetType(); t != null && t.Assembly == Programa; t = t.BaseType)
@@ -127,6 +127,7 @@ public class Escena
             var hijo = new GameObject(nombre, typeof(RectTransform));
             hijo.transform.SetParent(padre, false);
             var nuevo = hijo.AddComponent(tipo.IsAbstract ? Concreto(tipo) : tipo);
+            if (nuevo is UnityEngine.UI.Button) Hijo(nuevo, "Texto").gameObject.AddComponent<TMPro.TextMeshProUGUI>();
             Llenar(nuevo, nivel + 1);
             return nuevo;
         }
