@@ -160,7 +160,7 @@ public class VistaClienteParticular : MonoBehaviour
         // The secondary phone goes through the same '+' and digit checks as the primary one.
         if (telefonoSecundario != "" && telefono_secundario_field.CheckNumber(telefonoSecundario))
         {
-            clienteIngresado.telefono_principal = telefonoSecundario;
+            clienteIngresado.telefono_secundario = telefonoSecundario;
         }
         else
         {
