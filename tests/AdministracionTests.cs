@@ -110,8 +110,8 @@ public class AdministracionTests : Prueba
     public void CambiarLaCajaDeOperacionQuedaRecordada()
     {
         IniciarSesion();
-        Ejecutar(new[] { "abrir SucursalesHandler", "abrir VistaCaja", "pulsar VistaCaja.FormularioAltaCaja", "escribir VistaCaja.NombreCaja_field Caja Rapida" }
-            .Concat(Elegir("VistaCaja.SucursalDropdown", "Casa")).Concat(new[] { "pulsar VistaCaja.AltaCaja", "abrir CambioDeCaja" })
+        Ejecutar(new[] { "abrir SucursalesHandler", "abrir CambioDeCaja", "abrir VistaCaja", "pulsar VistaCaja.FormularioAltaCaja", "escribir VistaCaja.NombreCaja_field Caja Rapida" }
+            .Concat(Elegir("VistaCaja.SucursalDropdown", "Casa")).Concat(new[] { "pulsar VistaCaja.AltaCaja" })
             .Concat(Elegir("CambioDeCaja.CajasDropdown", "Rapida")).Concat(new[] { "pulsar CambioDeCaja.CambiarCaja" }).ToArray());
         Assert.Equal("CAJA RAPIDA", Datos.CajaActual.NombreCaja);
         Assert.Equal(Datos.CajaActual.Id, PlayerPrefs.GetInt("CajaSeleccionada"));
