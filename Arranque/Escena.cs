@@ -83,7 +83,7 @@ public class Escena
         foreach (var clase in clases)
         {
             var c = objeto.AddComponent(Tipo(clase) ?? throw new Exception("Clase desconocida: " + clase));
-            if (!unicos.ContainsKey(c.GetType())) unicos[c.GetType()] = c;
+            if (c.GetType().Assembly == Programa && !unicos.ContainsKey(c.GetType())) unicos[c.GetType()] = c;
         }
         if (p.Contains("inactivo") || p.Contains("ventana")) objeto.SetActive(false);
         if (p.Contains("ventana")) ventanas.Add(objeto);
