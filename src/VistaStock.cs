@@ -88,7 +88,7 @@ public class VistaStock : MonoBehaviour
         ProductoSeleccionado = DataManager.Instance.ProductoConsultado;
         Agregar_CodInt.text = ProductoSeleccionado.CodigoInterno.ToString();
         Agregar_Descripccion.text = ProductoSeleccionado.DescripcionProducto;
-        Agregar_CodRef.text = ProductoSeleccionado.CodigoReferencia.ToString();
+        Agregar_CodRef.text = ProductoSeleccionado.CodigoReferencia;
 
         ModificarStockPanel.SetActive(false);
         AgregarStockPanel.SetActive(true);
