@@ -90,6 +90,7 @@ public class StockTests : Prueba
             Producto("LS-" + i.ToString("00"), (i >= 10 ? "Disco de embrague " : "Correa ") + i, i >= 10 ? "Embragues" : null);
             Agregar("LS-" + i.ToString("00"), "Estante 1", i);
         }
+        // The category filter is filled when the categories arrive after the stock screen's first start.
         Ejecutar("abrir StockHandler", "abrir UbicacionesHandler", "cerrar ProductosHandler", "abrir ProductosHandler");
         Assert.Equal("1", Texto("StockHandler.paginaActualText"));
         Assert.True(int.Parse(Texto("StockHandler.TotalPaginasText")) >= 2);
@@ -226,7 +227,7 @@ public class StockTests : Prueba
         Agregar("RO-1", "Patio Rotacion", 10);
         ActualizarStock((producto, galpon, 5, 2));
         ActualizarStock((producto, patio, 3, 5));
-        Ejecutar("abrir RotacionStockHandler", "pulsar RotacionStockHandler.SolicitarRotacionStockProducto " + producto);
+        Ejecutar("abrir VistaNegocio", "pulsar VistaNegocio.ModificarNegocio " + producto, "pulsar VistaNegocio.VerRotacionDelProducto");
         Assert.Equal(("RO-1", "Stock Comprado : 5", "Stock Vendido : 3", "Stock Remanente : 12"), (Texto("RotacionStockHandler.CodInterno_Text"),
             Texto("RotacionStockHandler.StockComprado_Text"), Texto("RotacionStockHandler.StockVendido_Text"), Texto("RotacionStockHandler.StockRemanente_Text")));
         Assert.Equal(("Venta", "PATIO ROTACION", "10", "3", "7"), (Texto("RotacionStockHandler.StockContent[1].Operacion"), Texto("RotacionStockHandler.StockContent[1].Ubicacion"),
