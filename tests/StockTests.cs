@@ -340,6 +340,8 @@ public class StockTests : Prueba
         Ubicacion("Repisa");
         Ubicacion("Repisa", "SUCURSAL NOMBRES");
         Assert.Equal(2, Datos.ubicaciones.Count(u => u.NombreUbicacion == "REPISA"));
+        Ejecutar("pulsar ApiController.TraerUbicacionesPorSucursal " + Datos.sucursales.Single(s => s.Nombre == "SUCURSAL NOMBRES").id);
+        Assert.Equal(new[] { "REPISA" }, Datos.ubicacionStockConsultado.Select(u => u.NombreUbicacion));
         Ubicacion("Vitrina");
         Assert.Contains("Modal: Ya existe la ubicación REPISA en la sucursal.", Ejecutar(new[] { "abrir VistaUbicacionStock", "pulsar VistaUbicacionStock.FormularioModificarUbicacion" }
             .Concat(Elegir("VistaUbicacionStock.ModUbicacion_SucursalDropdown", "Casa Matriz")).Concat(Elegir("VistaUbicacionStock.ModUbicacionesDropdown", "Vitrina"))
