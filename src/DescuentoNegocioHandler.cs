@@ -53,6 +53,7 @@ public class DescuentoNegocioHandler : MonoBehaviour
 
     public void ListarDescuentos()
     {
+        descuentosConsultados = DataManager.Instance.descuentosProductosParticular;
         LimpiarLista(descuentoContent);
         if(descuentosConsultados.Count == 0)
         {
