@@ -14,6 +14,18 @@ public static partial class Api
     public static int? IntN(this JsonNode b, string k) => decimal.TryParse(b.Str(k), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var v) ? (int)v : null;
     public static int Int(this JsonNode b, string k) => b.IntN(k) ?? 0;
     public static decimal Dec(this JsonNode b, string k) => decimal.TryParse(b.Str(k), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var v) ? v : 0;
+    static readonly JsonSerializerOptions camel = new() { PropertyNamingPolicy = JsonNamingPolicy.CamelCase, IncludeFields = true };
+    static readonly JsonSerializerOptions leer = new()
+    {
+        PropertyNameCaseInsensitive = true, IncludeFields = true, NumberHandling = System.Text.Json.Serialization.JsonNumberHandling.AllowReadingFromString
+    };
+
+    /// <summary>A stored record as the client reads it: its member names in camelCase.</summary>
+    public static JsonNode Camel(object o) => JsonSerializer.SerializeToNode(o, camel);
+
+    /// <summary>A body read into a record, whatever the case of its names.</summary>
+    public static T Leer<T>(this JsonNode b) => b.Deserialize<T>(leer);
+
     public static bool Bool(this JsonNode b, string k) => b?[k] is JsonValue v && v.TryGetValue(out bool r) && r;
     public static DateTime? Fecha(this JsonNode b, string k) => DateTime.TryParse(b.Str(k), out var f) ? f : null;
 

@@ -1,11 +1,38 @@
-// Replacement backend: documents (invoices, vouchers...), as far as the products screen looks them up by number.
+// Replacement backend: documents (vouchers, quotes, invoices...) with their item lists, and the saved lists.
+using System.Text.Json;
 using System.Text.Json.Nodes;
+
+public class Item
+{
+    public int Id, IdTipoItem, Cantidad;
+    public int? Codigo, IdUbicacionStock;
+    public string CodigoInterno, Descripcion;
+    public decimal PrecioUnitario, DescuentoUnitario, DescuentoTotal, ValorTotal;
+    public bool Estado = true;
+    public float DescuentoPorcentaje;
+}
+
+public class ListaItem
+{
+    public int IdListaItem, IdSucursal;
+    public string Comentario;
+    public DateTime FechaModificacion = DateTime.Now;
+    public bool Estado = true;
+    public List<Item> Items = new();
+}
 
 public class Documento
 {
-    public int Id, IdSucursal, IdTipoDocumento, NumeroDocumento;
+    public int Id, NumeroDocumento, IdSucursal, IdTipoDocumento, IdTipoCliente, IdTipoAfecto, IdTipoPago, DiasCredito;
+    public int? IdVendedor;
+    public string RutEmisor, NombreEmisor, RutReceptor, NombreReceptor, GiroEmisor, GiroReceptor, ComunaEmisor, ComunaReceptor,
+        CiudadEmisor, CiudadReceptor, DireccionEmisor, DireccionReceptor, EmailEmisor, EmailReceptor, TelefonoEmisor, TelefonoReceptor,
+        NombreVendedor, Comentarios;
+    public decimal TotalDescuentos, Neto, Iva, Total;
     public DateTime FechaEmision = DateTime.Now;
-    public List<int> Productos = new();
+    public DateTime? FechaVencimiento;
+    public ListaItem ListaItem = new();
+    public int IdListaItem => ListaItem.IdListaItem;
 
     /// <summary>The name of the document's type, as the program shows it.</summary>
     public string NombreTipo => IdTipoDocumento switch
@@ -15,16 +42,61 @@ public class Documento
         15 => "Reserva de Stock", 16 => "Voucher Anulado", _ => "Desconocido"
     };
 
-    public object Json() => new
-    {
-        id = Id, numeroDocumento = NumeroDocumento, idSucursal = IdSucursal, idTipoDocumento = IdTipoDocumento, fechaEmision = FechaEmision,
-        listaItem = new { fechaModificacion = FechaEmision, idSucursal = IdSucursal, items = Productos.Select(p => new { codigo = p, idTipoItem = 1 }) }
-    };
+    public JsonNode Json() => Api.Camel(this);
 }
 
 public partial class Datos
 {
     public List<Documento> Documentos = new();
+    public List<ListaItem> Listas = new();
+
+    /// <summary>Stores a new document, with the next number of its type in its branch, or replaces the
+    /// one with its id, keeping its number and date. Its items are a list of its own.</summary>
+    public Documento GuardarDocumento(Documento doc)
+    {
+        var anterior = Documentos.FirstOrDefault(x => x.Id == doc.Id);
+        doc.ListaItem ??= new ListaItem();
+        if (anterior == null)
+        {
+            doc.Id = Api.Siguiente(Documentos, x => x.Id);
+            doc.NumeroDocumento = Documentos.Where(x => x.IdSucursal == doc.IdSucursal && x.IdTipoDocumento == doc.IdTipoDocumento)
+                .Select(x => x.NumeroDocumento).DefaultIfEmpty().Max() + 1;
+            doc.ListaItem.IdListaItem = SiguienteLista();
+            Documentos.Add(doc);
+        }
+        else
+        {
+            if (doc.NumeroDocumento == 0) doc.NumeroDocumento = anterior.NumeroDocumento;
+            doc.FechaEmision = anterior.FechaEmision;
+            doc.ListaItem.IdListaItem = anterior.ListaItem.IdListaItem;
+            Documentos[Documentos.IndexOf(anterior)] = doc;
+        }
+        Ordenar(doc.ListaItem, doc.IdSucursal);
+        return doc;
+    }
+
+    /// <summary>Stores a saved list under its id, or as a new one.</summary>
+    public ListaItem GuardarLista(ListaItem lista)
+    {
+        var indice = Listas.FindIndex(l => l.IdListaItem == lista.IdListaItem);
+        if (indice < 0)
+        {
+            lista.IdListaItem = SiguienteLista();
+            Listas.Add(lista);
+        }
+        else Listas[indice] = lista;
+        Ordenar(lista, lista.IdSucursal);
+        return lista;
+    }
+
+    int SiguienteLista() => Listas.Select(l => l.IdListaItem).Concat(Documentos.Select(x => x.ListaItem.IdListaItem)).DefaultIfEmpty().Max() + 1;
+
+    static void Ordenar(ListaItem lista, int idSucursal)
+    {
+        if (lista.IdSucursal == 0) lista.IdSucursal = idSucursal;
+        lista.FechaModificacion = DateTime.Now;
+        for (var i = 0; i < lista.Items.Count; i++) lista.Items[i].Id = i + 1;
+    }
 }
 
 public static partial class Api
@@ -32,7 +104,27 @@ public static partial class Api
     public static void MapDocumentos(WebApplication app)
     {
         var d = Datos.D;
-        app.MapPost("/api/Documento/ObtenerDocumentosPorNumero", (JsonObject b) => Ok(d.Documentos
-            .Where(x => x.IdSucursal == b.Int("IdSucursal") && x.NumeroDocumento == b.Int("NumeroDocumento")).Select(x => x.Json())));
+        IEnumerable<JsonNode> Json(IEnumerable<Documento> docs) => docs.Select(x => x.Json());
+
+        app.MapPost("/api/Documento/CrearOModificarDocumento", (JsonObject b) =>
+        {
+            var doc = b.Leer<Documento>();
+            if (doc.IdSucursal == 0 || d.Sucursales.All(s => s.Id != doc.IdSucursal)) return Falla("La sucursal no existe.");
+            if (b.IntN("Id") is int id && d.Documentos.All(x => x.Id != id)) return Falla("El documento no existe.");
+            return Ok(d.GuardarDocumento(doc).Json(), "Documento registrado con éxito.");
+        });
+        app.MapPost("/api/Documento/ObtenerDocumentoConListaItems", (JsonObject b) =>
+            d.Documentos.FirstOrDefault(x => x.Id == b.Int("IdDocumento")) is Documento doc ? Ok(doc.Json()) : Falla("El documento no existe."));
+        app.MapPost("/api/Documento/ObtenerDocumentosPorNumero", (JsonObject b) => Ok(Json(d.Documentos
+            .Where(x => x.IdSucursal == b.Int("IdSucursal") && x.NumeroDocumento == b.Int("NumeroDocumento")))));
+
+        app.MapPost("/api/Lista/CrearOModificarListaItem", (JsonObject b) =>
+        {
+            var lista = b.Leer<ListaItem>();
+            if (b.IntN("IdListaItem") is int id && id != 0 && d.Listas.All(l => l.IdListaItem != id)) return Falla("La lista no existe.");
+            return Ok(Camel(d.GuardarLista(lista)), "Lista guardada con éxito.");
+        });
+        app.MapPost("/api/Lista/ObtenerListaItemPorId", (JsonObject b) =>
+            d.Listas.FirstOrDefault(l => l.IdListaItem == b.Int("IdListaItem")) is ListaItem lista ? Ok(Camel(lista)) : Falla("La lista no existe."));
     }
 }
