@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Stands in for the shop's printer (a device): a virtual PDF printer "PDF" of CUPS; each job lands as a PDF in /var/spool/cups-pdf/salida.
 set -euo pipefail
-paquetes="cups printer-driver-cups-pdf poppler-utils libgdiplus fonts-urw-base35"
+paquetes="cups printer-driver-cups-pdf poppler-utils libgdiplus fonts-urw-base35 gcc libc6-dev"
 if ! dpkg -s $paquetes >/dev/null 2>&1; then
   apt-get update
   DEBIAN_FRONTEND=noninteractive apt-get install -y --no-install-recommends $paquetes
@@ -14,3 +14,7 @@ pidof cupsd >/dev/null || cupsd
 for i in $(seq 50); do LC_ALL=C lpstat -r | grep -q "is running" && break; sleep 0.2; done
 lpadmin -p PDF -E -v cups-pdf:/ -P /usr/share/ppd/cups-pdf/CUPS-PDF_opt.ppd
 lpadmin -d PDF
+# The driver: Mono's System.Drawing prints through it (impresora-pdf.c), and it hands on to libgdiplus.
+controlador=/usr/local/lib/libgdiplus-impresora.so
+gcc -shared -fPIC -o "$controlador" "$(dirname "$0")/impresora-pdf.c" "$(ldconfig -p | awk '/libgdiplus\.so\.0 /{print $NF; exit}')" -ldl
+sed -i "s#dll=\"gdiplus.dll\" target=\"[^\"]*\"#dll=\"gdiplus.dll\" target=\"$controlador\"#" /usr/lib/mono/gac/System.Drawing/4.0.0.0__*/System.Drawing.dll.config
