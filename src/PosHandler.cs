@@ -1160,8 +1160,7 @@ public class PosHandler : MonoBehaviour
             documentoActualizado.Id = DocNuevo.Id;
             documentoActualizado.RutEmisor = DocNuevo.RutEmisor;
             documentoActualizado.NombreEmisor = DocNuevo.NombreEmisor;
-            // The receptor RUT is copied from the emisor's RUT, not from RutReceptor.
-            documentoActualizado.RutReceptor = DocNuevo.RutEmisor;
+            documentoActualizado.RutReceptor = DocNuevo.RutReceptor;
             documentoActualizado.NombreReceptor = DocNuevo.NombreReceptor;
             documentoActualizado.GiroEmisor = DocNuevo.GiroEmisor;
             documentoActualizado.GiroReceptor = DocNuevo.GiroReceptor;
@@ -1206,7 +1205,7 @@ public class PosHandler : MonoBehaviour
             documentoActualizado.Id = DocNuevo.Id;
             documentoActualizado.RutEmisor = DocNuevo.RutEmisor;
             documentoActualizado.NombreEmisor = DocNuevo.NombreEmisor;
-            documentoActualizado.RutReceptor = DocNuevo.RutEmisor;
+            documentoActualizado.RutReceptor = DocNuevo.RutReceptor;
             documentoActualizado.NombreReceptor = DocNuevo.NombreReceptor;
             documentoActualizado.GiroEmisor = DocNuevo.GiroEmisor;
             documentoActualizado.GiroReceptor = DocNuevo.GiroReceptor;

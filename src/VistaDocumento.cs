@@ -435,7 +435,7 @@ public class VistaDocumento : MonoBehaviour
         //EMISOR
         documento.RutEmisor = auxentr.rut_empresa;
         documento.NombreEmisor = auxentr.razon_social;
-        documento.GiroEmisor = auxentr.razon_social;
+        documento.GiroEmisor = auxentr.giro;
         documento.DireccionEmisor = auxentr.direccion.direccion;
         documento.ComunaEmisor = auxentr.direccion.comuna;
         documento.CiudadEmisor = auxentr.direccion.ciudad;

@@ -51,22 +51,25 @@ public partial class Datos
     public List<ListaItem> Listas = new();
 
     /// <summary>Stores a new document, with the next number of its type in its branch, or replaces the
-    /// one with its id, keeping its number and date. Its items are a list of its own.</summary>
+    /// one with its id, keeping its date (and its number, unless its type changes). Its items are a list of its own.</summary>
     public Documento GuardarDocumento(Documento doc)
     {
         var anterior = Documentos.FirstOrDefault(x => x.Id == doc.Id);
         doc.ListaItem ??= new ListaItem();
+        int Numero() => Documentos.Where(x => x.IdSucursal == doc.IdSucursal && x.IdTipoDocumento == doc.IdTipoDocumento)
+            .Select(x => x.NumeroDocumento).DefaultIfEmpty().Max() + 1;
         if (anterior == null)
         {
             doc.Id = Api.Siguiente(Documentos, x => x.Id);
-            doc.NumeroDocumento = Documentos.Where(x => x.IdSucursal == doc.IdSucursal && x.IdTipoDocumento == doc.IdTipoDocumento)
-                .Select(x => x.NumeroDocumento).DefaultIfEmpty().Max() + 1;
+            doc.NumeroDocumento = Numero();
             doc.ListaItem.IdListaItem = SiguienteLista();
             Documentos.Add(doc);
         }
         else
         {
-            if (doc.NumeroDocumento == 0) doc.NumeroDocumento = anterior.NumeroDocumento;
+            // A document that changes type (a quote made a voucher, a voucher issued as boleta) takes the next number of its new type.
+            if (doc.IdTipoDocumento != anterior.IdTipoDocumento) doc.NumeroDocumento = Numero();
+            else if (doc.NumeroDocumento == 0) doc.NumeroDocumento = anterior.NumeroDocumento;
             doc.FechaEmision = anterior.FechaEmision;
             doc.ListaItem.IdListaItem = anterior.ListaItem.IdListaItem;
             Documentos[Documentos.IndexOf(anterior)] = doc;
