@@ -415,7 +415,7 @@ public class CarroOTHandler : MonoBehaviour
         }
 
         // Buscar el producto en la lista actual
-        var productosActuales = ListaActual.Where(i => i.Codigo == productoConDescuento.Id).ToList();
+        var productosActuales = ListaActual.Where(i => i.Codigo == productoConDescuento.Id && i.IdTipoItem == 1).ToList();
         if (productosActuales.Count == 0)
         {
             throw new Exception("El producto no se encuentra en la lista actual.");
@@ -448,7 +448,7 @@ public class CarroOTHandler : MonoBehaviour
     /// </summary>
     public void QuitarDescuentoProducto()
     {
-        var productosActuales = ListaActual.Where(i => i.Codigo == productoConDescuento.Id).ToList();
+        var productosActuales = ListaActual.Where(i => i.Codigo == productoConDescuento.Id && i.IdTipoItem == 1).ToList();
         if (productosActuales.Count == 0)
         {
             throw new Exception("El producto no se encuentra en la lista actual.");
@@ -476,7 +476,7 @@ public class CarroOTHandler : MonoBehaviour
     }
     public void QuitarDescuentoServicio()
     {
-        var servicioActuales = ListaActual.FirstOrDefault(i => i.Codigo == servicioConDescuento.Id);
+        var servicioActuales = ListaActual.FirstOrDefault(i => i.Codigo == servicioConDescuento.Id && i.IdTipoItem == 2);
         if (servicioActuales == null)
         {
             throw new Exception("El servicio no se encuentra en la lista actual.");
@@ -510,7 +510,7 @@ public class CarroOTHandler : MonoBehaviour
         }
 
         // Buscar el servicio en la lista actual
-        var servicioActual = ListaActual.FirstOrDefault(i => i.Codigo == servicioConDescuento.Id );
+        var servicioActual = ListaActual.FirstOrDefault(i => i.Codigo == servicioConDescuento.Id && i.IdTipoItem == 2);
         if (servicioActual == null)
         {
             throw new Exception("El servicio no se encuentra en la lista actual.");

@@ -89,7 +89,8 @@ public partial class Datos
         return lista;
     }
 
-    int SiguienteLista() => Listas.Select(l => l.IdListaItem).Concat(Documentos.Select(x => x.ListaItem.IdListaItem)).DefaultIfEmpty().Max() + 1;
+    int SiguienteLista() => Listas.Select(l => l.IdListaItem).Concat(Documentos.Select(x => x.ListaItem.IdListaItem))
+        .Concat(Ordenes.Select(o => o.IdListaItem)).DefaultIfEmpty().Max() + 1;
 
     static void Ordenar(ListaItem lista, int idSucursal)
     {
@@ -125,6 +126,6 @@ public static partial class Api
             return Ok(Camel(d.GuardarLista(lista)), "Lista guardada con éxito.");
         });
         app.MapPost("/api/Lista/ObtenerListaItemPorId", (JsonObject b) =>
-            d.Listas.FirstOrDefault(l => l.IdListaItem == b.Int("IdListaItem")) is ListaItem lista ? Ok(Camel(lista)) : Falla("La lista no existe."));
+            d.Listas.Concat(d.Ordenes.Select(o => o.Carro)).FirstOrDefault(l => l.IdListaItem == b.Int("IdListaItem")) is ListaItem lista ? Ok(Camel(lista)) : Falla("La lista no existe."));
     }
 }
