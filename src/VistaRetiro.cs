@@ -92,8 +92,8 @@ public class VistaRetiro : MonoBehaviour
     {
         bool flag = true;
         warning = "Revisar los siguientes valores : ";
-        string motivo = MotivoRetiro_field.GetValue();
-        string receptor = ReceptorRetiro_field.GetValue();
+        string motivo = MotivoRetiro_field.GetInput();
+        string receptor = ReceptorRetiro_field.GetInput();
         string monto = MontoRetiro_field.GetValue();
         if (receptor != "")
         {
