@@ -248,12 +248,20 @@ public class Escena
         var parametros = invocar.GetParameters().Select(x => x.ParameterType).ToArray();
         Action<object[]> llamar = args => Llamar(dueño, metodo, argumento != null ? new[] { Valor(argumento) } : args);
         var accion = parametros.Length == 0 ? typeof(UnityAction) : Type.GetType("UnityEngine.Events.UnityAction`" + parametros.Length + ", " + typeof(UnityAction).Assembly.FullName).MakeGenericType(parametros);
+        // A join inside a row template is the template's own call, which Instantiate retargets into each row.
+        if (argumento == null && dueño is Component propio && EnPlantilla(propio.transform) && propio.GetType().GetMethod(metodo, parametros) is MethodInfo suyo)
+        {
+            evento.GetType().GetMethod("AddPersistentListener").Invoke(evento, new object[] { Delegate.CreateDelegate(accion, propio, suyo) });
+            return;
+        }
         var args = parametros.Select((t, i) => E.Parameter(t, "a" + i)).ToArray();
         var cuerpo = E.Invoke(E.Constant(llamar),
             E.NewArrayInit(typeof(object), args.Select(x => E.Convert(x, typeof(object)))));
         var delegado = E.Lambda(accion, cuerpo, args).Compile();
         evento.GetType().GetMethod("AddListener").Invoke(evento, new object[] { delegado });
     }
+
+    bool EnPlantilla(Transform t) => t != null && (t == prefabs.transform || EnPlantilla(t.parent));
 
     /// <summary>Calls a method of an object (of its GameObject or any of its components) with the
     /// arguments converted to the parameters, dropping those it does not take; or sets a property. A

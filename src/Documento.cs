@@ -37,5 +37,5 @@ public class Documento
     public int? IdTipoAfecto { get; set; }
     public int? IdTipoPago { get; set; }
     public int DiasCredito { get; set; }
-    public ListaItem ListaItem { get; set; }
+    public ListaItem ListaItem { get; set; } = new ListaItem();
 }

@@ -6,8 +6,8 @@ public class Item
     public int? Id { get; set; }
     public int IdTipoItem { get; set; }
     public int? Codigo { get; set; }
-    public string CodigoInterno { get; set; }
-    public string Descripcion { get; set; }
+    public string CodigoInterno { get; set; } = "";
+    public string Descripcion { get; set; } = "";
     public int Cantidad { get; set; }
     public decimal PrecioUnitario { get; set; }
     public decimal? DescuentoUnitario { get; set; }

@@ -14,7 +14,14 @@ public static partial class Api
     public static int? IntN(this JsonNode b, string k) => decimal.TryParse(b.Str(k), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var v) ? (int)v : null;
     public static int Int(this JsonNode b, string k) => b.IntN(k) ?? 0;
     public static decimal Dec(this JsonNode b, string k) => decimal.TryParse(b.Str(k), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var v) ? v : 0;
-    static readonly JsonSerializerOptions camel = new() { PropertyNamingPolicy = JsonNamingPolicy.CamelCase, IncludeFields = true };
+    static readonly JsonSerializerOptions camel = new() { PropertyNamingPolicy = JsonNamingPolicy.CamelCase, IncludeFields = true, Converters = { new Importe() } };
+
+    /// <summary>Amounts written without trailing zeros (18000, not 18000.0): the client shows some back as it reads them.</summary>
+    sealed class Importe : System.Text.Json.Serialization.JsonConverter<decimal>
+    {
+        public override decimal Read(ref Utf8JsonReader r, Type t, JsonSerializerOptions o) => r.GetDecimal();
+        public override void Write(Utf8JsonWriter w, decimal v, JsonSerializerOptions o) => w.WriteNumberValue(v / 1.0000000000000000000000000000m);
+    }
     static readonly JsonSerializerOptions leer = new()
     {
         PropertyNameCaseInsensitive = true, IncludeFields = true, NumberHandling = System.Text.Json.Serialization.JsonNumberHandling.AllowReadingFromString
