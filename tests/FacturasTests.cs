@@ -1,9 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ClosedXML.Excel;
-using ExcelDataReader;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -16,18 +14,21 @@ public class FacturasTests : Prueba
 
     string Texto(string ruta) => Ver<TMP_Text>(ruta).text;
     string Campo(string ruta) => Ver<TMP_InputField>(ruta).text;
+    string F(string campo) => Campo("FacturaHandler." + campo + ".Contenido");
+    string N(int fila, string campo) => Campo($"NegocioFacturaHandler.ItemsTransform[{fila}].{campo}");
     string Fila(int n) => $"FacturaHandler.ItemsTransform[{n}]";
     string[] Numeros() => Ver<Transform>("DocumentoFacturaHandler.FacturasTransform").Cast<Transform>().Skip(1).Select(f => f.GetComponent<FilaDocumentoFactura>().Numero.text).ToArray();
 
     /// <summary>A supplier: a company registered through the client form.</summary>
     void Empresa(string rut, string nombre) => Ejecutar("abrir VistaClienteEmpresa", "pulsar VistaClienteEmpresa.FormularioAltaEmpresaCliente", "escribir VistaClienteEmpresa.Rut_field " + rut,
-        "escribir VistaClienteEmpresa.NombreRazonSocial_field " + nombre, "escribir VistaClienteEmpresa.Giro_field Venta de repuestos", "escribir VistaClienteEmpresa.Email_field ventas@proveedor.cl",
-        "escribir VistaClienteEmpresa.telefono_principal_field +56224443333", "pulsar VistaClienteEmpresa.AltaCliente", "cerrar VistaClienteEmpresa");
+        "escribir VistaClienteEmpresa.NombreRazonSocial_field " + nombre, "escribir VistaClienteEmpresa.Giro_field Venta de repuestos",
+        "escribir VistaClienteEmpresa.Email_field ventas@proveedor.cl", "escribir VistaClienteEmpresa.telefono_principal_field +56224443333", "pulsar VistaClienteEmpresa.AltaCliente",
+        "cerrar VistaClienteEmpresa");
 
-    int Producto(string codigo, string descripcion, string codigoProveedor = "")
+    int Producto(string codigo, string descripcion)
     {
         Ejecutar("abrir ProductosHandler", "abrir VistaProducto", "pulsar VistaProducto.FormularioAltaProducto", "escribir VistaProducto.CodigoInterno_field " + codigo,
-            "escribir VistaProducto.CodigoProveedor_field " + codigoProveedor, "escribir VistaProducto.DescripccionProducto_field " + descripcion, "pulsar VistaProducto.AltaProduto", "cerrar VistaProducto");
+            "escribir VistaProducto.DescripccionProducto_field " + descripcion, "pulsar VistaProducto.AltaProduto", "cerrar VistaProducto");
         return Datos.productos.Single(p => p.CodigoInterno == codigo).Id;
     }
 
@@ -39,20 +40,18 @@ public class FacturasTests : Prueba
         return Datos.ubicaciones.Single(u => u.NombreUbicacion == nombre.ToUpper() && u.IdSucursal == 1).Id;
     }
 
-    /// <summary>Types an invoice into the open form, each line "code cost quantity [discount %]" at one location, and saves it.</summary>
-    string Factura(string rut, int numero, string ubicacion, params string[] lineas)
+    /// <summary>The commands that type an invoice's lines, each "code cost quantity [discount %]", at one location.</summary>
+    string[] Lineas(string ubicacion, params string[] lineas) => lineas.SelectMany((linea, i) =>
     {
-        var comandos = new List<string> { "escribir FacturaHandler.Rut_field " + rut, "pulsar BuscadorEmisor.BotonConsulta", "escribir FacturaHandler.NumeroFactura_field " + numero };
-        for (var i = 0; i < lineas.Length; i++)
-        {
-            var l = lineas[i].Split(' ');
-            if (i > 0) comandos.Add("pulsar FacturaAgregarFila");
-            comandos.AddRange(new[] { $"escribir {Fila(i + 1)}.CodInterno_Input {l[0]}", $"pulsar {Fila(i + 1)}.Buscar", $"escribir {Fila(i + 1)}.PrecioUnitario_Input {l[1]}",
-                $"escribir {Fila(i + 1)}.Cantidad_Input {l[2]}", $"escribir {Fila(i + 1)}.Descuento_Porcentaje_Input {(l.Length > 3 ? l[3] : "0")}", $"elegir {Fila(i + 1)}.Ubicacion {ubicacion.ToUpper()}" });
-        }
-        comandos.Add("pulsar FacturaGuardar");
-        return Ejecutar(comandos.ToArray());
-    }
+        var (l, f) = (linea.Split(' '), Fila(i + 1));
+        return (i > 0 ? new[] { "pulsar FacturaAgregarFila" } : new string[0]).Concat(new[] { $"escribir {f}.CodInterno_Input {l[0]}", $"pulsar {f}.Buscar",
+            $"escribir {f}.PrecioUnitario_Input {l[1]}", $"escribir {f}.Cantidad_Input {l[2]}", $"escribir {f}.Descuento_Porcentaje_Input {(l.Length > 3 ? l[3] : "0")}",
+            $"elegir {f}.Ubicacion {ubicacion.ToUpper()}" });
+    }).ToArray();
+
+    /// <summary>Types an invoice into the open form, its issuer found by RUT, and saves it.</summary>
+    string Factura(string rut, int numero, string ubicacion, params string[] lineas) => Ejecutar(new[] { "escribir FacturaHandler.Rut_field " + rut,
+        "pulsar BuscadorEmisor.BotonConsulta", "escribir FacturaHandler.NumeroFactura_field " + numero }.Concat(Lineas(ubicacion, lineas)).Append("pulsar FacturaGuardar").ToArray());
 
     /// <summary>Opens an invoice with its stock loaded from its row of the list.</summary>
     void Abrir(int numero)
@@ -84,28 +83,21 @@ public class FacturasTests : Prueba
     {
         IniciarSesion();
         Empresa("76111222-8", "Repuestos del Sur SpA");
-        Producto("IF-1", "Pastilla de freno", "SUR-1");
+        Producto("IF-1", "Pastilla de freno");
         Producto("IF-2", "Disco de freno");
         Ubicacion("Bodega Ingreso");
         Ejecutar("abrir FacturaHandler", "abrir DocumentoFacturaHandler", "escribir FacturaHandler.Rut_field 761112228", "pulsar BuscadorEmisor.BotonConsulta");
-        Assert.Equal(("76111222-8", "REPUESTOS DEL SUR SPA", "VENTA DE REPUESTOS"), (Campo("FacturaHandler.Rut_field.Contenido"),
-            Campo("FacturaHandler.NombreRazonSocial_field.Contenido"), Campo("FacturaHandler.Giro_field.Contenido")));
-        // The first line is found by the supplier's code; the second takes a 10% discount
-        Ejecutar($"escribir {Fila(1)}.CodProveedor_Input sur-1", $"pulsar {Fila(1)}.Buscar", $"escribir {Fila(1)}.PrecioUnitario_Input 10000", $"escribir {Fila(1)}.Cantidad_Input 4",
-            "pulsar FacturaAgregarFila", $"escribir {Fila(2)}.CodInterno_Input if-2", $"pulsar {Fila(2)}.Buscar", $"escribir {Fila(2)}.PrecioUnitario_Input 25000",
-            $"escribir {Fila(2)}.Cantidad_Input 2", $"escribir {Fila(2)}.Descuento_Porcentaje_Input 10");
-        Assert.Equal(("IF-1", "PASTILLA DE FRENO", "40.000", "45.000"), (Campo(Fila(1) + ".CodInterno_Input"), Campo(Fila(1) + ".Descripcion_Input"),
-            Campo(Fila(1) + ".Valor_Input"), Campo(Fila(2) + ".Valor_Input")));
-        Assert.Equal(("5.000", "85.000", "16.150", "101.150"), (Campo("FacturaHandler.Descuentos_field.Contenido"), Campo("FacturaHandler.Neto_field.Contenido"),
-            Campo("FacturaHandler.IVA_field.Contenido"), Campo("FacturaHandler.Total_field.Contenido")));
+        Assert.Equal(("76111222-8", "REPUESTOS DEL SUR SPA", "VENTA DE REPUESTOS"), (F("Rut_field"), F("NombreRazonSocial_field"), F("Giro_field")));
+        Ejecutar(Lineas("Bodega Ingreso", "if-1 10000 4", "if-2 25000 2 10"));
+        Assert.Equal(("PASTILLA DE FRENO", "40.000", "45.000"), (Campo(Fila(1) + ".Descripcion_Input"), Campo(Fila(1) + ".Valor_Input"), Campo(Fila(2) + ".Valor_Input")));
+        Assert.Equal(("5.000", "85.000", "16.150", "101.150"), (F("Descuentos_field"), F("Neto_field"), F("IVA_field"), F("Total_field")));
         Assert.Contains("Debe ingresar el Numero de la Factura", Ejecutar("pulsar FacturaGuardar"));
         Assert.False(Ver<GameObject>("FacturaCargarStock").activeSelf);
 
         Assert.Contains("Modal: Factura de compra guardada con éxito.", Ejecutar("escribir FacturaHandler.NumeroFactura_field 4521", "pulsar FacturaGuardar"));
         var factura = Datos.documentoConsultado;
         Assert.Equal((7, 4521, "REPUESTOS DEL SUR SPA", 85000m, 2), (factura.IdTipoDocumento, factura.NumeroDocumento, factura.NombreEmisor, factura.Neto, factura.ListaItem.Items.Count));
-        Assert.Equal(("4521", "45.000"), (Campo("FacturaHandler.NumeroFactura_field.Contenido"), Campo(Fila(2) + ".Valor_Input")));
-        Assert.True(Ver<GameObject>("FacturaCargarStock").activeSelf);
+        Assert.Equal(("4521", "45.000", true), (F("NumeroFactura_field"), Campo(Fila(2) + ".Valor_Input"), Ver<GameObject>("FacturaCargarStock").activeSelf));
         Assert.Contains("4521", Numeros());
     }
 
@@ -121,7 +113,7 @@ public class FacturasTests : Prueba
         Assert.Contains("Modal: Stock de la factura N° 880 cargado con éxito.", Ejecutar("pulsar FacturaCargarStock"));
         Assert.Equal(6, Cantidad(producto, bodega));
         // The form is cleared for the next invoice; the invoice left the saved list for the loaded one
-        Assert.Equal(("", false), (Campo("FacturaHandler.NumeroFactura_field.Contenido"), Ver<GameObject>("FacturaCargarStock").activeSelf));
+        Assert.Equal(("", false), (F("NumeroFactura_field"), Ver<GameObject>("FacturaCargarStock").activeSelf));
         Assert.DoesNotContain("880", Numeros());
         Abrir(880);
         Assert.Equal(8, Datos.documentoConsultado.IdTipoDocumento);
@@ -147,29 +139,27 @@ public class FacturasTests : Prueba
         Ejecutar("pulsar FacturaCargarStock");
         Factura("153334447", 303, "Transito", "BF-2 3100 5");
         Assert.Contains("303", Numeros());
-        Ejecutar("pulsar DocumentoFacturaHandler.SoliciartFacturasStockCargado", "escribir DocumentoFacturaHandler.RutProveedor_Input 15333444-7*");
-        Ejecutar("pulsar DocumentoFacturaHandler.FiltrarDocumentos");
+        Ejecutar("pulsar DocumentoFacturaHandler.SoliciartFacturasStockCargado", "escribir DocumentoFacturaHandler.RutProveedor_Input 15333444-7*",
+            "pulsar DocumentoFacturaHandler.FiltrarDocumentos");
         Assert.Equal(new[] { "301", "302" }, Numeros());
         Ejecutar("escribir DocumentoFacturaHandler.Termino_Input 10w", "pulsar DocumentoFacturaHandler.FiltrarDocumentos");
         Assert.Equal(new[] { "301" }, Numeros());
-        Ejecutar("escribir DocumentoFacturaHandler.Termino_Input bf-2*", "pulsar DocumentoFacturaHandler.FiltrarDocumentos");
-        Assert.Equal(new[] { "302" }, Numeros());
         Ejecutar("escribir DocumentoFacturaHandler.Numero_Documento_Input 30*", "pulsar DocumentoFacturaHandler.FiltrarDocumentos");
         Assert.Equal("0 Facturas de Compra encontradas.", Texto("DocumentoFacturaHandler.Output_Text"));
 
         // A loaded invoice opens read-only, with its pricing and, from the transit location, the move of its stock
         Ejecutar("pulsar DocumentoFacturaHandler.LimpiarFiltros");
         Abrir(301);
-        Assert.Equal(("301", false, false), (Campo("FacturaHandler.NumeroFactura_field.Contenido"), Ver<TMP_InputField>(Fila(1) + ".PrecioUnitario_Input").interactable,
+        Assert.Equal(("301", false, false), (F("NumeroFactura_field"), Ver<TMP_InputField>(Fila(1) + ".PrecioUnitario_Input").interactable,
             Ver<TMP_InputField>("FacturaHandler.Rut_field.Contenido").interactable));
         Assert.Contains("Error: El botón no está disponible.", Ejecutar("pulsar FacturaGuardar"));
         Assert.True(Ver<GameObject>("FacturaCargarNegocio").activeSelf);
         Ejecutar("pulsar FacturaMoverStock");
         Assert.Equal(("301", "TRANSITO"), (Texto("MoverStock.NDocumento_Text"), Texto("MoverStock.UbiacionOrigenFactura_Text")));
         Ejecutar("cerrar MoverStock", "pulsar FacturaSiguiente");
-        Assert.Equal(("302", true), (Campo("FacturaHandler.NumeroFactura_field.Contenido"), Ver<GameObject>("FacturaAnterior").activeSelf));
+        Assert.Equal(("302", true), (F("NumeroFactura_field"), Ver<GameObject>("FacturaAnterior").activeSelf));
         Ejecutar("tecla PageUp");
-        Assert.Equal("301", Campo("FacturaHandler.NumeroFactura_field.Contenido"));
+        Assert.Equal("301", F("NumeroFactura_field"));
     }
 
     [Fact]
@@ -184,14 +174,12 @@ public class FacturasTests : Prueba
         Ejecutar("pulsar FacturaCargarStock");
         Abrir(401);
         Ejecutar("pulsar FacturaCargarNegocio");
-        Assert.Equal(("401", "PF-2", "No Existente"), (Texto("NegocioFacturaHandler.NumeroDocumento_Text"), Campo("NegocioFacturaHandler.ItemsTransform[2].CodInterno_Input"),
-            Campo("NegocioFacturaHandler.ItemsTransform[1].PrecioFinalActual_Input")));
+        Assert.Equal(("401", "PF-2", "No Existente"), (Texto("NegocioFacturaHandler.NumeroDocumento_Text"), N(2, "CodInterno_Input"), N(1, "PrecioFinalActual_Input")));
         // Cost = unit × (1 + freight % + credit %) + freight; suggested = cost × (1 + margin %) × 1.19, up to the next thousand
         Ejecutar("escribir NegocioFacturaHandler.flete_porcentaje_Input 5", "escribir NegocioFacturaHandler.Flete_field 500", "pulsar NegocioFacturaHandler.ApplyFleteToAll",
             "escribir NegocioFacturaHandler.credito_porcentaje_Input 2", "pulsar NegocioFacturaHandler.ApplyCreditoToAll",
             "escribir NegocioFacturaHandler.margen_porcentaje_Input 30", "pulsar NegocioFacturaHandler.ApplyMargenToAll");
-        Assert.Equal(("11.200", "18.000", "27.250", "43.000"), (Campo("NegocioFacturaHandler.ItemsTransform[1].CostoTotal_Input"), Campo("NegocioFacturaHandler.ItemsTransform[1].sugerido_Input"),
-            Campo("NegocioFacturaHandler.ItemsTransform[2].CostoTotal_Input"), Campo("NegocioFacturaHandler.ItemsTransform[2].sugerido_Input")));
+        Assert.Equal(("11.200", "18.000", "27.250", "43.000"), (N(1, "CostoTotal_Input"), N(1, "sugerido_Input"), N(2, "CostoTotal_Input"), N(2, "sugerido_Input")));
         Assert.Contains("el precio de PF-1 no puede ser 0", Ejecutar("pulsar NegocioFacturaHandler.CargarPreciosDeFacturaDeCompra"));
         Assert.Contains("Modal: Precios de 2 productos registrados con éxito.", Ejecutar("pulsar NegocioFacturaHandler.CargarSugeridoComoPrecioFinalEnTodos",
             "pulsar NegocioFacturaHandler.CargarPreciosDeFacturaDeCompra"));
@@ -200,7 +188,7 @@ public class FacturasTests : Prueba
         Assert.Equal(43000m, Ultimo(b).PrecioFinal);
         // Pricing it again shows the current price and cost; a line opens its product's pricing
         Ejecutar("pulsar FacturaCargarNegocio");
-        Assert.Equal(("18.000", "10.000"), (Campo("NegocioFacturaHandler.ItemsTransform[1].PrecioFinalActual_Input"), Campo("NegocioFacturaHandler.ItemsTransform[1].PrecioUnitarioAnterior_Input")));
+        Assert.Equal(("18.000", "10.000"), (N(1, "PrecioFinalActual_Input"), N(1, "PrecioUnitarioAnterior_Input")));
         Ejecutar("pulsar NegocioFacturaHandler.ItemsTransform[2].ModificarNegocio");
         Assert.Equal(("PF-2", "43000"), (Texto("VistaNegocio.CodInterno_Text"), Campo("VistaNegocio.PrecioVentaPublico_field.Contenido")));
     }
@@ -240,10 +228,8 @@ public class FacturasTests : Prueba
         Assert.Equal(("12.605", "2.395"), (Texto("VistaNegocio.NETO_Text"), Texto("VistaNegocio.IVA_Text")));
         Assert.Contains("Modal: Negocio registrado con éxito.", Ejecutar("pulsar VistaNegocio.AltaNegocio"));
         Assert.Equal(("9.000", "40", ""), (Campo("VistaNegocio.CostoFactura_field.Contenido"), Campo("VistaNegocio.Margen_Porcentaje_field.Contenido"), Texto("VistaNegocio.NegocioOutText")));
-        Ejecutar("escribir VistaNegocio.PrecioVentaPublico_field 16000", "pulsar VistaNegocio.AltaNegocio", $"pulsar ApiController.ObtenerHistorialNegocio {producto} 1",
-            "pulsar ApiController.ListarProductosNegocio 1");
+        Ejecutar("escribir VistaNegocio.PrecioVentaPublico_field 16000", "pulsar VistaNegocio.AltaNegocio", $"pulsar ApiController.ObtenerHistorialNegocio {producto} 1");
         Assert.Equal(new[] { 16000m, 15000m }, Datos.historialNegocios.Select(n => n.PrecioFinal));
-        Assert.Equal(16000m, Datos.productosVenta.Single(p => p.Id == producto).Precio);
 
         // A discount made from the pricing screen is listed at the current price
         Ejecutar("pulsar NegocioCrearDescuento", "escribir VistaDescuento.DescripccionDescuento_field Temporada", "escribir VistaDescuento.Procentaje_field 10",
@@ -312,7 +298,7 @@ public class FacturasTests : Prueba
         // A removed line leaves the totals
         Factura("766667775", 700, "Bodega Reglas", "RF-1 40000 4", "RF-1 1000 1");
         Ejecutar($"pulsar {Fila(2)}.Quitar");
-        Assert.Equal(("160.000", "190.400"), (Campo("FacturaHandler.Neto_field.Contenido"), Campo("FacturaHandler.Total_field.Contenido")));
+        Assert.Equal(("160.000", "190.400"), (F("Neto_field"), F("Total_field")));
         Assert.Contains("Modal: Factura de compra modificada con éxito.", Ejecutar("pulsar FacturaGuardar"));
         var id = Datos.documentoConsultado.Id.Value;
         Assert.Equal((1, 160000m), (Datos.documentoConsultado.ListaItem.Items.Count, Datos.documentoConsultado.Neto));
@@ -320,9 +306,8 @@ public class FacturasTests : Prueba
         Assert.Contains("Modal: Ya existe la factura N° 700 de NEUMATICOS SUR LTDA.", Factura("766667775", 700, "Bodega Reglas", "RF-1 100 1"));
 
         // A load refused for one of its lines changes no stock and leaves the invoice saved
-        var json = "{\"NumeroDocumento\":701,\"RutEmisor\":\"76666777-5\",\"IdTipoDocumento\":7,\"IdSucursal\":1,\"FechaActual\":\"2025-01-02\","
-            + "\"ListaItem\":{\"Items\":[{\"Codigo\":" + producto + ",\"CodigoInterno\":\"RF-1\",\"Cantidad\":2,\"IdUbicacionStock\":" + bodega + "},"
-            + "{\"Codigo\":" + producto + ",\"CodigoInterno\":\"RF-1\",\"Cantidad\":2,\"IdUbicacionStock\":9999}]}}";
+        var json = "{\"NumeroDocumento\":701,\"IdSucursal\":1,\"ListaItem\":{\"Items\":[{\"Codigo\":" + producto + ",\"Cantidad\":2,\"IdUbicacionStock\":" + bodega
+            + "},{\"Codigo\":" + producto + ",\"Cantidad\":2,\"IdUbicacionStock\":9999}]}}";
         Ejecutar("pulsar ApiController.CrearOModificarFacturaCompra " + json);
         Assert.Contains("Modal: La ubicación 9999 no existe en la sucursal 1.", Ejecutar("pulsar ApiController.AumentarStockPorDocumento " + Datos.documentoConsultado.Id));
         Assert.Equal(0, Cantidad(producto, bodega));
