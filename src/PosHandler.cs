@@ -629,7 +629,7 @@ public class PosHandler : MonoBehaviour
         }
 
         // Encuentra todos los items que coinciden con el producto
-        var items = ListaActual.Where(i => i.Codigo == productoConDescuento.Id).ToList();
+        var items = ListaActual.Where(i => i.Codigo == productoConDescuento.Id && i.IdTipoItem == 1).ToList();
 
         if (items.Count == 0)
         {
@@ -644,7 +644,7 @@ public class PosHandler : MonoBehaviour
         {
             // This replaces the unit discount rather than adding to it, so an additional
             // percentage applied earlier is overwritten on these items. Items are matched by
-            // Codigo alone, across every location and item type.
+            // Codigo across every location.
             item.DescuentoUnitario = item.PrecioUnitario * descuentoPorcentaje / 100;
             item.DescuentoTotal = item.DescuentoUnitario * item.Cantidad;
 
@@ -663,7 +663,7 @@ public class PosHandler : MonoBehaviour
     public void QuitarDescuentoProducto()
     {
         // Encuentra el producto basado en el descuento
-        var items = ListaActual.Where(i => i.Codigo == productoConDescuento.Id).ToList();
+        var items = ListaActual.Where(i => i.Codigo == productoConDescuento.Id && i.IdTipoItem == 1).ToList();
 
         if (items.Count == 0)
         {
@@ -691,9 +691,8 @@ public class PosHandler : MonoBehaviour
 
     public void QuitarDescuentoServicio()
     {
-        // Only the first item with a matching Codigo is changed, and the match does not check
-        // IdTipoItem.
-        var item = ListaActual.FirstOrDefault(i => i.Codigo == servicioConDescuento.Id);
+        // Only the first service with a matching Codigo is changed.
+        var item = ListaActual.FirstOrDefault(i => i.Codigo == servicioConDescuento.Id && i.IdTipoItem == 2);
 
         if (item == null)
         {
@@ -731,7 +730,7 @@ public class PosHandler : MonoBehaviour
         }
 
         // Encuentra todos los items que coinciden con el producto
-        var item = ListaActual.FirstOrDefault(i => i.Codigo == servicioConDescuento.Id);
+        var item = ListaActual.FirstOrDefault(i => i.Codigo == servicioConDescuento.Id && i.IdTipoItem == 2);
 
         if (item == null)
         {

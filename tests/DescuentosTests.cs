@@ -231,3 +231,133 @@ public class DescuentosTests : Prueba
         Assert.DoesNotContain(DataManager.Instance.descuentosSucursal, d => new[] { "", "TODO", "LEJOS", "NADA" }.Contains(d.NombreDescuento));
     }
 }
+
+// Discounts in a sale, on a server of their own: product 1 and service 1 share their code, as the cart's rows do.
+public class DescuentosEnVentaTests : Prueba
+{
+    static bool preparado;
+
+    string Texto(string ruta) => Ver<TMP_Text>(ruta).text;
+
+    (string, string, string) Totales() => (Texto("PosHandler.TotalText"), Texto("PosHandler.TotalDescuentosText"), Texto("PosHandler.NetoText"));
+
+    static string[] Elegir(string lista, string texto) => new[] { "escribir " + lista + " " + texto, "pulsar " + lista + ".content[0]" };
+
+    static string[] Admin(string clave) => new[] { "escribir ModalAdmin.Rut_field 12345678-5", "escribir ModalAdmin.Password_field " + clave, "pulsar ModalAdmin.Login" };
+
+    /// <summary>Signs in; the first time, makes through their forms a product with stock, priced 23800, with a 15% discount,
+    /// a service at 20000 with a 10% discount, and the branch's discounts of 5% and 10%.</summary>
+    void Preparar()
+    {
+        IniciarSesion();
+        if (preparado) return;
+        preparado = true;
+        Ejecutar(new[] { "abrir VistaUbicacionStock", "pulsar VistaUbicacionStock.FormularioAgregarUbicacion", "escribir VistaUbicacionStock.NombreUbicacion_field Bodega" }
+            .Concat(Elegir("VistaUbicacionStock.PlazasDropdown", "Centro")).Concat(Elegir("VistaUbicacionStock.SucursalDropdown", "Casa"))
+            .Concat(new[] { "pulsar VistaUbicacionStock.AltaUbicacionStock", "cerrar VistaUbicacionStock", "abrir ProductosHandler", "abrir VistaProducto",
+                "pulsar VistaProducto.FormularioAltaProducto", "escribir VistaProducto.CodigoInterno_field PF-1", "escribir VistaProducto.DescripccionProducto_field Pastillas",
+                "pulsar VistaProducto.AltaProduto", "cerrar VistaProducto", "escribir ProductosHandler.searchCodigo PF-1", "pulsar ProductosHandler.AplicarFiltros",
+                "pulsar ProductosHandler.ColumnTransform[1].ModificarProducto", "cerrar VistaProducto", "abrir VistaStock", "pulsar VistaStock.FormularioAgregarStock" })
+            .Concat(Elegir("VistaStock.SucursalDropdown", "Casa")).Concat(Elegir("VistaStock.UbicacionesDropdown", "Bodega"))
+            .Concat(new[] { "escribir VistaStock.AgregarStock_field 8", "escribir VistaStock.AgregarStockCritico_field 1", "escribir VistaStock.ComentarioAgregar_field Ingreso",
+                "pulsar VistaStock.AgregarStock", "cerrar VistaStock", "pulsar ApiController.AltaNegocio {\"IdProducto\":1,\"IdSucursal\":1,\"PrecioFinal\":23800}",
+                "abrir VistaDescuento", "pulsar VistaDescuento.FormularioAltaDescuentoProducto", "escribir VistaDescuento.DescripccionDescuento_field Promo frenos",
+                "escribir VistaDescuento.Procentaje_field 15", "pulsar VistaDescuento.CalcularDescuentoProducto", "pulsar VistaDescuento.AltaDescuentoProducto",
+                "cerrar ProductosHandler", "abrir VistaCategoriaServicios", "escribir VistaCategoriaServicios.NombreCategoriaNueva_field Frenos",
+                "pulsar VistaCategoriaServicios.AgregarCatServicio", "cerrar VistaCategoriaServicios", "abrir ServiciosHandler", "abrir VistaServicio",
+                "pulsar VistaServicio.FormularioAltaServicio", "escribir VistaServicio.NombreServicio_field Cambio de pastillas", "escribir VistaServicio.DescripcionServicio_field Cambio",
+                "escribir VistaServicio.PrecioNeto_field 20000", "escribir VistaServicio.HH_field 45" })
+            .Concat(Elegir("VistaServicio.CategoriaDropdown", "Frenos")).Concat(new[] { "pulsar VistaServicio.AltaServicio", "cerrar VistaServicio",
+                "pulsar ServiciosHandler.ColumnTransform[1].ModificarServicio", "abrir VistaDescuento", "pulsar VistaDescuento.FormularioAltaDescuentoServicio",
+                "escribir VistaDescuento.DescripccionDescuento_field Mano de obra", "escribir VistaDescuento.Procentaje_field 10", "pulsar VistaDescuento.CalcularDescuentoServicio",
+                "pulsar VistaDescuento.AltaDescuentoServicio", "cerrar VistaServicio", "cerrar ServiciosHandler", "abrir DescuentosSucursalHandler" }).ToArray());
+        foreach (var (nombre, porcentaje) in new[] { ("Cliente frecuente", 5), ("Flota", 10) })
+            Ejecutar("abrir VistaDescuentoSucursal", "pulsar VistaDescuentoSucursal.FormularioAltaDescuentoSucursal", "escribir VistaDescuentoSucursal.DescripccionDescuento_field " + nombre,
+                "escribir VistaDescuentoSucursal.Procentaje_field " + porcentaje, "pulsar VistaDescuentoSucursal.AltaDescuentoSucursal");
+        Ejecutar("cerrar DescuentosSucursalHandler");
+    }
+
+    /// <summary>A sale of two units of the product and the service: 67.600.</summary>
+    void Carro() => Ejecutar("abrir PosHandler", "abrir POSProductosHandler", "abrir POSServiciosHandler", "escribir POSProductosHandler.searchCodigo PF-1",
+        "pulsar POSProductosHandler.ProductosTransform[1].AgregarProducto", "pulsar POSProductosHandler.ProductosTransform[1].AgregarProducto",
+        "escribir POSServiciosHandler.searchInputField cambio", "pulsar POSServiciosHandler.ServiciosTransform[1].AgregarServicio");
+
+    [Fact]
+    public void EnUnaVentaSeAplicaYSeQuitaElDescuentoDeUnaFila()
+    {
+        Preparar();
+        Carro();
+        Ejecutar("pulsar PosHandler.ItemsTransform[1].BuscarDescuentos");
+        Assert.Equal(("PF-1", "PROMO FRENOS", "15%", "20230"), (Texto("VistaListaDescuentos.CodInterno_text"), Texto("VistaListaDescuentos.descuentoContent[1].Descuento"),
+            Texto("VistaListaDescuentos.descuentoContent[1].Procentaje"), Texto("VistaListaDescuentos.descuentoContent[1].ValorConDescuento")));
+        Ejecutar("pulsar VistaListaDescuentos.descuentoContent[1].Aplicar");
+        Assert.Equal(("3.570", "7.140", "40.460", "0"), (Texto("PosHandler.ItemsTransform[1].Descuento"), Texto("PosHandler.ItemsTransform[1].DescuentoTotal"),
+            Texto("PosHandler.ItemsTransform[1].Valor"), Texto("PosHandler.ItemsTransform[2].Descuento")));
+        Assert.Equal(("60.460", "7.140", "50.807"), Totales());
+        Ejecutar("pulsar VistaListaDescuentos.SolicitarQuitarDescuento");
+        Assert.Equal(("0", "47.600"), (Texto("PosHandler.ItemsTransform[1].Descuento"), Texto("PosHandler.ItemsTransform[1].Valor")));
+        Assert.Equal(("67.600", "0", "56.807"), Totales());
+
+        Ejecutar("cerrar VistaListaDescuentos", "pulsar PosHandler.ItemsTransform[2].BuscarDescuentos", "pulsar VistaListaDescuentos.descuentoContent[1].Aplicar");
+        Assert.Equal(("0", "2.000", "65.600"), (Texto("PosHandler.ItemsTransform[1].Descuento"), Texto("PosHandler.ItemsTransform[2].Descuento"), Texto("PosHandler.TotalText")));
+        Ejecutar("pulsar VistaListaDescuentos.SolicitarQuitarDescuento");
+        Assert.Equal(("67.600", "0"), (Texto("PosHandler.TotalText"), Texto("PosHandler.ItemsTransform[2].Descuento")));
+    }
+
+    [Fact]
+    public void EnUnaVentaSeAplicanConAprobacionUnDescuentoDeLaSucursalYUnoEnValorYSeQuitan()
+    {
+        Preparar();
+        Carro();
+        Ejecutar("abrir AplicarDescuentoSucursal");
+        Assert.Equal(("FLOTA", "10", "60.840"), (Texto("AplicarDescuentoSucursal.ColumnTransform[2].NombreDescuento"), Texto("AplicarDescuentoSucursal.ColumnTransform[2].Porcentaje"),
+            Texto("AplicarDescuentoSucursal.ColumnTransform[2].PrecioConDescuento")));
+        Ejecutar("pulsar AplicarDescuentoSucursal.ColumnTransform[2].AplicarDescuento");
+        Assert.True(Ver<GameObject>("ModalAdmin").activeSelf);
+        Assert.Contains("Modal: Autorización exitosa: El usuario tiene permisos.", Ejecutar(Admin("ADMIN123")));
+        Assert.False(Ver<GameObject>("ModalAdmin").activeSelf);
+        Assert.Equal(("2.380", "2.000"), (Texto("PosHandler.ItemsTransform[1].Descuento"), Texto("PosHandler.ItemsTransform[2].Descuento")));
+        Assert.Equal(("60.840", "6.760", "51.126"), Totales());
+
+        Ejecutar(new[] { "escribir AplicarDescuentoSucursal.DescuentoValor 5.000", "pulsar AplicarDescuentoSucursal.ValidadDescuentoValorManual" }.Concat(Admin("ADMIN123")).ToArray());
+        Assert.Equal(("55.840", "11.760", "5.000"), (Texto("PosHandler.TotalText"), Texto("PosHandler.TotalDescuentosText"), Texto("PosHandler.DescuentoAdicionalText")));
+        Assert.Contains("Modal: Descuentos Removidos.", Ejecutar("pulsar AplicarDescuentoSucursal.QuitarDescuento"));
+        Assert.Equal(("67.600", "0", "56.807"), Totales());
+    }
+
+    [Fact]
+    public void SoloDesdeElDiezPorCientoYParaUnValorSeEsperaAlAdministrador()
+    {
+        Preparar();
+        Carro();
+        Ejecutar("abrir AplicarDescuentoSucursal", "pulsar AplicarDescuentoSucursal.ColumnTransform[1].AplicarDescuento");
+        Assert.False(Ver<GameObject>("ModalAdmin").activeSelf);
+        Assert.Equal("64.220", Texto("PosHandler.TotalText"));
+
+        Ejecutar("pulsar AplicarDescuentoSucursal.ColumnTransform[2].AplicarDescuento");
+        Assert.Contains("RUT o contraseña incorrectos.", Ejecutar(Admin("MALA")));
+        Assert.Equal(("64.220", true), (Texto("PosHandler.TotalText"), Ver<GameObject>("ModalAdmin").activeSelf));
+        Ejecutar("cerrar ModalAdmin", "escribir AplicarDescuentoSucursal.DescuentoValor cinco mil");
+        Assert.Contains("Modal: El valor ingresado no es un número válido.", Ejecutar("pulsar AplicarDescuentoSucursal.ValidadDescuentoValorManual"));
+        Assert.False(Ver<GameObject>("ModalAdmin").activeSelf);
+
+        // A value's approval applies the value alone, and a new value takes the place of the last.
+        foreach (var valor in new[] { "5.000", "2.000" })
+            Ejecutar(new[] { "escribir AplicarDescuentoSucursal.DescuentoValor " + valor, "pulsar AplicarDescuentoSucursal.ValidadDescuentoValorManual" }.Concat(Admin("ADMIN123")).ToArray());
+        Assert.Equal(("62.220", "5.380"), (Texto("PosHandler.TotalText"), Texto("PosHandler.TotalDescuentosText")));
+    }
+
+    [Fact]
+    public void QuitarElDescuentoDeLaSucursalDejaElDeLaFilaYQuitarAmbosDevuelveLosTotales()
+    {
+        Preparar();
+        Carro();
+        Ejecutar("pulsar PosHandler.ItemsTransform[1].BuscarDescuentos", "pulsar VistaListaDescuentos.descuentoContent[1].Aplicar", "cerrar VistaListaDescuentos",
+            "abrir AplicarDescuentoSucursal", "pulsar AplicarDescuentoSucursal.ColumnTransform[1].AplicarDescuento");
+        Assert.Equal(("4.760", "1.000", "57.080"), (Texto("PosHandler.ItemsTransform[1].Descuento"), Texto("PosHandler.ItemsTransform[2].Descuento"), Texto("PosHandler.TotalText")));
+        Ejecutar("pulsar AplicarDescuentoSucursal.QuitarDescuento");
+        Assert.Equal(("3.570", "0", "60.460"), (Texto("PosHandler.ItemsTransform[1].Descuento"), Texto("PosHandler.ItemsTransform[2].Descuento"), Texto("PosHandler.TotalText")));
+        Ejecutar("pulsar PosHandler.ItemsTransform[1].BuscarDescuentos", "pulsar VistaListaDescuentos.SolicitarQuitarDescuento");
+        Assert.Equal(("67.600", "0", "56.807"), Totales());
+    }
+}
