@@ -14,7 +14,8 @@ pidof cupsd >/dev/null || cupsd
 for i in $(seq 50); do LC_ALL=C lpstat -r | grep -q "is running" && break; sleep 0.2; done
 lpadmin -p PDF -E -v cups-pdf:/ -P /usr/share/ppd/cups-pdf/CUPS-PDF_opt.ppd
 lpadmin -d PDF
-# The driver: Mono's System.Drawing prints through it (impresora-pdf.c), and it hands on to libgdiplus.
+# The driver: Mono's System.Drawing draws and prints through it (impresora-pdf.c), and it hands on to libgdiplus.
 controlador=/usr/local/lib/libgdiplus-impresora.so
-gcc -shared -fPIC -o "$controlador" "$(dirname "$0")/impresora-pdf.c" "$(ldconfig -p | awk '/libgdiplus\.so\.0 /{print $NF; exit}')" -ldl
-sed -i "s#dll=\"gdiplus.dll\" target=\"[^\"]*\"#dll=\"gdiplus.dll\" target=\"$controlador\"#" /usr/lib/mono/gac/System.Drawing/4.0.0.0__*/System.Drawing.dll.config
+gcc -shared -fPIC -o "$controlador.nuevo" "$(dirname "$0")/impresora-pdf.c" "$(ldconfig -p | awk '/libgdiplus\.so\.0 /{print $NF; exit}')" -ldl
+mv "$controlador.nuevo" "$controlador"
+sed -i "/dll=\"gdiplus\" /d; s#^\(\s*\)<dllmap dll=\"gdiplus.dll\" target=\"[^\"]*\"/>#\1<dllmap dll=\"gdiplus\" target=\"$controlador\"/>\n\1<dllmap dll=\"gdiplus.dll\" target=\"$controlador\"/>#" /usr/lib/mono/gac/System.Drawing/4.0.0.0__*/System.Drawing.dll.config
