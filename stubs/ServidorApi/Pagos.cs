@@ -1,14 +1,14 @@
 // Replacement backend: payments of documents and the cash totals made from them, cash withdrawals, the items sold.
 using System.Text.Json.Nodes;
 
-public class Importe { public int IdTipoPago; public decimal Monto; public string NumeroComprobante; }
+public class ImportePago { public int IdTipoPago; public decimal Monto; public string NumeroComprobante; }
 
 public class Pago
 {
     public int Id, IdDocumento, IdColaborador, IdSucursal, IdCaja, IdEstadoPago;
     public decimal TotalPagado;
     public DateTime Fecha = DateTime.Now;
-    public List<Importe> Importes = new();
+    public List<ImportePago> Importes = new();
 }
 
 public class Retiro
