@@ -10,7 +10,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>Printing on the virtual PDF printer of stubs/impresora-pdf.sh: each job lands as a PDF whose text is read back.</summary>
-public class ImpresionTests : Prueba
+public class ImpresionTests : PruebaDeVentas
 {
     const string Salida = "/var/spool/cups-pdf/salida";
     const string PaginaDePrueba = "pulsar PrinterSelector.BotonImprimirPruebaLogo";
@@ -181,5 +181,74 @@ public class ImpresionTests : Prueba
         foreach (var linea in new[] { "Retiro de Bodega", "SUCURSAL: Casa Matriz", "x 2 | BODEGA RB-1", "Fecha de Emisión: " + DateTime.Now.ToString("dd/MM/yyyy") })
             Assert.Contains(linea, texto);
         Assert.DoesNotContain("DESPACHO", texto.ToUpper());
+    }
+
+    [Fact]
+    public void ElComprobanteDePagoSaleAlPagarYDesdeElVisorDeDocumentos()
+    {
+        IniciarSesion();
+        Caja("Caja 1");
+        var boleta = Vender("Paula Comprobante", Extra("Alineado comprobante", 15000));
+        Pagar(("Tarjeta de Débito", "991", "15000"));
+        var formulario = ("Boleta N° Documento : " + boleta.NumeroDocumento, "BotonImprimirComprobantePago BotonImprimirRetiroDeBodega");
+        Assert.Equal(formulario, (Encabezado, string.Join(" ", Visibles)));
+        var texto = Impreso(() => Ejecutar("pulsar PrinterSelector.BotonImprimirComprobantePago"), "ALINEADO COMPROBANTE").Texto;
+        foreach (var linea in new[] { "Boleta", "N° " + boleta.NumeroDocumento, "Tipo de pago: Tarjeta de Débito", "EMPRESA DEMO SPA", "TOTAL: $15.000" })
+            Assert.Contains(linea, texto);
+
+        Ejecutar("cerrar PrinterSelector", "abrir DocumentosHandler", "pulsar DocumentosHandler.SolicitarDocumentos", "escribir DocumentosHandler.searchNombre paula comprobante",
+            "pulsar DocumentosHandler.AplicarFiltrosVoucher", "pulsar DocumentosHandler.ColumnTransform[1].Seleccionar", "pulsar DocumentoViewer.ImprimirComprbantePago");
+        Assert.Equal(formulario, (Encabezado, string.Join(" ", Visibles)));
+    }
+
+    [Fact]
+    public void ElCierreDeCajaListaYSumaLosPagosDelDiaDeLaCaja()
+    {
+        IniciarSesion();
+        Ejecutar("pulsar ApiController.ActualizarCaja {\"NombreCaja\":\"Cierre\",\"IdSucursal\":1}", "pulsar ApiController.TraerCajasPorSucursal 1");
+        Caja("Cierre");
+        Vender("Tomas Cierre", Extra("Balanceo", 9000));
+        Pagar(("Efectivo", "0", "4000"), ("Cheque", "CH-77", "5000"));
+        Ejecutar($"pulsar ApiController.ObtenerPagosPorCajaYDia {Datos.CajaActual.Id} {Hoy:yyyy-MM-dd}");
+        Assert.Equal(("Imprimir Cierre de Caja Cierre", "BotonImprimirCierreDeCaja"), (Encabezado, Visibles.Single()));
+        var texto = Impreso(() => Ejecutar("pulsar PrinterSelector.BotonImprimirCierreDeCaja"), "^: Cierre").Texto;
+        foreach (var linea in new[] { "CIERRE DE CAJA", "Sucursal: Casa Matriz", "Cajero: Administrador General", "Fecha: " + Hoy.ToString("dd/MM/yyyy"), "0, CH-77", "9.000",
+            $"Efectivo: {4000:N0}", $"Cheque: {5000:N0}", "Débito: 0", $"Total del día: {9000:N0}" })
+            Assert.Contains(linea, texto);
+    }
+
+    [Fact]
+    public void UnRetiroDeEfectivoImprimeSuComprobante()
+    {
+        IniciarSesion();
+        Caja("Caja 1");
+        Ejecutar("abrir VistaRetiro", "pulsar VistaRetiro.PreapararFormularioRetiro", "escribir VistaRetiro.MotivoRetiro_field Pago flete", "escribir VistaRetiro.ReceptorRetiro_field Luis Flete",
+            "escribir VistaRetiro.MontoRetiro_field 45000", "pulsar VistaRetiro.SolicitarRetiro", "escribir ModalAdmin.Rut_field 12345678-5", "escribir ModalAdmin.Password_field ADMIN123", "pulsar ModalAdmin.Login");
+        Assert.Equal((" Retiro de Efectivo ", "BotonImprimirRetiro"), (Encabezado, Visibles.Single()));
+        var texto = Impreso(() => Ejecutar("pulsar PrinterSelector.BotonImprimirRetiro"), "LUIS FLETE").Texto;
+        foreach (var linea in new[] { "COMPROBANTE RETIRO DE EFECTIVO", "Fecha: " + Hoy.ToString("dd/MM/yyyy"), "Sucursal : Casa Matriz", $"Monto: ${45000:N0}",
+            "Cajero: Administrador General", "Comentario: PAGO FLETE", "Firma:" })
+            Assert.Contains(linea, texto);
+    }
+
+    [Fact]
+    public void UnaOrdenDeTrabajoGuardadaSeImprimeEnA4ConSuClienteVehiculoServiciosYMecanico()
+    {
+        IniciarSesion();
+        Ejecutar("pulsar ApiController.DarAltaOModificarColaborador {\"RutPersona\":\"18765432-7\",\"NombreCompleto\":\"Pedro\\u0020Soto\",\"IdCargo\":1009,\"IdSucursal\":1,"
+            + "\"Password\":\"clave123\",\"TelefonoPrincipal\":\"+56911112222\",\"Email\":\"pedro@correo.cl\",\"Direccion\":\"Los\\u0020Aromos\",\"Comuna\":\"Nunoa\",\"Ciudad\":\"Santiago\"}",
+            "pulsar ApiController.ListarColaboradores", "pulsar ApiController.AltaTipoServicio {\"TipoServicioNombre\":\"Frenos\"}",
+            "pulsar ApiController.AltaServicio {\"Nombre\":\"Rectificado\",\"Descripcion\":\"Rectificado\",\"Precio\":20000,\"Minutos\":30,\"IdSucursal\":1,\"IdTipoServicio\":1}",
+            "abrir OTHandler", "pulsar OTHandler.NuevaOTE", "escribir OTHandler.Solicitante_field Juan Perez", "escribir OTHandler.Comentario_field Ruido al frenar",
+            "escribir ClienteOTHandler.Rut_field 187654327", "pulsar ConsultarClienteOT.BotonConsulta", "escribir VehiculoHandler.Patente_field imp101", "pulsar VehiculoHandler.BotonConsulta",
+            "escribir VehiculoHandler.Kilometraje_field 45000", "escribir VehiculoHandler.Marca_field Toyota", "abrir POSServiciosHandler", "pulsar POSServiciosHandler.ActualizarListaServicios",
+            "pulsar POSServiciosHandler.ServiciosTransform[1].AgregarServicio", "cerrar POSServiciosHandler", "pulsar ServicioOperadorHandler.ItemsTransform[1].Asignar",
+            "escribir VistaOperadorServicio.OperadoresDropdown pedro", "pulsar VistaOperadorServicio.OperadoresDropdown.content[0]", "pulsar VistaOperadorServicio.AsignarColaborador",
+            "pulsar OTHandler.GenerarOT", "pulsar OTHandler.BotonImprimirOT");
+        Assert.Equal((" N° OT : " + Datos.ordenConsultada.NumeroOrden, "BotonImprimirOT BotonImprimirRetiroDeBodega"), (Encabezado, string.Join(" ", Visibles)));
+        var texto = Impreso(() => Ejecutar("pulsar PrinterSelector.BotonImprimirOT"), "^Orden de Trabajo - N° ").Texto;
+        foreach (var linea in new[] { "Orden de Trabajo - N° " + Datos.ordenConsultada.NumeroOrden, "JUAN PEREZ", "Pedro Soto (18765432-7)", "Patente: IMP101", "Marca: TOYOTA",
+            "Kilometraje Entrada: 45000", "RUIDO", "No hay productos en esta OT.", "Mecanico\nPedro Soto", $"TOTAL GENERAL: ${20000:N0}" })
+            Assert.Contains(linea, texto);
     }
 }

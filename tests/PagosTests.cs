@@ -4,7 +4,7 @@ using TMPro;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Sales made through the cart and the voucher desk, for the payment and report tests.</summary>
+/// <summary>Sales made through the cart and the voucher desk, for the payment, report and printing tests.</summary>
 public abstract class PruebaDeVentas : Prueba
 {
     protected static DataManager Datos => DataManager.Instance;
@@ -27,21 +27,21 @@ public abstract class PruebaDeVentas : Prueba
         Assert.Contains("Modal: Documento registrado con éxito", Ejecutar("pulsar VoucherHandler.ValidarVoucher"));
         return Datos.documentoConsultado;
     }
+
+    protected void Caja(string nombre) => Ejecutar("abrir SucursalesHandler", "abrir CambioDeCaja", "escribir CambioDeCaja.CajasDropdown " + nombre,
+        "pulsar CambioDeCaja.CajasDropdown.content[0]", "pulsar CambioDeCaja.CambiarCaja", "cerrar CambioDeCaja", "cerrar SucursalesHandler");
+
+    /// <summary>Opens the payment form of the document loaded at the desk and types its amount rows: kind, receipt and amount.</summary>
+    protected string Pagar(params (string tipo, string comprobante, string monto)[] importes) => Ejecutar(new[] { "pulsar VoucherHandler.BotonIngresarPago" }
+        .Concat(importes.SelectMany((x, i) => (i > 0 ? new[] { "pulsar PagoHandler.AgregarImporte" } : new string[0]).Concat(new[] {
+            $"elegir PagoHandler.importesContent[{i + 1}].TipoPago {x.tipo}", $"escribir PagoHandler.importesContent[{i + 1}].ComprobanteInput {x.comprobante}",
+            $"escribir PagoHandler.importesContent[{i + 1}].AbonoInput {x.monto}" }))).Concat(new[] { "pulsar PagoHandler.RegistrarPago" }).ToArray());
 }
 
 // The tests of this class share one server: each pays its own documents and keeps its figures to its own registers.
 public class PagosTests : PruebaDeVentas
 {
     string Mes(DateTime fecha) => fecha.Month + " " + fecha.Year;
-
-    void Caja(string nombre) => Ejecutar("abrir SucursalesHandler", "abrir CambioDeCaja", "escribir CambioDeCaja.CajasDropdown " + nombre,
-        "pulsar CambioDeCaja.CajasDropdown.content[0]", "pulsar CambioDeCaja.CambiarCaja", "cerrar CambioDeCaja", "cerrar SucursalesHandler");
-
-    /// <summary>Opens the payment form of the document loaded at the desk and types its amount rows: kind, receipt and amount.</summary>
-    string Pagar(params (string tipo, string comprobante, string monto)[] importes) => Ejecutar(new[] { "pulsar VoucherHandler.BotonIngresarPago" }
-        .Concat(importes.SelectMany((x, i) => (i > 0 ? new[] { "pulsar PagoHandler.AgregarImporte" } : new string[0]).Concat(new[] {
-            $"elegir PagoHandler.importesContent[{i + 1}].TipoPago {x.tipo}", $"escribir PagoHandler.importesContent[{i + 1}].ComprobanteInput {x.comprobante}",
-            $"escribir PagoHandler.importesContent[{i + 1}].AbonoInput {x.monto}" }))).Concat(new[] { "pulsar PagoHandler.RegistrarPago" }).ToArray());
 
     [Fact]
     public void UnVoucherEmitidoSePagaConImportesDeDistintoTipo()
