@@ -161,17 +161,15 @@ public class ClientesHandler : MonoBehaviour
 
     public void ListarCliente()
     {
-        LimpiarLista();
-        // A single consulted customer is shown as a one-item page.
-        InicializarPaginacion(1);
+        // A single consulted customer is shown as a one-item page; with none, the page is empty.
+        ClientesActuales = new List<Cliente>();
 
         if (DataManager.Instance.clienteConsultado != null)
         {
-            var c = DataManager.Instance.clienteConsultado;
-            FilaCliente f = Instantiate(clientePrefab, ColumnTransform);
-            PopularDatosCliente(1, f, c);
-            f.Background.color = evenColor;
+            ClientesActuales.Add(DataManager.Instance.clienteConsultado);
         }
+
+        InicializarPaginacion(ClientesActuales.Count);
 
     }
 

@@ -52,6 +52,7 @@ public class VistaClienteEmpresa : MonoBehaviour
         Titulo.text = "Agregar Empresa";
         LimpiarFormulario();
         DesactivarBotones();
+        Rut_field.SetInteractable(true);
         BotonAlta.SetActive(true);
         CerrarDropdowns();
     }

@@ -118,13 +118,17 @@ public class VoucherHandler : MonoBehaviour
 
     public void UpdateCajaActual()
     {
-        // With no current register, the first one returned for the branch is taken; with none at
-        // all, only a modal is shown and the label keeps its old text.
+        // With no current register, the saved one is taken if the branch has it, else the first one
+        // returned for the branch; with none at all, only a modal is shown and the label keeps its old text.
         if (DataManager.Instance.CajaActual == null)
         {
             if (DataManager.Instance.cajasConsultadas.Count > 0)
             {
-                DataManager.Instance.AsignarCaja(DataManager.Instance.cajasConsultadas[0].Id);
+                DataManager.Instance.AsignarCaja(PlayerPrefs.GetInt("CajaSeleccionada"));
+                if (DataManager.Instance.CajaActual == null)
+                {
+                    DataManager.Instance.AsignarCaja(DataManager.Instance.cajasConsultadas[0].Id);
+                }
                 CajaActual_Text.text = "CAJA : " + DataManager.Instance.CajaActual.NombreCaja;
             }
             else

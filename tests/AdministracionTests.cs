@@ -115,6 +115,11 @@ public class AdministracionTests : Prueba
             .Concat(Elegir("CambioDeCaja.CajasDropdown", "Rapida")).Concat(new[] { "pulsar CambioDeCaja.CambiarCaja" }).ToArray());
         Assert.Equal("CAJA RAPIDA", Datos.CajaActual.NombreCaja);
         Assert.Equal(Datos.CajaActual.Id, PlayerPrefs.GetInt("CajaSeleccionada"));
+        var ingreso = new[] { "escribir LoginHandler.Rut_field 12345678-5", "escribir LoginHandler.Password_field ADMIN123", "pulsar LoginHandler.Login", "abrir SucursalesHandler" };
+        Arrancar(ingreso.Concat(new[] { "abrir CambioDeCaja" }).Concat(Elegir("CambioDeCaja.CajasDropdown", "Rapida")).Append("pulsar CambioDeCaja.CambiarCaja").ToArray());
+        var otraVez = Arrancar(ingreso.Concat(new[] { "abrir VoucherHandler", "ver VoucherHandler.CajaActual_Text", "ver DataManager.CajaActual" }).ToArray());
+        Assert.Contains("VoucherHandler.CajaActual_Text: CAJA : CAJA RAPIDA", otraVez);
+        Assert.Contains("\"NombreCaja\": \"CAJA RAPIDA\"", otraVez);
     }
 
     [Fact]
@@ -142,6 +147,11 @@ public class AdministracionTests : Prueba
         Ejecutar("abrir ConsultarRutCliente", "escribir ConsultarRutCliente.Contenido 76543216", "pulsar ConsultarRutCliente.BotonConsulta");
         Assert.Equal("Cliente encontrado.", Texto("ConsultarRutCliente.OutConsultaText"));
         Assert.Equal("7654321-6", Datos.clienteConsultado.id_rut);
+        Assert.Equal((2, "MARTA RIOS"), (Ver<Transform>("ClientesHandler.ColumnTransform").childCount, Texto("ClientesHandler.ColumnTransform[1].Nombre")));
+        Ejecutar("abrir ColaboradoresHandler", "abrir VistaColaborador", "escribir BuscadorRut.Contenido 123456785", "pulsar BuscadorRut.BotonConsulta");
+        Assert.Equal(("Persona encontrada", "Cliente encontrado."), (Texto("BuscadorRut.OutConsultaText"), Texto("ConsultarRutCliente.OutConsultaText")));
+        Ejecutar("escribir ConsultarRutCliente.Contenido 102030400", "pulsar ConsultarRutCliente.BotonConsulta");
+        Assert.Equal((1, "0 Clientes encontrados."), (Ver<Transform>("ClientesHandler.ColumnTransform").childCount, Texto("ClientesHandler.OutConsultaText")));
         Assert.Contains("Modal: Persona encontrada.", Ejecutar("abrir ConsultarCliente", "escribir ConsultarCliente.Contenido 76543216", "pulsar ConsultarCliente.BotonConsulta"));
         Assert.Equal("MARTA RIOS", Ver<TMP_InputField>("VistaClienteParticular.NombreCompleto_field.Contenido").text);
     }
@@ -165,6 +175,9 @@ public class AdministracionTests : Prueba
         Assert.Equal("+56225557777", Texto("ClientesHandler.ColumnTransform[1].Telefono"));
         Ejecutar("escribir ClientesHandler.searchInputField vega");
         Assert.Equal("JORGE PINTO VEGA", Texto("ClientesHandler.ColumnTransform[1].Nombre"));
+        Assert.Contains("Modal: Cliente creado con éxito.", Ejecutar("pulsar VistaClienteEmpresa.FormularioAltaEmpresaCliente", "escribir VistaClienteEmpresa.Rut_field 77222333-1",
+            "escribir VistaClienteEmpresa.NombreRazonSocial_field Taller Los Lagos SpA", "escribir VistaClienteEmpresa.Email_field contacto@loslagos.cl",
+            "escribir VistaClienteEmpresa.telefono_principal_field +56225558888", "pulsar VistaClienteEmpresa.AltaCliente"));
     }
 
     [Fact]

@@ -287,7 +287,8 @@ public class VentasTests : Prueba
         Assert.Equal(("76543210-3", "TALLER RECEPTOR SPA", "+56225556666"), (Campo("VistaDocumento.Rut_field"), Campo("VistaDocumento.NombreRazonSocial_field"),
             Campo("VistaDocumento.telefono_principal_field")));
 
-        Ejecutar("escribir VistaDocumento.BuscadorClienteDocumento 150000009", "pulsar VistaDocumento.BuscadorClienteDocumento.BotonConsulta");
+        Assert.DoesNotContain("Modal: Persona encontrada.", Ejecutar("abrir ConsultarCliente", "escribir VistaDocumento.BuscadorClienteDocumento 150000009",
+            "pulsar VistaDocumento.BuscadorClienteDocumento.BotonConsulta", "cerrar ConsultarCliente"));
         Assert.Equal(("15000000-9", "MARTA RECEPTORA", "LOS AROMOS 12", "Persona encontrada"), (Campo("VistaDocumento.Rut_field"),
             Campo("VistaDocumento.NombreRazonSocial_field"), Campo("VistaDocumento.calle_field"), Texto("VistaDocumento.Output_Text")));
         Ejecutar("elegir VistaDocumento.BuscadorClienteDocumento.TipoCliente Empresa", "escribir VistaDocumento.BuscadorClienteDocumento 765432103",
