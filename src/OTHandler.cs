@@ -387,7 +387,7 @@ public UnityEvent ModalAdmin;
     {UnityEngine.Debug.LogWarning("Nueva OT");
         DeshabilitarBotonesNavegacion(false);
         DataManager.Instance.LimpiarItems();
-        POS.PopulateLista(); // The new order's cart is the empty list, and so is its stock baseline; done before the counter reset.
+        POS.PopulateLista();
         cotizacion = false;
         // Resets the counter so an EsperarTareas left over from a previous load cannot block or
         // fire on stale counts.
