@@ -31,6 +31,7 @@ public class Fila_ServicioOperador : MonoBehaviour
 
     public void ActualizarEstadoServicio()
     {
+        DataManager.Instance.InstanciaOperador = this.InstanciaId;
         // The dropdown index is zero-based while the status ids start at 1, so the first option
         // sends 1.
         ActualizarEstadoOT.Raise(idServicio, EstadoServicio.value + 1);

@@ -83,9 +83,8 @@ public class ServicioOperadorHandler : MonoBehaviour
     }
     public void ActualizarEstadoServicio(int idServicio, int estado)
     {
-        // This takes the first entry with the service id, so with duplicates only the first one
-        // gets the status.
-        OperadorServicio servicioActualizado = operadoresActuales.FirstOrDefault(o => o.IdServicio == idServicio);
+        OperadorServicio servicioActualizado = ItemsTransform.GetComponentsInChildren<Fila_ServicioOperador>()
+            .FirstOrDefault(f => f.idServicio == idServicio && f.InstanciaId == DataManager.Instance.InstanciaOperador)?._operadorServicio;
 
         if (servicioActualizado != null)
         {

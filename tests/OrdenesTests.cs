@@ -207,14 +207,15 @@ public class OrdenesTests : Prueba
             Ejecutar(new[] { $"pulsar ServicioOperadorHandler.ItemsTransform[{fila}].Asignar" }.Concat(Elegir("VistaOperadorServicio.OperadoresDropdown", "pedro"))
                 .Concat(new[] { "pulsar VistaOperadorServicio.AsignarColaborador" }).ToArray());
         Ejecutar("elegir ServicioOperadorHandler.ItemsTransform[1].EstadoServicio En Pausa", "pulsar ServicioOperadorHandler.ItemsTransform[1].ActualizarEstadoServicio",
+            "elegir ServicioOperadorHandler.ItemsTransform[3].EstadoServicio Realizado", "pulsar ServicioOperadorHandler.ItemsTransform[3].ActualizarEstadoServicio",
             "pulsar ServicioOperadorHandler.CambiarSupervisor");
         Assert.True(Ver<GameObject>("VistaSupervisor").activeSelf);
         Ejecutar(Elegir("VistaSupervisor.ColaboradoresDropdown", "pedro").Concat(new[] { "pulsar VistaSupervisor.AsignarColaborador", "pulsar OTHandler.GenerarOT" }).ToArray());
         Assert.False(Ver<GameObject>("VistaSupervisor").activeSelf);
         Assert.Equal(("PEDRO SOTO", 2), (Texto("OTHandler.Supervisor_Text"), Datos.ordenConsultada.IdSupervisor));
-        Assert.Equal(new[] { (1, 1), (1, 3), (2, 1) }, Datos.operadoresConsultados.Select(o => (o.IdServicio, o.IdEstadoServicio)).OrderBy(x => x));
+        Assert.Equal(new[] { (1, 3), (1, 4), (2, 1) }, Datos.operadoresConsultados.Select(o => (o.IdServicio, o.IdEstadoServicio)).OrderBy(x => x));
         Assert.All(Datos.operadoresConsultados, o => Assert.Equal(2, o.IdOperador));
-        Assert.Equal("En Pausa", Opcion("ServicioOperadorHandler.ItemsTransform[1].EstadoServicio"));
+        Assert.Equal(("En Pausa", "Realizado"), (Opcion("ServicioOperadorHandler.ItemsTransform[1].EstadoServicio"), Opcion("ServicioOperadorHandler.ItemsTransform[3].EstadoServicio")));
     }
 
     [Fact]
