@@ -382,6 +382,8 @@ public class CarroOTHandler : MonoBehaviour
         ListaActual = CarroActual.Items;
         ComentarioLista.text = CarroActual.Comentario;
         ActualizarLista();
+        foreach (Item item in ListaActual.Where(i => i.IdTipoItem == 2))
+            for (int n = 0; n < item.Cantidad; n++) AgregarServicioOperario.Raise((int)item.Codigo.Value);
         DesactivarBotones();
     }
     public void CargarLista(ListaItem _carroActual)

@@ -238,6 +238,10 @@ public class OrdenesTests : Prueba
         Ejecutar("pulsar OTHandler.GenerarOT");
         Ejecutar("pulsar ApiController.ObtenerListaPorId " + (Datos.ordenConsultada.IdListaItem - 1));
         Assert.Equal(("Cambio de aceite", 2), (Datos.listaConsultada.Comentario, Datos.listaConsultada.Items.Count));
+        // Loaded into a new order's cart, its service gets an operator line, which must have its operator to save
+        Assert.Contains("debe asociar Operadores a servicios", Ejecutar(Cabecera("des102").Concat(new[] { "pulsar VistaListas.SolicitarListas",
+            "pulsar CarroOTHandler.CargarLista " + Datos.listaConsultada.IdListaItem, "pulsar OTHandler.GenerarOT" }).ToArray()));
+        Assert.Equal("1", Texto("ServicioOperadorHandler.CantidadTotalServicios"));
     }
 
     [Fact]
