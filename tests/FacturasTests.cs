@@ -243,6 +243,12 @@ public class FacturasTests : Prueba
             Campo("VistaNegocio.PrecioVentaPublico_field.Contenido"), Campo("StockNegocioHandler.StockTotalText"), Texto("FacturasNegocioHandler.facturasOutText")));
         Ejecutar("escribir VistaNegocio.SucursalDropdown Casa", "pulsar VistaNegocio.SucursalDropdown.content[0]");
         Assert.Equal(("16000", "10"), (Campo("VistaNegocio.PrecioVentaPublico_field.Contenido"), Campo("StockNegocioHandler.StockTotalText")));
+
+        // The stock panel's buttons open the product's rotation, its add form and its move form
+        Ejecutar("pulsar StockNegocioHandler.BotonRotacionStock", "cerrar RotacionStockHandler", "pulsar StockNegocioHandler.BotonAgregarStock", "cerrar VistaStock",
+            "pulsar StockNegocioHandler.BotonMoverStock", "escribir MoverStock.Origen_SucursalDropdown Casa", "pulsar MoverStock.Origen_SucursalDropdown.content[0]",
+            "escribir MoverStock.Origen_UbicacionesDropdown Bodega Producto", "pulsar MoverStock.Origen_UbicacionesDropdown.content[0]");
+        Assert.Equal(("PP-1", "PP-1", "10"), (Texto("RotacionStockHandler.CodInterno_Text"), Texto("VistaStock.Agregar_CodInt"), Texto("MoverStock.StockOrigen")));
     }
 
     [Fact]
