@@ -99,6 +99,7 @@ public class ClienteOTHandler : MonoBehaviour
     {
         Debug.Log("PopulateClienteGuardadoData");
         ClienteGuardado = DataManager.Instance.ClienteCopiado;
+        TipoCliente.value = ClienteGuardado.id_tipoCliente == 1004 ? 1 : 0;
         // A RUT that fails Chilean validation is treated as a foreign document, so the toggle
         // follows the stored value.
         Extranjero.isOn = !Rut.ValidaRut(ClienteGuardado.id_rut);

@@ -368,6 +368,7 @@ public UnityEvent ModalAdmin;
     {
         // Customer type 1003 looks up a person and 1004 looks up a company. Any other type loads
         // no customer.
+        ClienteOTH.TipoCliente.value = tipoCliente == 1004 ? 1 : 0;
         if(tipoCliente == 1003){
             ClienteOTH.consultarCliente.ConsultarPersona(rutCliente);
         }else if(tipoCliente == 1004){

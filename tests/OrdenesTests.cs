@@ -133,7 +133,11 @@ public class OrdenesTests : Prueba
     {
         Preparar();
         var primera = Orden("nav101");
-        var segunda = Orden("nav102");
+        // The second order's customer is a company, pasted from the clients list
+        Ejecutar("pulsar ApiController.AltaClienteEmpresa {\"rut\":\"76543210-3\",\"razon_social\":\"Andes\",\"email\":\"taller@andes.cl\",\"telefono_principal\":\"+56225556666\",\"id_tipoCliente\":1004}",
+            "abrir ClientesHandler", "escribir ClientesHandler.searchInputField andes", "pulsar ClientesHandler.ColumnTransform[1].Copiar", "cerrar ClientesHandler");
+        Ejecutar(Cabecera("nav102").Append("pulsar ClienteOTHandler.PopulateClienteGuardadoData").Concat(Carro(1)).Append("pulsar OTHandler.GenerarOT").ToArray());
+        var segunda = Datos.ordenConsultada.NumeroOrden;
         Ejecutar("cerrar OTHandler", "abrir ListasOTHandler", "escribir ListasOTHandler.Patente_Input nav101", "pulsar ListasOTHandler.AplicarFiltros",
             "pulsar ListasOTHandler.ColumnTransform[1].Editar");
         Assert.True(Ver<GameObject>("OTHandler").activeSelf);
@@ -142,9 +146,11 @@ public class OrdenesTests : Prueba
             Texto("CarroOTHandler.ItemsTransformServicios[1].Descripcion"), Texto("ServicioOperadorHandler.ItemsTransform[1].NombreOperario")));
         Assert.True(Ver<GameObject>("OTHandler.BotonSiguienteOT").activeSelf);
         Ejecutar("tecla PageDown");
-        Assert.Equal((segunda.ToString(), "NAV102"), (Texto("OTHandler.NumeroText"), Campo("VehiculoHandler.Patente_field")));
-        Ejecutar("pulsar OTHandler.CargarOrdenAnterior");
-        Assert.Equal(primera.ToString(), Texto("OTHandler.NumeroText"));
+        Assert.Equal((segunda.ToString(), "NAV102", "Empresa"), (Texto("OTHandler.NumeroText"), Campo("VehiculoHandler.Patente_field"), Opcion("ClienteOTHandler.TipoCliente")));
+        Ejecutar("pulsar OTHandler.BotonAnteriorOT");
+        Assert.Equal((primera.ToString(), "Particular"), (Texto("OTHandler.NumeroText"), Opcion("ClienteOTHandler.TipoCliente")));
+        Ejecutar("pulsar OTHandler.BotonSiguienteOT", "pulsar OTHandler.GenerarOT");
+        Assert.Equal((segunda, 1004), (Datos.ordenConsultada.NumeroOrden, Datos.ordenConsultada.IdTipoCliente));
     }
 
     [Fact]
