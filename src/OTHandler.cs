@@ -368,6 +368,7 @@ public UnityEvent ModalAdmin;
     {
         // Customer type 1003 looks up a person and 1004 looks up a company. Any other type loads
         // no customer.
+        ClienteOTH.TipoCliente.value = tipoCliente == 1004 ? 1 : 0;
         if(tipoCliente == 1003){
             ClienteOTH.consultarCliente.ConsultarPersona(rutCliente);
         }else if(tipoCliente == 1004){
@@ -387,7 +388,7 @@ public UnityEvent ModalAdmin;
     {UnityEngine.Debug.LogWarning("Nueva OT");
         DeshabilitarBotonesNavegacion(false);
         DataManager.Instance.LimpiarItems();
-        POS.PopulateLista(); // The new order's cart is the empty list, and so is its stock baseline; done before the counter reset.
+        POS.PopulateLista();
         cotizacion = false;
         // Resets the counter so an EsperarTareas left over from a previous load cannot block or
         // fire on stale counts.

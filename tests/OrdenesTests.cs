@@ -133,7 +133,11 @@ public class OrdenesTests : Prueba
     {
         Preparar();
         var primera = Orden("nav101");
-        var segunda = Orden("nav102");
+        // The second order's customer is a company, pasted from the clients list
+        Ejecutar("pulsar ApiController.AltaClienteEmpresa {\"rut\":\"76543210-3\",\"razon_social\":\"Andes\",\"email\":\"taller@andes.cl\",\"telefono_principal\":\"+56225556666\",\"id_tipoCliente\":1004}",
+            "abrir ClientesHandler", "escribir ClientesHandler.searchInputField andes", "pulsar ClientesHandler.ColumnTransform[1].Copiar", "cerrar ClientesHandler");
+        Ejecutar(Cabecera("nav102").Append("pulsar ClienteOTHandler.PopulateClienteGuardadoData").Concat(Carro(1)).Append("pulsar OTHandler.GenerarOT").ToArray());
+        var segunda = Datos.ordenConsultada.NumeroOrden;
         Ejecutar("cerrar OTHandler", "abrir ListasOTHandler", "escribir ListasOTHandler.Patente_Input nav101", "pulsar ListasOTHandler.AplicarFiltros",
             "pulsar ListasOTHandler.ColumnTransform[1].Editar");
         Assert.True(Ver<GameObject>("OTHandler").activeSelf);
@@ -142,9 +146,11 @@ public class OrdenesTests : Prueba
             Texto("CarroOTHandler.ItemsTransformServicios[1].Descripcion"), Texto("ServicioOperadorHandler.ItemsTransform[1].NombreOperario")));
         Assert.True(Ver<GameObject>("OTHandler.BotonSiguienteOT").activeSelf);
         Ejecutar("tecla PageDown");
-        Assert.Equal((segunda.ToString(), "NAV102"), (Texto("OTHandler.NumeroText"), Campo("VehiculoHandler.Patente_field")));
-        Ejecutar("pulsar OTHandler.CargarOrdenAnterior");
-        Assert.Equal(primera.ToString(), Texto("OTHandler.NumeroText"));
+        Assert.Equal((segunda.ToString(), "NAV102", "Empresa"), (Texto("OTHandler.NumeroText"), Campo("VehiculoHandler.Patente_field"), Opcion("ClienteOTHandler.TipoCliente")));
+        Ejecutar("pulsar OTHandler.BotonAnteriorOT");
+        Assert.Equal((primera.ToString(), "Particular"), (Texto("OTHandler.NumeroText"), Opcion("ClienteOTHandler.TipoCliente")));
+        Ejecutar("pulsar OTHandler.BotonSiguienteOT", "pulsar OTHandler.GenerarOT");
+        Assert.Equal((segunda, 1004), (Datos.ordenConsultada.NumeroOrden, Datos.ordenConsultada.IdTipoCliente));
     }
 
     [Fact]
@@ -207,14 +213,15 @@ public class OrdenesTests : Prueba
             Ejecutar(new[] { $"pulsar ServicioOperadorHandler.ItemsTransform[{fila}].Asignar" }.Concat(Elegir("VistaOperadorServicio.OperadoresDropdown", "pedro"))
                 .Concat(new[] { "pulsar VistaOperadorServicio.AsignarColaborador" }).ToArray());
         Ejecutar("elegir ServicioOperadorHandler.ItemsTransform[1].EstadoServicio En Pausa", "pulsar ServicioOperadorHandler.ItemsTransform[1].ActualizarEstadoServicio",
+            "elegir ServicioOperadorHandler.ItemsTransform[3].EstadoServicio Realizado", "pulsar ServicioOperadorHandler.ItemsTransform[3].ActualizarEstadoServicio",
             "pulsar ServicioOperadorHandler.CambiarSupervisor");
         Assert.True(Ver<GameObject>("VistaSupervisor").activeSelf);
         Ejecutar(Elegir("VistaSupervisor.ColaboradoresDropdown", "pedro").Concat(new[] { "pulsar VistaSupervisor.AsignarColaborador", "pulsar OTHandler.GenerarOT" }).ToArray());
         Assert.False(Ver<GameObject>("VistaSupervisor").activeSelf);
         Assert.Equal(("PEDRO SOTO", 2), (Texto("OTHandler.Supervisor_Text"), Datos.ordenConsultada.IdSupervisor));
-        Assert.Equal(new[] { (1, 1), (1, 3), (2, 1) }, Datos.operadoresConsultados.Select(o => (o.IdServicio, o.IdEstadoServicio)).OrderBy(x => x));
+        Assert.Equal(new[] { (1, 3), (1, 4), (2, 1) }, Datos.operadoresConsultados.Select(o => (o.IdServicio, o.IdEstadoServicio)).OrderBy(x => x));
         Assert.All(Datos.operadoresConsultados, o => Assert.Equal(2, o.IdOperador));
-        Assert.Equal("En Pausa", Opcion("ServicioOperadorHandler.ItemsTransform[1].EstadoServicio"));
+        Assert.Equal(("En Pausa", "Realizado"), (Opcion("ServicioOperadorHandler.ItemsTransform[1].EstadoServicio"), Opcion("ServicioOperadorHandler.ItemsTransform[3].EstadoServicio")));
     }
 
     [Fact]
@@ -237,6 +244,10 @@ public class OrdenesTests : Prueba
         Ejecutar("pulsar OTHandler.GenerarOT");
         Ejecutar("pulsar ApiController.ObtenerListaPorId " + (Datos.ordenConsultada.IdListaItem - 1));
         Assert.Equal(("Cambio de aceite", 2), (Datos.listaConsultada.Comentario, Datos.listaConsultada.Items.Count));
+        // Loaded into a new order's cart, its service gets an operator line, which must have its operator to save
+        Assert.Contains("debe asociar Operadores a servicios", Ejecutar(Cabecera("des102").Concat(new[] { "pulsar VistaListas.SolicitarListas",
+            "pulsar CarroOTHandler.CargarLista " + Datos.listaConsultada.IdListaItem, "pulsar OTHandler.GenerarOT" }).ToArray()));
+        Assert.Equal("1", Texto("ServicioOperadorHandler.CantidadTotalServicios"));
     }
 
     [Fact]
