@@ -151,8 +151,10 @@ public class AdministracionTests : Prueba
     {
         IniciarSesion();
         Assert.Contains("Modal: Cliente creado con éxito.", Ejecutar(AltaPersona("16000001-5", "Jorge Pinto")));
-        Assert.Contains("Modal: Cliente creado con éxito.", Ejecutar("abrir VistaClienteEmpresa", "pulsar VistaClienteEmpresa.FormularioAltaEmpresaCliente",
-            "escribir VistaClienteEmpresa.Rut_field 76543210-3", "escribir VistaClienteEmpresa.NombreRazonSocial_field Taller Los Andes SpA",
+        Ejecutar("abrir VistaClienteEmpresa", "pulsar VistaClienteEmpresa.FormularioAltaEmpresaCliente", "escribir VistaClienteEmpresa.comuna_field maip");
+        Assert.Equal(new[] { "Maipú", "Isla de Maipo", "San José de Maipo" }, Ver<Transform>("VistaClienteEmpresa.ComunaDropdown.content").Cast<Transform>().Select(t => t.GetComponentInChildren<TMP_Text>().text));
+        Assert.Contains("Modal: Cliente creado con éxito.", Ejecutar("pulsar VistaClienteEmpresa.ComunaDropdown.content[0]", "escribir VistaClienteEmpresa.ciudad_field santi",
+            "pulsar VistaClienteEmpresa.CiudadDropdown.content[0]", "escribir VistaClienteEmpresa.Rut_field 76543210-3", "escribir VistaClienteEmpresa.NombreRazonSocial_field Taller Los Andes SpA",
             "escribir VistaClienteEmpresa.Email_field contacto@losandes.cl", "escribir VistaClienteEmpresa.telefono_principal_field +56225556666",
             "pulsar VistaClienteEmpresa.AltaCliente", "cerrar VistaClienteEmpresa"));
         Ejecutar("escribir ClientesHandler.searchInputField pinto", "pulsar ClientesHandler.ColumnTransform[1].ModificarCliente");
@@ -160,6 +162,7 @@ public class AdministracionTests : Prueba
         Ejecutar("escribir VistaClienteParticular.NombreCompleto_field Jorge Pinto Vega", "pulsar VistaClienteParticular.AltaCliente",
             "escribir ClientesHandler.searchInputField andes", "pulsar ClientesHandler.ColumnTransform[1].ModificarCliente");
         Assert.Equal("TALLER LOS ANDES SPA", Ver<TMP_InputField>("VistaClienteEmpresa.NombreRazonSocial_field.Contenido").text);
+        Assert.Equal(("Maipú", "Santiago"), (Ver<TMP_InputField>("VistaClienteEmpresa.comuna_field.Contenido").text, Ver<TMP_InputField>("VistaClienteEmpresa.ciudad_field.Contenido").text));
         Ejecutar("escribir VistaClienteEmpresa.telefono_principal_field +56225557777", "pulsar VistaClienteEmpresa.AltaCliente",
             "escribir ClientesHandler.searchInputField los andes");
         Assert.Equal("+56225557777", Texto("ClientesHandler.ColumnTransform[1].Telefono"));

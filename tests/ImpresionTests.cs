@@ -18,8 +18,8 @@ public class ImpresionTests : PruebaDeVentas
     const string Termica = "-p Termica -E -v cups-pdf:/ -P /usr/share/ppd/cups-pdf/CUPS-PDF_opt.ppd";
 
     /// <summary>Runs what prints and waits for the PDF that lands with a text matching the pattern (other tests print on
-    /// the same printer); returns its text and the barcode read from its page, if it has one.</summary>
-    static (string Texto, string Codigo) Impreso(Action imprimir, string patron)
+    /// the same printer); returns its text, the barcode read from its page, if it has one, and the list of its images.</summary>
+    static (string Texto, string Codigo, string Imagenes) Impreso(Action imprimir, string patron)
     {
         var inicio = DateTime.UtcNow;
         imprimir();
@@ -31,9 +31,10 @@ public class ImpresionTests : PruebaDeVentas
                 Correr("pdftoppm", "-r 300 -png -singlefile \"" + pdf + "\" \"" + pdf + "\"");
                 string codigo;
                 using (var pagina = new Bitmap(pdf + ".png")) codigo = new BarcodeReader().Decode(pagina)?.Text;
+                var imagenes = Correr("pdfimages", "-list \"" + pdf + "\"");
                 File.Delete(pdf);
                 File.Delete(pdf + ".png");
-                return (texto, codigo);
+                return (texto, codigo, imagenes);
             }
         throw new TimeoutException("No llegó a " + Salida + " ningún PDF con " + patron);
     }
@@ -86,7 +87,8 @@ public class ImpresionTests : PruebaDeVentas
         Ejecutar("pulsar PrinterSelector.ModoDePrueba");
         Assert.True(Ver<GameObject>("PrinterSelector.BotonImprimirPruebaTexto").activeSelf);
         string salida = null;
-        var texto = Impreso(() => salida = Ejecutar(PaginaDePrueba), PruebaImpresa).Texto;
+        var (texto, _, imagenes) = Impreso(() => salida = Ejecutar(PaginaDePrueba), PruebaImpresa);
+        Assert.Matches(@"image\s+8\s+8\s", imagenes); // the logo, Assets/Resources/Logo.png
         Assert.Contains("Se ha enviado una página de prueba a la impresora: ", salida);
         foreach (var linea in new[] { "RUT: 11.111.111-1", "EMPRESA DEMO SPA", "SERVITECA, VENTA DE REPUESTOS Y", "AVENIDA EJEMPLO 123",
             "COMUNA EJEMPLO, CIUDAD EJEMPLO", "Teléfono: +56900000000", "Email: contacto@empresa-demo.example" })
