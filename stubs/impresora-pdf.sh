@@ -19,3 +19,5 @@ controlador=/usr/local/lib/libgdiplus-impresora.so
 gcc -shared -fPIC -o "$controlador.nuevo" "$(dirname "$0")/impresora-pdf.c" "$(ldconfig -p | awk '/libgdiplus\.so\.0 /{print $NF; exit}')" -ldl
 mv "$controlador.nuevo" "$controlador"
 sed -i "/dll=\"gdiplus\" /d; s#^\(\s*\)<dllmap dll=\"gdiplus.dll\" target=\"[^\"]*\"/>#\1<dllmap dll=\"gdiplus\" target=\"$controlador\"/>\n\1<dllmap dll=\"gdiplus.dll\" target=\"$controlador\"/>#" /usr/lib/mono/gac/System.Drawing/4.0.0.0__*/System.Drawing.dll.config
+# Notepad, which the plain text test page prints through (notepad.sh), found by its Windows name on the PATH.
+install -m 755 "$(dirname "$0")/notepad.sh" /usr/local/bin/notepad.exe

@@ -93,6 +93,7 @@ public class ImpresionTests : PruebaDeVentas
         foreach (var linea in new[] { "RUT: 11.111.111-1", "EMPRESA DEMO SPA", "SERVITECA, VENTA DE REPUESTOS Y", "AVENIDA EJEMPLO 123",
             "COMUNA EJEMPLO, CIUDAD EJEMPLO", "Teléfono: +56900000000", "Email: contacto@empresa-demo.example" })
             Assert.Contains(linea, texto);
+        Impreso(() => Ejecutar("pulsar PrinterSelector.BotonImprimirPruebaTexto"), "^TEST DE IMPRESIÓN BÁSICA$");
     }
 
     [Fact]
