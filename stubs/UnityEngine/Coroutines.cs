@@ -15,7 +15,7 @@ namespace UnityEngine
         /// <summary>UnityWebRequests sent and not yet seen done by a frame.</summary>
         public static int PendingRequests => Networking.UnityWebRequest.Pending;
 
-        /// <summary>One frame: Start, Update, coroutines, end-of-frame waits, destroys.</summary>
+        /// <summary>One frame: Start, Update, coroutines, destroys.</summary>
         public static void RunFrame()
         {
             frame++;
@@ -27,9 +27,7 @@ namespace UnityEngine
                 if (b.onEnabled && !b.started && !b.destroyed) { b.started = true; Engine.Send(b, "Start"); }
             foreach (var b in behaviours)
                 if (b.onEnabled && b.started && !b.destroyed) Engine.Send(b, "Update");
-            Coroutines.Step(false);
-            Engine.RunDestroyQueue();
-            Coroutines.Step(true);
+            Coroutines.Step();
             Engine.RunDestroyQueue();
             Networking.UnityWebRequest.Delivered(delivered);
         }
@@ -43,7 +41,6 @@ namespace UnityEngine
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object wait;
         internal int waitFrame;
-        internal float waitUntil;
         internal bool done;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; stack.Push(routine); }
@@ -60,32 +57,21 @@ namespace UnityEngine
                 if (top.Current is IEnumerator nested) { stack.Push(nested); continue; }
                 wait = top.Current;
                 waitFrame = EngineLoop.frame;
-                if (wait is WaitForSeconds w) waitUntil = Time.time + w.seconds;
                 return;
             }
             done = true;
         }
 
-        internal bool Ready(bool endOfFrame)
+        internal bool Ready()
         {
             switch (wait)
             {
-                case WaitForEndOfFrame _: return endOfFrame;
-                case Coroutine c: return !endOfFrame && c.done;
-                case AsyncOperation op: return !endOfFrame && op.isDone;
-                case WaitForSeconds _: return !endOfFrame && EngineLoop.frame > waitFrame && Time.time >= waitUntil;
-                default: return !endOfFrame && EngineLoop.frame > waitFrame;
+                case Coroutine c: return c.done;
+                case AsyncOperation op: return op.isDone;
+                default: return EngineLoop.frame > waitFrame;
             }
         }
     }
-
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        internal readonly float seconds;
-        public WaitForSeconds(float seconds) { this.seconds = seconds; }
-    }
-
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
 
     /// <summary>Run as a nested routine: it yields each frame until the predicate holds.</summary>
     public sealed class WaitUntil : IEnumerator
@@ -125,10 +111,10 @@ namespace UnityEngine
             foreach (var c in running) if (c.owner == (object)owner) c.done = true;
         }
 
-        internal static void Step(bool endOfFrame)
+        internal static void Step()
         {
             foreach (var c in running.ToArray())
-                if (!c.done && c.Ready(endOfFrame)) c.Advance();
+                if (!c.done && c.Ready()) c.Advance();
             running.RemoveAll(c => c.done);
         }
     }

@@ -55,7 +55,7 @@ namespace UnityEngine
         }
     }
 
-    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
+    public enum FullScreenMode { FullScreenWindow, Windowed }
 
     public struct Resolution
     {
@@ -163,9 +163,7 @@ namespace UnityEngine
     public static class Mathf
     {
         public static int Min(int a, int b) => Math.Min(a, b);
-        public static float Min(float a, float b) => Math.Min(a, b);
         public static int Max(int a, int b) => Math.Max(a, b);
-        public static float Max(float a, float b) => Math.Max(a, b);
         public static int Clamp(int value, int min, int max) => value < min ? min : value > max ? max : value;
         public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
         public static float Clamp01(float value) => Clamp(value, 0f, 1f);
@@ -217,7 +215,7 @@ namespace UnityEngine
         public static Color magenta => new Color(1, 0, 1);
     }
 
-    public enum TextAlignment { Left, Center, Right }
+    public enum TextAlignment { }
 
     public sealed class GraphicsBuffer { }
 
@@ -234,7 +232,6 @@ namespace UnityEngine
     public class SpaceAttribute : Attribute
     {
         public SpaceAttribute() { }
-        public SpaceAttribute(float height) { }
     }
 
     [AttributeUsage(AttributeTargets.Field)]
@@ -259,7 +256,7 @@ namespace UnityEngine.SceneManagement
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum ShadowCastingMode { }
 }
 
 namespace UnityEngine.UIElements

@@ -16,14 +16,11 @@ namespace UnityEngine.Networking
         static readonly List<UnityWebRequestAsyncOperation> inFlight = new List<UnityWebRequestAsyncOperation>();
         readonly Dictionary<string, string> headers = new Dictionary<string, string>();
         readonly string url, method;
-        volatile bool done;
 
         public UploadHandler uploadHandler { get; set; }
         public DownloadHandler downloadHandler { get; set; }
         public Result result { get; private set; }
         public string error { get; private set; }
-        public long responseCode { get; private set; }
-        public bool isDone => done;
 
         static UnityWebRequest()
         {
@@ -48,7 +45,6 @@ namespace UnityEngine.Networking
             {
                 try { Send(); }
                 catch (Exception e) { Fail(Result.ConnectionError, e.Message); }
-                done = true;
                 op.done = true;
             });
             return op;
@@ -81,7 +77,7 @@ namespace UnityEngine.Networking
             catch (WebException e) { Fail(Result.ConnectionError, ConnectionMessage(e)); return; }
             using (resp)
             {
-                responseCode = (long)resp.StatusCode;
+                var responseCode = (long)resp.StatusCode;
                 var body = new MemoryStream();
                 using (var s = resp.GetResponseStream()) s.CopyTo(body);
                 if (downloadHandler != null) downloadHandler.data = body.ToArray();

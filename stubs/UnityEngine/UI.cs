@@ -109,19 +109,12 @@ namespace UnityEngine.UI
         public ToggleEvent onValueChanged = new ToggleEvent();
 
         public bool isOn { get => m_IsOn; set => Set(value, true); }
-        public void SetIsOnWithoutNotify(bool value) => Set(value, false);
 
         void Set(bool value, bool notify)
         {
             if (m_IsOn == value) return;
             m_IsOn = value;
             if (notify) onValueChanged.Invoke(m_IsOn);
-        }
-
-        /// <summary>A press (click or Submit): flips isOn when the toggle is active and interactable.</summary>
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
-            if (IsActive() && IsInteractable()) isOn = !isOn;
         }
     }
 
