@@ -787,8 +787,8 @@ public partial class ApiController : MonoBehaviour
         StartCoroutine(CrearOModificarListaItemAPI(listaItem));
     }
     /// <summary>
-    /// The ListaItem itself is sent as the request body. The response is only checked for success,
-    /// and the local lists are not refreshed here.
+    /// The ListaItem itself is sent as the request body. On success it takes back the stored id, so a
+    /// new list updated later is the same list; the local lists are not refreshed here.
     /// </summary>
     private IEnumerator CrearOModificarListaItemAPI(ListaItem listaItem)
     {
@@ -809,6 +809,7 @@ public partial class ApiController : MonoBehaviour
             else
             {
                 Modal.Raise("Lista Actualizada de manera exitosa.");
+                listaItem.IdListaItem = data["objetoGenerico"]["idListaItem"].AsInt;
                 // Listeners that need the updated lists must fetch them again, for example through
                 // ObtenerListasPorSucursal.
                 ListaItemModificacionOAltaExitoso.Raise();

@@ -1267,6 +1267,7 @@ public class PosHandler : MonoBehaviour
     public bool ValidarModificarLista()
     {
         bool validacion = true;
+        CarroActual.Comentario = ComentarioLista.text;
 
         if (ListaActual.Count > 0)
         {

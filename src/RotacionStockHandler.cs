@@ -122,8 +122,9 @@ public class RotacionStockHandler : MonoBehaviour
     public void ListarStock()
     {
         LimpiarLista(StockContent);
-        // When nothing matches, the totals and pagination texts keep their earlier values. Only
-        // the rows are cleared.
+        ActualizarTotalesStock();
+        // When nothing matches, the pagination texts keep their earlier values. Only the rows are
+        // cleared and the totals go to zero.
         if (stockFiltrado.Count == 0)
         {
             OutText.text = "0 Movimientos encontrados en el período seleccionado.";
@@ -131,7 +132,6 @@ public class RotacionStockHandler : MonoBehaviour
         else
         {
             OutText.text = "";
-            ActualizarTotalesStock();
             InicializarPaginacion(stockFiltrado.Count);
             ActualizarPagina();
         }

@@ -49,9 +49,6 @@ public class StockHandler : MonoBehaviour
     private void Start()
     {
         // Configurar dropdowns
-        FiltroCategorias.ClearOptions();
-        FiltroCategorias.AddOptions(new List<string> { "Todas" });
-        FiltroCategorias.value = 0;
         // Each category change rebuilds the subcategory options.
         FiltroCategorias.onValueChanged.AddListener(value => OnCategoriaChanged());
 

@@ -58,8 +58,7 @@ public class VistaDescuento : MonoBehaviour
     public GameEventStringSO Modal;
     
     /// <summary>
-    /// Starts null and is only appended to, never reset, so messages from earlier failed attempts
-    /// pile up in later modals.
+    /// Built by appending "message," parts; each validation starts it empty.
     /// </summary>
     private string warning;
     /// <summary>
@@ -244,7 +243,7 @@ public class VistaDescuento : MonoBehaviour
             ApiController.Instance.CrearDescuentoYRelacionarProducto(DescuentoProducto);
         }else{
             // Removes the trailing comma each validator adds after every message, and ends with a
-            // period. Needs at least one message; with a null warning the Substring call throws.
+            // period. Needs at least one message; with an empty warning the Substring call throws.
             warning = warning.Substring(0, warning.Length - 1);
             warning = warning + ".";
             this.Modal.Raise(warning);
@@ -257,6 +256,7 @@ public class VistaDescuento : MonoBehaviour
     /// </summary>
     private bool ValidarAltaDescuentoProducto(){
         bool validado = true;
+        warning = "";
         string nom = DescripccionDescuento_field.GetInput();
 
         if(nom != ""){
@@ -294,6 +294,7 @@ public class VistaDescuento : MonoBehaviour
 
     private bool ValidarModificarDescuentoProducto(){
         bool validado = true;
+        warning = "";
         string nom = DescripccionDescuento_field.GetInput();
 
         if(nom != ""){
@@ -427,6 +428,7 @@ public class VistaDescuento : MonoBehaviour
 
     private bool ValidarAltaDescuentoServicio(){
         bool validado = true;
+        warning = "";
         string nom = DescripccionDescuento_field.GetInput();
         
         if(nom != ""){
@@ -466,6 +468,7 @@ public class VistaDescuento : MonoBehaviour
 
     private bool ValidarModificarDescuentoServicio(){
         bool validado = true;
+        warning = "";
         string nom = DescripccionDescuento_field.GetInput();
         
         if(nom != ""){

@@ -39,7 +39,7 @@ public class VistaDescuentoSucursal : MonoBehaviour
     public GameEventStringSO Modal;
     
     /// <summary>
-    /// Built by appending "message," parts and never cleared, so repeated failures repeat messages.
+    /// Built by appending "message," parts; each validation starts it empty.
     /// </summary>
     private string warning;
     private float PorcentajeIngresado = 0f;
@@ -139,6 +139,7 @@ public class VistaDescuentoSucursal : MonoBehaviour
     private bool ValidarAlatDescuentoSucursal(){
         // The create request fields are set on every call, even when validation fails.
         bool validado = true;
+        warning = "";
         string nom = DescripccionDescuento_field.GetInput();
         
         //* Se obtiene el porcentaje
@@ -195,6 +196,7 @@ public class VistaDescuentoSucursal : MonoBehaviour
         // Same parsing as create, but writes into descuentoModificado, which also carries Estado
         // from the dropdown.
         bool validado = true;
+        warning = "";
         string nom = DescripccionDescuento_field.GetInput();
 
         //* se obtiene el porcentajes

@@ -60,7 +60,7 @@ public class DescuentosTests : Prueba
         IniciarSesion();
         Servicio("Cambio de pastillas");
         Assert.Equal("0 Descuentos encontrados.", Texto("VistaServicio.descuentoOutText"));
-        Ejecutar("abrir VistaDescuento", "pulsar VistaDescuento.FormularioAltaDescuentoServicio", "escribir VistaDescuento.DescripccionDescuento_field Invierno");
+        Ejecutar("abrir VistaDescuento", "pulsar VistaDescuento.FormularioAltaDescuentoServicio", "pulsar VistaDescuento.AltaDescuentoServicio", "escribir VistaDescuento.DescripccionDescuento_field Invierno");
         Assert.Contains("Modal: Debe calcular un porcetaje de descuento mayor a 0.", Ejecutar("pulsar VistaDescuento.AltaDescuentoServicio"));
         Ejecutar("escribir VistaDescuento.Procentaje_field 15", "pulsar VistaDescuento.CalcularDescuentoServicio");
         Assert.Equal(("20000", "3000", "17000"), (Texto("VistaDescuento.PrecioActual_text"), Texto("VistaDescuento.Descuento_text"), Texto("VistaDescuento.ValorConDescuento_text")));
@@ -127,6 +127,7 @@ public class DescuentosTests : Prueba
     {
         IniciarSesion();
         Ejecutar("abrir DescuentosSucursalHandler");
+        Assert.Contains("Modal: Debe escribir un nombre para el descuento,Debe ingresar un porcetaje de descuento mayor a 0.", DescuentoSucursal("", "0"));
         Assert.Contains("Modal: Debe ingresar un porcetaje de descuento mayor a 0.", DescuentoSucursal("Cliente frecuente", "0"));
         Assert.Contains("Modal: Descuento de sucursal creado exitosamente.", DescuentoSucursal("Cliente frecuente", "8"));
         Assert.False(Ver<GameObject>("VistaDescuentoSucursal").activeSelf);

@@ -63,10 +63,11 @@ public class ImpresionTests : PruebaDeVentas
         Ejecutar($"pulsar ApiController.AltaNegocio {{\"IdProducto\":{DataManager.Instance.productos.Single(p => p.CodigoInterno == codigo).Id},\"IdSucursal\":1,\"PrecioFinal\":{precio}}}");
     }
 
-    /// <summary>Stores the cart, with the product added as many times, as a voucher or a quote ("Voucher", "Cotizacion").</summary>
+    /// <summary>Stores the cart, with the product added as many times, as a voucher or a quote ("Voucher", "Cotizacion"); the product
+    /// list reloads unfiltered when stock changes, so the search is applied.</summary>
     Documento Guardar(string tipo, string codigo, int cantidad, params string[] antes)
     {
-        Ejecutar(new[] { "abrir PosHandler", "abrir POSProductosHandler", "escribir POSProductosHandler.searchCodigo \"" + codigo + "\"" }
+        Ejecutar(new[] { "abrir PosHandler", "abrir POSProductosHandler", "escribir POSProductosHandler.searchCodigo \"" + codigo + "\"", "pulsar POSProductosHandler.AplicarFiltros" }
             .Concat(Enumerable.Repeat("pulsar POSProductosHandler.ProductosTransform[1].AgregarProducto", cantidad)).Concat(antes)
             .Concat(new[] { "pulsar PosHandler.Generar" + tipo, "escribir VistaDocumento.Rut_field 11111111-1", "escribir VistaDocumento.NombreRazonSocial_field Cliente Impreso",
             "escribir VistaDocumento.telefono_principal_field +56912345678", "pulsar VistaDocumento.Generar" + tipo }).ToArray());

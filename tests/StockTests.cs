@@ -90,8 +90,8 @@ public class StockTests : Prueba
             Producto("LS-" + i.ToString("00"), (i >= 10 ? "Disco de embrague " : "Correa ") + i, i >= 10 ? "Embragues" : null);
             Agregar("LS-" + i.ToString("00"), "Estante 1", i);
         }
-        // The category filter is filled when the categories arrive after the stock screen's first start.
-        Ejecutar("abrir StockHandler", "abrir UbicacionesHandler", "cerrar ProductosHandler", "abrir ProductosHandler");
+        // The category filter is filled at the stock screen's first opening.
+        Ejecutar("abrir StockHandler", "abrir UbicacionesHandler");
         Assert.Equal("1", Texto("StockHandler.paginaActualText"));
         Assert.True(int.Parse(Texto("StockHandler.TotalPaginasText")) >= 2);
         Ejecutar("pulsar StockHandler.botonPaginaSiguiente");
@@ -240,6 +240,8 @@ public class StockTests : Prueba
             "pulsar RotacionStockHandler.botonFiltrarFechas");
         Assert.Equal("0 Movimientos encontrados en el período seleccionado.", Texto("RotacionStockHandler.OutText"));
         Assert.Equal(1, Ver<Transform>("RotacionStockHandler.StockContent").childCount);
+        Assert.Equal(("Stock Comprado : 0", "Stock Vendido : 0", "Stock Remanente : 0"), (Texto("RotacionStockHandler.StockComprado_Text"),
+            Texto("RotacionStockHandler.StockVendido_Text"), Texto("RotacionStockHandler.StockRemanente_Text")));
     }
 
     [Fact]

@@ -47,8 +47,9 @@ public class VentasTests : Prueba
     /// <summary>The cart with its product and service searches open.</summary>
     void Pos() => Ejecutar("abrir PosHandler", "abrir POSProductosHandler", "abrir POSServiciosHandler");
 
-    /// <summary>Adds a product to the cart from its row, found by its code.</summary>
-    string AlCarro(string codigo) => Ejecutar("escribir POSProductosHandler.searchCodigo \"" + codigo + "\"", "pulsar POSProductosHandler.ProductosTransform[1].AgregarProducto");
+    /// <summary>Adds a product to the cart from its row, found by its code (the list reloads unfiltered when stock changes).</summary>
+    string AlCarro(string codigo) => Ejecutar("escribir POSProductosHandler.searchCodigo \"" + codigo + "\"", "pulsar POSProductosHandler.AplicarFiltros",
+        "pulsar POSProductosHandler.ProductosTransform[1].AgregarProducto");
 
     static string[] Receptor(string rut, string nombre) => new[] { "escribir VistaDocumento.Rut_field " + rut,
         "escribir VistaDocumento.NombreRazonSocial_field " + nombre, "escribir VistaDocumento.telefono_principal_field +56912345678" };
@@ -135,20 +136,22 @@ public class VentasTests : Prueba
         Producto("LI-1", "Plumilla", 4990, 6, "Bodega LI");
         Pos();
         AlCarro("LI-1");
-        Assert.Contains("Modal: Lista Actualizada de manera exitosa.", Ejecutar("pulsar PosHandler.ModalGuardarLista", "escribir PosHandler.ComentarioLista Lista Soto",
+        Assert.Contains("Modal: Lista Actualizada de manera exitosa.", Ejecutar("pulsar PosHandler.ModalGuardarLista", "escribir PosHandler.ComentarioLista Borrador Soto",
             "pulsar PosHandler.AltaLista"));
         Assert.False(Ver<GameObject>("VistaCarro").activeSelf);
+        // Updated right after its save, with an item and the comment changed: the same list holds both.
+        Ejecutar("pulsar PosHandler.ItemsTransform[1].IncrementarCantidad", "escribir PosHandler.ComentarioLista Lista Soto", "pulsar PosHandler.ModificarLista");
         Ejecutar("pulsar PosHandler.LimpiarCarro");
         Assert.Equal((0, ""), (Filas("PosHandler.ItemsTransform"), Ver<TMP_InputField>("PosHandler.ComentarioLista").text));
 
         Ejecutar("abrir VistaListas", "pulsar VistaListas.SolicitarListas");
-        var fila = Enumerable.Range(1, Filas("VistaListas.CarrosTransform")).Select(i => "VistaListas.CarrosTransform[" + i + "]").Single(f => Texto(f + ".Comentario") == "Lista Soto");
-        Assert.Equal("1", Texto(fila + ".Items"));
+        var fila = Enumerable.Range(1, Filas("VistaListas.CarrosTransform")).Select(i => "VistaListas.CarrosTransform[" + i + "]").Single(f => Texto(f + ".Comentario").EndsWith(" Soto"));
+        Assert.Equal(("1", "Lista Soto"), (Texto(fila + ".Items"), Texto(fila + ".Comentario")));
         Ejecutar("pulsar " + fila + ".Editar");
-        Assert.Equal(("LI-1", "4.990", "Lista Soto"), (Texto("PosHandler.ItemsTransform[1].CodInterno"), Texto("PosHandler.TotalText"), Ver<TMP_InputField>("PosHandler.ComentarioLista").text));
+        Assert.Equal(("LI-1", "9.980", "Lista Soto"), (Texto("PosHandler.ItemsTransform[1].CodInterno"), Texto("PosHandler.TotalText"), Ver<TMP_InputField>("PosHandler.ComentarioLista").text));
         Assert.Contains("Modal: Lista Actualizada de manera exitosa.", Ejecutar("pulsar PosHandler.ItemsTransform[1].IncrementarCantidad", "pulsar PosHandler.ModificarLista"));
         Ejecutar("pulsar PosHandler.LimpiarCarro", "pulsar PosHandler.SolicitarLista " + Texto(fila + ".Id"));
-        Assert.Equal(("2", "9.980"), (Ver<TMP_InputField>("PosHandler.ItemsTransform[1].cantidad").text, Texto("PosHandler.TotalText")));
+        Assert.Equal(("3", "14.970"), (Ver<TMP_InputField>("PosHandler.ItemsTransform[1].cantidad").text, Texto("PosHandler.TotalText")));
         Assert.False(Ver<GameObject>("PantallaCarga").activeSelf);
     }
 
@@ -175,6 +178,7 @@ public class VentasTests : Prueba
 
         // The cart was cleared with the voucher: the next sale is a new voucher, not the first one again.
         AlCarro("VO-1");
+        Assert.Equal("3", Texto("POSProductosHandler.ProductosTransform[1].Stock"));
         var otro = Emitir("Ana Diaz", "22222222-2");
         Assert.Equal((voucher.NumeroDocumento + 1, 2), (otro.NumeroDocumento, Cantidad(producto)));
         Ejecutar("pulsar ApiController.ObtenerDocumentoConListaItems " + voucher.Id);
