@@ -418,6 +418,7 @@ public partial class ApiController : MonoBehaviour
             if (request.result == UnityWebRequest.Result.Success)
             {
                 Debug.Log("Carga masiva de servicios exitosa.");
+                ServicioModificacionOAltaExitoso.Raise();
                 Modal.Raise("Carga masiva de servicios exitosa.");
             }
             else

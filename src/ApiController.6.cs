@@ -388,6 +388,7 @@ public partial class ApiController : MonoBehaviour
             }
             else
             {
+                ProductoModificacionOAltaExitoso.Raise();
                 Modal.Raise(data["mensaje"]);
             }
             OffCargaScreen.Raise();

@@ -66,6 +66,7 @@ public class DropdownControllerWithSearch : MonoBehaviour
         // The placeholder uses id -1, which SelectById treats as no selection.
         _options = new List<DropdownOption> { new DropdownOption("Sin Opciones", -1) };
         UpdateDropdownList();
+        SelectById(null);
     }
     public void SetOptions(List<DropdownOption> options)
     {

@@ -155,9 +155,7 @@ public class ExcelFileLoader : MonoBehaviour
                 // Declared but never filled, so repeated Código Interno values are all sent.
                 HashSet<string> codigosInternos = new HashSet<string>();
                 bool isHeader = true;
-                // Starts at 1 and is incremented before use, so the header is row 2 and the first
-                // data row is reported as row 3, one more than its sheet row.
-                int rowIndex = 1;
+                int rowIndex = 0;
 
                 while (reader.Read())
                 {
@@ -302,7 +300,7 @@ public class ExcelFileLoader : MonoBehaviour
             {
                 List<Servicio> servicios = new List<Servicio>();
                 bool isHeader = true;
-                int rowIndex = 1;
+                int rowIndex = 0;
 
                 while (reader.Read())
                 {
@@ -420,7 +418,7 @@ public class ExcelFileLoader : MonoBehaviour
                 HashSet<string> codigosInternos = new HashSet<string>();
 
                 bool isHeader = true;
-                int rowIndex = 1;
+                int rowIndex = 0;
 
                 while (reader.Read())
                 {

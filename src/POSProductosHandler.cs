@@ -179,6 +179,7 @@ public class POSProductosHandler : MonoBehaviour
         .ThenBy(p => p.DescripcionProducto)
         .ToList();
 
+        InicializarPaginacion(productosActuales.Count);
         ActualizarPagina();
     }
 
@@ -193,6 +194,7 @@ public class POSProductosHandler : MonoBehaviour
         // Each text assignment above fires onValueChanged, so the filters are re-run once per
         // field before this full copy is restored.
         productosActuales = new List<ProductoResultado>(productosRegistrados);
+        InicializarPaginacion(productosActuales.Count);
         ActualizarPagina();
     }
 

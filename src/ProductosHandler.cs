@@ -188,8 +188,7 @@ public class ProductosHandler : MonoBehaviour
             .ThenBy(p => p.DescripcionProducto)
             .ToList();
 
-        // The page is redrawn without rebuilding paginacion, so its total and current page still
-        // reflect the earlier list.
+        InicializarPaginacion(ProductosActuales.Count);
         ActualizarPagina();
     }
 
@@ -260,6 +259,7 @@ public class ProductosHandler : MonoBehaviour
                         OutDocumentoConsultaText.text = $"{ProductosActuales.Count} producto(s) encontrados en los documentos.";
                     }
 
+                    InicializarPaginacion(ProductosActuales.Count);
                     ActualizarPagina();
                 }
             }
@@ -282,6 +282,7 @@ public class ProductosHandler : MonoBehaviour
         FiltroCategorias.value = 0;
         FiltroSubcategorias.value = 0;
         ProductosActuales = new List<Producto>(ProductosRegistrados);
+        InicializarPaginacion(ProductosActuales.Count);
         ActualizarPagina();
     }
 
@@ -428,7 +429,7 @@ public class ProductosHandler : MonoBehaviour
         else
         {
             OffCargaScreen.Raise();
-            ListarProductos();
+            ActualizarListaProductos();
         }
     }
 

@@ -183,13 +183,15 @@ public class VistaProducto : MonoBehaviour
         // Printing a label is offered only for an existing product.
         BotonImprimirFleje.SetActive(true);
 
-        // Selecciona categoría si no es null
+        // The category must be selected before the subcategory list is built, because that
+        // list is looked up from CategoriaDrodown.SelectedId.
+        CategoriaDrodown.SelectById(ProductoSeleccionado.IdCategoria);
+        // A null id clears the field, so nothing of the previous product's choice stays.
+        SubcategoriaDropdown.SelectById(null);
+
+        // Selecciona subcategoría si la categoría no es null
         if (ProductoSeleccionado.IdCategoria.HasValue)
         {
-            // The category must be selected before the subcategory list is built, because that
-            // list is looked up from CategoriaDrodown.SelectedId.
-            CategoriaDrodown.SelectById(ProductoSeleccionado.IdCategoria);
-
             PopulateDropdownSubcategoria();
 
             // Luego de seleccionar la categoría, selecciona la subcategoría si no es null
@@ -332,10 +334,18 @@ public class VistaProducto : MonoBehaviour
         {
             ProductoIngresado.Medida = txtMedida;
         }
+        else
+        {
+            ProductoIngresado.Medida = null;
+        }
 
         if (txtNombreCorto != "")
         {
             ProductoIngresado.NombreCorto = txtNombreCorto;
+        }
+        else
+        {
+            ProductoIngresado.NombreCorto = null;
         }
 
         // An empty code is sent as null rather than as an empty string.

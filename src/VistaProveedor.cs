@@ -162,6 +162,7 @@ public class VistaProveedor : MonoBehaviour
 
         LimpiarLista(ProductosTransform);
         LimpiarLista(ProductosProveedorTransform);
+        ProductosProveedor.Clear();
 
         LimpiarBuscador();
         LimpiarEmpresa();

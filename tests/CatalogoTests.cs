@@ -151,6 +151,12 @@ public class CatalogoTests : Prueba
         Assert.Contains("Modal: Producto modificado exitosamente.", Ejecutar("escribir VistaProducto.NombreCorto_field Pastilla del.", "pulsar VistaProducto.AltaProduto"));
         Assert.Contains("ProductosHandler.ColumnTransform[1].Nombre: PASTILLA DEL.", Ejecutar("pulsar ProductosHandler.AplicarFiltros", "ver ProductosHandler.ColumnTransform[1]"));
         Assert.Equal("NP-77", DataManager.Instance.productos.Single(p => p.CodigoInterno == "P-100").NumerosParte.Single());
+        // A product made, or opened, after another holds only what is chosen for it: no brand, no measure cleared before saving, no category
+        Ejecutar("pulsar VistaProducto.FormularioAltaProducto", "escribir VistaProducto.DescripccionProducto_field Pastilla trasera", "escribir VistaProducto.Medida_field juego",
+            "pulsar VistaProducto.AltaProduto", "escribir VistaProducto.Medida_field", "escribir VistaProducto.CodigoInterno_field P-101", "pulsar VistaProducto.AltaProduto", "pulsar ProductosHandler.AplicarFiltros",
+            "pulsar ProductosHandler.ColumnTransform[1].ModificarProducto", "escribir ProductosHandler.searchCodigo P-101", "pulsar ProductosHandler.AplicarFiltros", "pulsar ProductosHandler.ColumnTransform[1].ModificarProducto");
+        var otro = DataManager.Instance.productos.Single(p => p.CodigoInterno == "P-101");
+        Assert.Equal((null, null, ""), (otro.IdMarca, otro.Medida, Ver<TMP_InputField>("VistaProducto.CategoriaDrodown.inputField").text));
     }
 
     [Fact]
@@ -165,7 +171,8 @@ public class CatalogoTests : Prueba
         Assert.True(int.Parse(Ver<TMP_Text>("ProductosHandler.TotalPaginasText").text) >= 2);
         Ejecutar("pulsar ProductosHandler.botonPaginaSiguiente");
         Assert.Equal("2", Ver<TMP_Text>("ProductosHandler.paginaActualText").text);
-        Ejecutar("pulsar ProductosHandler.PaginaAnterior", "escribir ProductosHandler.searchCodigo LU-1*", "tecla Return");
+        Ejecutar("escribir ProductosHandler.searchCodigo LU-1*", "tecla Return");
+        Assert.Equal(("3", "1", "1"), (Ver<TMP_Text>("ProductosHandler.totalElementosText").text, Ver<TMP_Text>("ProductosHandler.TotalPaginasText").text, Ver<TMP_Text>("ProductosHandler.paginaActualText").text));
         Assert.Equal(new[] { "LU-10", "LU-11", "LU-12" }, Ver<Transform>("ProductosHandler.ColumnTransform").Cast<Transform>().Skip(1).Select(f => f.GetComponent<FilaProducto>().CodInterno.text));
         Ejecutar("tecla Delete", "elegir ProductosHandler.FiltroCategorias LUBRICANTES", "pulsar ProductosHandler.AplicarFiltros");
         Assert.Equal(4, Ver<Transform>("ProductosHandler.ColumnTransform").childCount);
@@ -217,6 +224,8 @@ public class CatalogoTests : Prueba
         Assert.Equal("1", Ver<TMP_Text>("ProveedoresHandler.ColumnTransform[1].CantidadProductos").text);
         Ejecutar("escribir ProductosHandler.searchCodigo PV-2", "pulsar ProductosHandler.AplicarFiltros", "pulsar ProductosHandler.ColumnTransform[1].ModificarProducto");
         Assert.Equal("EMPRESA DEMO SPA", Ver<TMP_Text>("VistaProducto.ProveedoresTransform[1].Nombre").text);
+        Ejecutar("abrir VistaProveedor", "pulsar VistaProveedor.FormularioAltaProveedor", "escribir VistaProveedor.CodigoProducto pv-1", "pulsar VistaProveedor.BuscarProducto", "pulsar VistaProveedor.ProductosTransform[1].AgregarProducto");
+        Assert.Equal(2, Ver<Transform>("VistaProveedor.ProductosProveedorTransform").childCount);
     }
 
     [Fact]
@@ -278,9 +287,10 @@ public class CatalogoTests : Prueba
         var hoja = Llenar("DescargarPlantillaProductos", Producto("CM-1", "Resorte delantero", "usa", "ford", "suspension", "resortes"),
             Producto("CM-2", "SIN DESCRIPCIÓN"), Producto("CM-3", "Resorte trasero"));
         var salida = ConRuta(hoja, "pulsar ExcelFileLoader.OpenFileAndLoadPlanillaProductos");
-        Assert.Contains("Modal: Fila 4: Descripción del Producto inválida. Producto descartado.", salida);
+        Assert.Contains("Modal: Fila 3: Descripción del Producto inválida. Producto descartado.", salida);
         Assert.Contains("Modal: Carga masiva de productos: 2 creados, 0 actualizados.", salida);
-        Ejecutar("abrir ProductosHandler");
+        Ejecutar("abrir ProductosHandler", "escribir ProductosHandler.searchCodigo CM-*", "tecla Return");
+        Assert.Equal(new[] { "CM-1", "CM-3" }, Ver<Transform>("ProductosHandler.ColumnTransform").Cast<Transform>().Skip(1).Select(f => f.GetComponent<FilaProducto>().CodInterno.text));
         var producto = DataManager.Instance.productos.Single(p => p.CodigoInterno == "CM-1");
         Assert.Equal(("FORD", "Usa", "RESORTES", "UNIDAD"), (DataManager.Instance.GetMarca(producto.IdMarca.Value), DataManager.Instance.GetNombreOrigenById(producto.IdOrigen.Value),
             DataManager.Instance.GetSubcategoria(producto.IdCategoria.Value, producto.IdSubcategoria.Value), producto.Medida));
@@ -289,11 +299,13 @@ public class CatalogoTests : Prueba
 
         var servicios = Llenar("DescargarPlantillaServicios", new object[] { "Lavado full", "Lavado exterior e interior", 15000, 40, "lavado" },
             new object[] { "Encerado", "", 9000, 30, "lavado" });
-        salida = ConRuta(servicios, "pulsar ExcelFileLoader.OpenFileAndLoadPlanillaServicios");
-        Assert.Contains("Modal: Fila 4: Descripción del servicio inválida. Servicio descartado.", salida);
-        Assert.Contains("Modal: Carga masiva de servicios exitosa.", salida);
         Ejecutar("abrir ServiciosHandler");
+        salida = ConRuta(servicios, "pulsar ExcelFileLoader.OpenFileAndLoadPlanillaServicios");
+        Assert.Contains("Modal: Fila 3: Descripción del servicio inválida. Servicio descartado.", salida);
+        Assert.Contains("Modal: Carga masiva de servicios exitosa.", salida);
         Assert.Contains(DataManager.Instance.servicios, s => s.Nombre == "Lavado full" && s.Precio == 15000 && s.Minutos == 40 && s.IdSucursal == 1);
+        Assert.Contains("Modal: Servicio modificado exitosamente.", Ejecutar("pulsar ServiciosHandler.ColumnTransform[" + Fila("ServiciosHandler.ColumnTransform", "Lavado full") + "].ModificarServicio",
+            "pulsar VistaServicio.ModificarServicio"));
     }
 
     [Fact]
@@ -354,11 +366,11 @@ public class CatalogoTests : Prueba
     public void LasCargasMasivasActualizanPorCodigoYNoTomanTiposDeServicioDesconocidos()
     {
         IniciarSesion();
+        Ejecutar("abrir ProductosHandler");
         ConRuta(Llenar("DescargarPlantillaProductos", Producto("AC-1", "Bateria 45 Ah")), "pulsar ExcelFileLoader.OpenFileAndLoadPlanillaProductos");
         var existentes = Path.Combine(Carpeta, Guid.NewGuid() + ".xlsx");
         ConRuta(existentes, "pulsar ApiController.DescargarProductosExistentesExcel");
         Assert.Matches("Modal: Carga masiva de productos: 0 creados, [1-9][0-9]* actualizados.", ConRuta(existentes, "pulsar ExcelFileLoader.OpenFileAndLoadPlanillaProductos"));
-        Ejecutar("abrir ProductosHandler");
         Assert.Single(DataManager.Instance.productos, p => p.CodigoInterno == "AC-1");
 
         var servicios = Llenar("DescargarPlantillaServicios", new object[] { "Rotacion", "Rotacion de neumaticos", 8000, 20, "no existe" });

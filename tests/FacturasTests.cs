@@ -269,8 +269,8 @@ public class FacturasTests : Prueba
             libro.Save();
         }
         var salida = ConRuta(ruta, "pulsar ExcelFileLoader.OpenFileAndLoadPlanillaNegocios");
-        Assert.Contains("Fila 4: Costo Factura Neto inválido o menor o igual a 0. Negocio descartado.", salida);
-        Assert.Contains("Fila 5: Ubicación Stock 'No existe' no encontrada. Negocio descartado.", salida);
+        Assert.Contains("Fila 3: Costo Factura Neto inválido o menor o igual a 0. Negocio descartado.", salida);
+        Assert.Contains("Fila 4: Ubicación Stock 'No existe' no encontrada. Negocio descartado.", salida);
         Assert.Contains("Modal: Carga masiva de negocios: 1 productos con su precio y su stock.", salida);
         // The sheet's cost adds its amounts only (500 + 200 + 300 + 10000); the margin is what the price leaves over it
         var negocio = Ultimo(producto);

@@ -11,14 +11,15 @@ public class Servicio
     public decimal? BonificacionValor, BonificacionTotal;
 
     /// <summary>Takes a service's values as the form and the bulk load send them; amounts lose the
-    /// trailing zeros the client writes (12500.0 is kept as 12500).</summary>
+    /// trailing zeros the client writes (12500.0 is kept as 12500), and a bonus percentage or total
+    /// not sent is kept as 0, the number the form reads.</summary>
     public void Tomar(JsonNode b)
     {
         (Nombre, Descripcion, IdSucursal, IdTipoServicio) = (b.Str("Nombre"), b.Str("Descripcion"), b.Int("IdSucursal"), b.Int("IdTipoServicio"));
         (Precio, Minutos) = (b.Dec("Precio") / 1.0000000000000000000000000000m, b.IntN("Minutos"));
-        BonificacionPorcentaje = b["BonificacionPorcentaje"] == null ? null : (float)b.Dec("BonificacionPorcentaje");
+        BonificacionPorcentaje = (float)b.Dec("BonificacionPorcentaje");
         BonificacionValor = b["BonificacionValor"] == null ? null : b.Dec("BonificacionValor") / 1.0000000000000000000000000000m;
-        BonificacionTotal = b["BonificacionTotal"] == null ? null : b.Dec("BonificacionTotal") / 1.0000000000000000000000000000m;
+        BonificacionTotal = b.Dec("BonificacionTotal") / 1.0000000000000000000000000000m;
     }
 
     /// <summary>Why the branch or the service type cannot take it, or null.</summary>
