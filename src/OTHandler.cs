@@ -147,7 +147,8 @@ public UnityEvent ModalAdmin;
 
     void Start()
     {
-        NuevaOTE();
+        // An order opened from the list before the screen's first frame is already filled, here and in VehiculoHandler.
+        if (ordenConsultada.Id == 0) NuevaOTE();
     }
 
     void Update()

@@ -40,7 +40,7 @@ public class VehiculoHandler : MonoBehaviour
     public OTHandler OTHandler;
     private void Start()
     {
-        LimpiarVehiculo();
+        if (OTHandler.ordenConsultada.Id == 0) LimpiarVehiculo();
     }
 
     /// <summary>

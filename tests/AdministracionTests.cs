@@ -163,8 +163,9 @@ public class AdministracionTests : Prueba
         Assert.Contains("Modal: Cliente creado con éxito.", Ejecutar(AltaPersona("16000001-5", "Jorge Pinto")));
         Ejecutar("abrir VistaClienteEmpresa", "pulsar VistaClienteEmpresa.FormularioAltaEmpresaCliente", "escribir VistaClienteEmpresa.comuna_field maip");
         Assert.Equal(new[] { "Maipú", "Isla de Maipo", "San José de Maipo" }, Ver<Transform>("VistaClienteEmpresa.ComunaDropdown.content").Cast<Transform>().Select(t => t.GetComponentInChildren<TMP_Text>().text));
-        Assert.Contains("Modal: Cliente creado con éxito.", Ejecutar("pulsar VistaClienteEmpresa.ComunaDropdown.content[0]", "escribir VistaClienteEmpresa.ciudad_field santi",
-            "pulsar VistaClienteEmpresa.CiudadDropdown.content[0]", "escribir VistaClienteEmpresa.Rut_field 76543210-3", "escribir VistaClienteEmpresa.NombreRazonSocial_field Taller Los Andes SpA",
+        Ejecutar("pulsar VistaClienteEmpresa.ComunaDropdown.content[0]", "escribir VistaClienteEmpresa.ciudad_field santi");
+        Assert.Equal(new[] { "Santiago" }, Ver<Transform>("VistaClienteEmpresa.CiudadDropdown.content").Cast<Transform>().Select(t => t.GetComponentInChildren<TMP_Text>().text));
+        Assert.Contains("Modal: Cliente creado con éxito.", Ejecutar("pulsar VistaClienteEmpresa.CiudadDropdown.content[0]", "escribir VistaClienteEmpresa.Rut_field 76543210-3", "escribir VistaClienteEmpresa.NombreRazonSocial_field Taller Los Andes SpA",
             "escribir VistaClienteEmpresa.Email_field contacto@losandes.cl", "escribir VistaClienteEmpresa.telefono_principal_field +56225556666",
             "pulsar VistaClienteEmpresa.AltaCliente", "cerrar VistaClienteEmpresa"));
         Ejecutar("escribir ClientesHandler.searchInputField pinto", "pulsar ClientesHandler.ColumnTransform[1].ModificarCliente");

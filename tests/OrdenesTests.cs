@@ -126,6 +126,9 @@ public class OrdenesTests : Prueba
         Assert.Equal(todas, Datos.ordenesConsultadas.Count);
         Ejecutar("pulsar ListasOTHandler.SolicitarOTsSemana");
         Assert.Equal(todas.ToString(), Texto("ListasOTHandler.totalElementosText"));
+        // The form was never opened: the order opened from its row fills it whole
+        Ejecutar("escribir ListasOTHandler.Patente_Input pag11", "tecla Return", "pulsar ListasOTHandler.ColumnTransform[1].Editar");
+        Assert.Equal((Datos.ordenConsultada.NumeroOrden.ToString(), "PAG11", "Paginas"), (Texto("OTHandler.NumeroText"), Campo("VehiculoHandler.Patente_field"), Campo("OTHandler.Solicitante_field")));
     }
 
     [Fact]
