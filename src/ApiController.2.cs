@@ -299,9 +299,8 @@ public partial class ApiController : MonoBehaviour
 
                 foreach (JSONNode operadorNode in data["objetoGenerico"].AsArray)
                 {
-                    // ValorServicio goes through float before decimal. Large or fractional amounts
-                    // lose precision beyond about 7 significant digits. For example, 1234567.89
-                    // becomes roughly 1234568.
+                    // ValorServicio goes through double before decimal, as ValorServicios does for
+                    // orders.
                     OperadorServicio operador = new OperadorServicio
                     {
                         Id = operadorNode["id"].AsInt,
@@ -309,7 +308,7 @@ public partial class ApiController : MonoBehaviour
                         IdServicio = operadorNode["idServicio"].AsInt,
                         IdOperador = operadorNode["idOperador"].AsInt,
                         IdEstadoServicio = operadorNode["idEstadoServicio"].AsInt,
-                        ValorServicio = (decimal)operadorNode["valorServicio"].AsFloat,
+                        ValorServicio = (decimal)operadorNode["valorServicio"].AsDouble,
                         NombreServicio = operadorNode["nombreServicio"],
                         Fecha = (operadorNode["fecha"] != null && !string.IsNullOrEmpty(operadorNode["fecha"].Value))
                                     ? DateTime.Parse(operadorNode["fecha"].Value)
@@ -376,7 +375,7 @@ public partial class ApiController : MonoBehaviour
                         IdServicio = servicioNode["idServicio"].AsInt,
                         IdOperador = servicioNode["idOperador"].AsInt,
                         IdEstadoServicio = servicioNode["idEstadoServicio"].AsInt,
-                        ValorServicio = (decimal)servicioNode["valorServicio"].AsFloat,
+                        ValorServicio = (decimal)servicioNode["valorServicio"].AsDouble,
                         NombreServicio = servicioNode["nombreServicio"],
                         Fecha = servicioNode["fecha"] != null && !string.IsNullOrEmpty(servicioNode["fecha"].Value)
                                     ? DateTime.Parse(servicioNode["fecha"].Value)
