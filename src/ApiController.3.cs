@@ -684,8 +684,8 @@ public partial class ApiController : MonoBehaviour
             CodigoInterno = itemNode["codigoInterno"],
             CodigoProveedor = itemNode["codigoProveedor"],
             Cantidad = itemNode["cantidad"].AsInt,
-            DescuentoTotal = (itemNode["descuentoTotal"] != null && itemNode["descuentoTotal"] != "") ? itemNode["descuentoTotal"].AsDecimal : null,
-            ValorTotal = itemNode["valorTotal"].AsDecimal,
+            DescuentoTotal = (itemNode["descuentoTotal"] != null && itemNode["descuentoTotal"] != "") ? (decimal.TryParse(itemNode["descuentoTotal"], NumberStyles.Float, CultureInfo.InvariantCulture, out decimal descuentoTotal) ? descuentoTotal : 0) : null,
+            ValorTotal = decimal.TryParse(itemNode["valorTotal"], NumberStyles.Float, CultureInfo.InvariantCulture, out decimal valorTotal) ? valorTotal : 0,
             TipoItem = itemNode["tipoItem"].AsInt,
             Categoria = (itemNode["categoria"] != null && itemNode["categoria"] != "") ? itemNode["categoria"].AsInt : null,
             Fecha = DateTime.Parse(itemNode["fecha"]),
@@ -740,9 +740,8 @@ public partial class ApiController : MonoBehaviour
                     // Procesar cada ítem en la lista
                     foreach (SimpleJSON.JSONNode itemNode in listaNode["items"].AsArray)
                     {
-                        // Item money fields here use AsDecimal rather than the invariant TryParse
-                        // used in ConvertirJSONADocumento, so the two paths can read the same text
-                        // differently.
+                        // Item money fields here use the same invariant TryParse as
+                        // ConvertirJSONADocumento, so both paths read the same text alike.
                         Item item = new Item
                         {
                             Id = itemNode["id"].AsInt,
@@ -751,11 +750,11 @@ public partial class ApiController : MonoBehaviour
                             CodigoInterno = itemNode["codigoInterno"],
                             Descripcion = itemNode["descripcion"],
                             Cantidad = itemNode["cantidad"].AsInt,
-                            PrecioUnitario = itemNode["precioUnitario"].AsDecimal,
-                            DescuentoUnitario = itemNode["descuentoUnitario"].AsDecimal,
-                            ValorTotal = itemNode["valorTotal"].AsDecimal,
+                            PrecioUnitario = decimal.TryParse(itemNode["precioUnitario"], NumberStyles.Float, CultureInfo.InvariantCulture, out decimal precioUnitario) ? precioUnitario : 0,
+                            DescuentoUnitario = decimal.TryParse(itemNode["descuentoUnitario"], NumberStyles.Float, CultureInfo.InvariantCulture, out decimal descuentoUnitario) ? descuentoUnitario : 0,
+                            ValorTotal = decimal.TryParse(itemNode["valorTotal"], NumberStyles.Float, CultureInfo.InvariantCulture, out decimal valorTotal) ? valorTotal : 0,
                             Estado = itemNode["estado"].AsBool,
-                            DescuentoTotal = itemNode["descuentoTotal"].AsDecimal,
+                            DescuentoTotal = decimal.TryParse(itemNode["descuentoTotal"], NumberStyles.Float, CultureInfo.InvariantCulture, out decimal descuentoTotal) ? descuentoTotal : 0,
                             IdUbicacionStock = itemNode["idUbicacionStock"].AsInt,
                         };
 
