@@ -290,7 +290,7 @@ public partial class ApiController : MonoBehaviour
                         Flete = negocioNode["flete"].AsDecimal,
                         FletePorcentaje = negocioNode["fletePorcentaje"] != null ? negocioNode["fletePorcentaje"].AsFloat : (float?)null,
                         LeyRep = negocioNode["leyRep"].AsDecimal,
-                        LeyRepPorcentaje = negocioNode["leyRepPorcentaje"] != null ? negocioNode["leyRepPorcentaje"].AsInt : (int?)null,
+                        LeyRepPorcentaje = negocioNode["leyRepPorcentaje"] != null ? negocioNode["leyRepPorcentaje"].AsFloat : (float?)null,
                         CreditoPorcentaje = negocioNode["creditoPorcentaje"] != null ? negocioNode["creditoPorcentaje"].AsFloat : (float?)null,
                         OtrosCostos = negocioNode["otrosCostos"].AsDecimal,
                         CostoFacturaNeto = negocioNode["costoFacturaNeto"].AsDecimal,
