@@ -306,8 +306,9 @@ public partial class ApiController : MonoBehaviour
             if (rootNode["success"].AsBool == false)
             {
                 OffCargaScreen.Raise();
-                // On failure this method only logs a warning. No modal is shown to the user.
+                // On failure this method logs a warning and shows the server's error in a modal.
                 Debug.LogWarning("Problema al Actualizar Stock");
+                Modal.Raise((string)rootNode["error"]);
             }
             else
             {
