@@ -90,6 +90,8 @@ public class AplicarDescuentoSucursal : MonoBehaviour
         // set are shown.
         DescuentosRegistrados = DataManager.Instance.descuentosSucursal;
         DescuentosActuales = DescuentosRegistrados.Where(d => d.Estado).ToList();
+        // Pagination is rebuilt when a new list arrives, so the page buttons can move past page 1.
+        InicializarPaginacion(DescuentosActuales.Count);
         ActualizarPagina();
         PopulatePrecioTotal();
     }
@@ -111,8 +113,6 @@ public class AplicarDescuentoSucursal : MonoBehaviour
             return;
         }
 
-        // Pagination is rebuilt on every redraw.
-        InicializarPaginacion(DescuentosActuales.Count);
         botonPaginaAnterior.interactable = !paginacion.EsPrimeraPagina();
 
         botonPaginaSiguiente.interactable = !paginacion.EsUltimaPagina();
@@ -148,9 +148,9 @@ public class AplicarDescuentoSucursal : MonoBehaviour
     {
 
         decimal total = POS.TOTAL;
-        // The percentage is truncated to a whole number before use, e.g. 12.7 on a total of 10000
-        // takes off 1200 and shows 8800. The raw value is still shown in the percentage column.
-        decimal descuento = total * ((decimal)(int)d.PorcentajeDescuento / 100);
+        // The full percentage is used, e.g. 12.7 on a total of 10000 takes off 1270 and shows
+        // 8730. The raw value is also shown in the percentage column.
+        decimal descuento = total * ((decimal)d.PorcentajeDescuento / 100);
         decimal totalConDescuento = total - descuento;
 
 
