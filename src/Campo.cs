@@ -84,6 +84,7 @@ public class Campo : MonoBehaviour
     }
     private void ConvertirAMayusculas(string texto)
     {
+        if (!soloMayusculas) return;
         Contenido.text = texto.ToUpper(); // Convierte el input a mayúsculas
     }
     /// <summary>
@@ -251,6 +252,7 @@ public class Campo : MonoBehaviour
 
     public void DatoObligatorio()
     {
+        if (OutText == null) return;
         OutText.text = "Dato Obligatorio";
     }
 
