@@ -27,7 +27,8 @@ public class ConsultarRutCliente : MonoBehaviour
         // Verificar si todos los carácteres restantes son '0'
         if (_rut.All(c => c == '0'))
         {
-            OutText.text = "Rut inválido - solo contiene ceros";
+            OutText.text = _rut.Length == 0 ? "" : "Rut inválido - solo contiene ceros";
+            BotonConsulta.interactable = false;
             return;
         }
 
