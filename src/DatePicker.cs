@@ -129,15 +129,19 @@ public class DatePicker : MonoBehaviour
     {
         int selectedYear = years[yearDropdown.value]; // Usar la lista de años para obtener el año seleccionado
         int selectedMonth = monthDropdown.value + 1; // Los meses en los dropdowns se indexan desde 0
+        int selectedDayIndex = dayDropdown.value;
         PopulateDayDropdown(selectedYear, selectedMonth); // Actualizar los días del mes seleccionado
 
         // Verificar que la selección del día sea válida
-        int selectedDayIndex = dayDropdown.value;
         // After a month shrinks, e.g. from day 31 to a 30-day month, the old index would point
         // past the list, so it is clamped to the last day.
         if (selectedDayIndex >= dayDropdown.options.Count)
         {
             dayDropdown.value = dayDropdown.options.Count - 1; // Seleccionar el último día disponible
+        }
+        else
+        {
+            dayDropdown.value = selectedDayIndex;
         }
     }
     #endregion
