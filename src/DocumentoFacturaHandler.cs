@@ -106,12 +106,16 @@ public class DocumentoFacturaHandler : MonoBehaviour
     {
         LimpiarLista();
 
-        // With no documents, paginacion is not created, so the paging buttons and texts keep their
-        // previous state.
+        // With no documents, paginacion is not created, so the paging buttons are disabled and the
+        // texts are reset.
         if (documentosActuales.Count == 0)
         {
             Output_Text.text = "0 Facturas de Compra encontradas.";
-
+            totalElementosText.text = "0";
+            paginaActualText.text = "0";
+            TotalPaginasText.text = "0";
+            botonPaginaAnterior.interactable = false;
+            botonPaginaSiguiente.interactable = false;
         }
         else
         {
