@@ -65,6 +65,7 @@ public class DropdownControllerWithSearch : MonoBehaviour
     {
         // The placeholder uses id -1, which SelectById treats as no selection.
         _options = new List<DropdownOption> { new DropdownOption("Sin Opciones", -1) };
+        filteredNames = new List<String>();
         UpdateDropdownList();
         SelectById(null);
     }
@@ -72,6 +73,7 @@ public class DropdownControllerWithSearch : MonoBehaviour
     {
         // Copies the list, so later changes to the caller's list do not reach the options.
         _options = new List<DropdownOption>(options);
+        filteredNames = new List<String>();
         UpdateDropdownList();
     }
 
