@@ -98,6 +98,7 @@ public class ExcelFileLoader : MonoBehaviour
             // Success text is set only after every sheet has been read; any read error goes to the
             // catch instead.
             infoText.text = "Datos del archivo cargados correctamente.";
+            OffCarga.Raise();
         }
         catch (System.Exception ex)
         {
@@ -140,13 +141,14 @@ public class ExcelFileLoader : MonoBehaviour
     }
 
     /// <summary>
-    /// No try/catch here, unlike LoadExcelData: an open or read error throws to the caller without
-    /// raising OffCarga.
+    /// As in LoadExcelData, an open or read error is shown in a modal and raises OffCarga.
     /// </summary>
     private void LoadExcelProductoData(string filePath)
     {
         System.Text.StringBuilder validationErrors = new System.Text.StringBuilder();
 
+        try
+        {
         using (var stream = File.Open(filePath, FileMode.Open, FileAccess.Read))
         {
             using (var reader = ExcelReaderFactory.CreateReader(stream))
@@ -255,6 +257,14 @@ public class ExcelFileLoader : MonoBehaviour
                 }
             }
         }
+        }
+        catch (System.Exception ex)
+        {
+            Debug.LogError("Error al leer el archivo Excel: " + ex.Message);
+            infoText.text = "Error al leer el archivo Excel: " + ex.Message;
+            Modal.Raise("Error al leer el archivo Excel: " + ex.Message);
+            OffCarga.Raise();
+        }
     }
 
 
@@ -294,6 +304,8 @@ public class ExcelFileLoader : MonoBehaviour
     {
         System.Text.StringBuilder validationErrors = new System.Text.StringBuilder();
 
+        try
+        {
         using (var stream = File.Open(filePath, FileMode.Open, FileAccess.Read))
         {
             using (var reader = ExcelReaderFactory.CreateReader(stream))
@@ -367,6 +379,14 @@ public class ExcelFileLoader : MonoBehaviour
                 }
             }
         }
+        }
+        catch (System.Exception ex)
+        {
+            Debug.LogError("Error al leer el archivo Excel: " + ex.Message);
+            infoText.text = "Error al leer el archivo Excel: " + ex.Message;
+            Modal.Raise("Error al leer el archivo Excel: " + ex.Message);
+            OffCarga.Raise();
+        }
     }
 
 
@@ -410,6 +430,8 @@ public class ExcelFileLoader : MonoBehaviour
     {
         StringBuilder validationErrors = new StringBuilder(); // Para acumular mensajes de error
 
+        try
+        {
         using (var stream = File.Open(filePath, FileMode.Open, FileAccess.Read))
         {
             using (var reader = ExcelReaderFactory.CreateReader(stream))
@@ -566,6 +588,14 @@ public class ExcelFileLoader : MonoBehaviour
                     OffCarga.Raise();
                 }
             }
+        }
+        }
+        catch (System.Exception ex)
+        {
+            Debug.LogError("Error al leer el archivo Excel: " + ex.Message);
+            infoText.text = "Error al leer el archivo Excel: " + ex.Message;
+            Modal.Raise("Error al leer el archivo Excel: " + ex.Message);
+            OffCarga.Raise();
         }
     }
 
