@@ -246,7 +246,7 @@ public class FacturaHandler : MonoBehaviour
         int indiceActual = facturas.FindIndex(o => o.Id == facturaConsultada.Id);
 
         // Comprobar si hay un siguiente elemento
-        if (indiceActual < facturas.Count - 1)
+        if (indiceActual >= 0 && indiceActual < facturas.Count - 1)
         {
             // Obtener el ID del siguiente elemento
             int idSiguiente = facturas[indiceActual + 1].Id.Value;
@@ -258,6 +258,7 @@ public class FacturaHandler : MonoBehaviour
 
     private void PopulateFactura()
     {
+        documento = new FacturaCompraViewModel();
         documento.Id = facturaConsultada.Id;
         documento.NumeroDocumento = facturaConsultada.NumeroDocumento;
         documento.IdTipoDocumento = facturaConsultada.IdTipoDocumento;
@@ -303,6 +304,7 @@ public class FacturaHandler : MonoBehaviour
         CiudadScroll.CerrarDropdown();
         ComunaScroll.CerrarDropdown();
         Vendedor_field.SetInput(facturaConsultada.NombreVendedor);
+        ComentarioFactura_field.SetInput(facturaConsultada.Comentarios);
 
 
 
