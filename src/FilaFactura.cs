@@ -335,7 +335,7 @@ public class FilaFactura : MonoBehaviour
             // then adjust the caret to remain after the same number of digits.
 
             string formatted = field.ToString("N0", new CultureInfo("es-CL"));
-            int oldLen = raw.Length;
+            int oldLen = text.Length;
             int newLen = formatted.Length;
             int delta = newLen - oldLen;
 
