@@ -149,11 +149,16 @@ public class ListasOTHandler : MonoBehaviour
     {
         LimpiarLista();
 
-        // An empty list skips pagination, so the previous page text, total and button states
-        // remain as they were.
+        // An empty list skips pagination and resets the page text, total and button states.
         if (ordenesActuales.Count == 0)
         {
             OutText_OTs.text = "No hay Ordenes registradas este dia.";
+            paginacion = null;
+            totalElementosText.text = "0";
+            paginaActualText.text = "0";
+            TotalPaginasText.text = "0";
+            botonPaginaAnterior.interactable = false;
+            botonPaginaSiguiente.interactable = false;
         }
         else
         {
@@ -284,12 +289,14 @@ public class ListasOTHandler : MonoBehaviour
     // Métodos para cambiar de página
     public void SiguientePagina()
     {
+        if (paginacion == null) return;
         paginacion.SiguientePagina();
         ActualizarPagina();
     }
 
     public void PaginaAnterior()
     {
+        if (paginacion == null) return;
         paginacion.PaginaAnterior();
         ActualizarPagina();
     }
