@@ -303,8 +303,7 @@ public class MoverStock : MonoBehaviour
             StockIngresado.IdUbicacionStockOrigen = (int)Origen_UbicacionesDropdown.SelectedId;
         }
 
-        // An empty quantity skips the amount checks entirely, so Cantidad keeps whatever the view
-        // model already held (0 after FormularioModificarStock).
+        // An empty quantity is rejected like any other invalid amount.
         if (cantidadAMover != "")
         {
             int valorMover = Convert.ToInt32(cantidadAMover);
@@ -327,6 +326,12 @@ public class MoverStock : MonoBehaviour
                 return valido;
             }
 
+        }
+        else
+        {
+            warning += " Debe ingresar la cantidad a mover,";
+            valido = false;
+            return valido;
         }
         // Only reached when every earlier check passed.
         StockIngresado.IdColaborador = DataManager.Instance.Credenciales.id;

@@ -288,8 +288,7 @@ public class StockTests : Prueba
         var producto = Producto("RM-1", "Termostato");
         var (origen, destino) = (Ubicacion("Regla Origen"), Ubicacion("Regla Destino"));
         Agregar("RM-1", "Regla Origen", 5);
-        // An empty quantity passes the form's checks as 0, and the server refuses it.
-        Assert.Contains("Modal: La cantidad a mover debe ser mayor que 0.", Ejecutar(new[] { "abrir StockNegocioHandler", "pulsar StockNegocioHandler.SolicitarStock " + producto,
+        Assert.Contains("Modal: Revisar los siguientes valores :  Debe ingresar la cantidad a mover.", Ejecutar(new[] { "abrir StockNegocioHandler", "pulsar StockNegocioHandler.SolicitarStock " + producto,
             "abrir MoverStock", "pulsar MoverStock.FormularioModificarStock", "escribir MoverStock.Comentario_field Sin cantidad" }
             .Concat(Elegir("MoverStock.Origen_SucursalDropdown", "Casa Matriz")).Concat(Elegir("MoverStock.Origen_UbicacionesDropdown", "Regla Origen"))
             .Concat(Elegir("MoverStock.Destino_SucursalDropdown", "Casa Matriz")).Concat(Elegir("MoverStock.Destino_UbicacionesDropdown", "Regla Destino"))
