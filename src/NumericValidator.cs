@@ -9,14 +9,14 @@ public static class NumericValidator
     private static readonly Regex numericRegex = new(@"^\d{9,}$", RegexOptions.Compiled);
 
     /// <summary>
-    /// Verifica que el string contenga mínimo 9 dígitos y sea solo números.
+    /// Verifica que el string contenga mínimo minLength dígitos (9 por defecto) y sea solo números.
     /// </summary>
     public static bool IsNumericAndMinLength(string input, int minLength = 9)
     {
         if (string.IsNullOrEmpty(input))
             return false;
 
-        return numericRegex.IsMatch(input);
+        return input.Length >= minLength && Regex.IsMatch(input, @"^\d+$");
     }
 
     /// <summary>
