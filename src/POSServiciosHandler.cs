@@ -367,6 +367,7 @@ public class POSServiciosHandler : MonoBehaviour
         // This copies the list, so later changes to serviciosActuales do not touch the registered
         // list.
         serviciosActuales = new List<Servicio>(serviciosRegistrados);
+        InicializarPaginacion(serviciosActuales.Count);
         ActualizarPagina();
     }
 
