@@ -229,8 +229,8 @@ public class POSVoucherHandler : MonoBehaviour
         // This assignment is overwritten on the next line by the labelled text.
         NumeroDocumentoText.text = documentoConsultado.NumeroDocumento.ToString();
         NumeroDocumentoText.text = "N. Documento : " + documentoConsultado.NumeroDocumento.ToString();
-        Rut_Text.text = "Rut : " + documentoConsultado.RutReceptor.ToString();
-        NombreCliente_Text.text = "Cliente : " + documentoConsultado.NombreReceptor.ToString();
+        Rut_Text.text = "Rut : " + documentoConsultado.RutReceptor;
+        NombreCliente_Text.text = "Cliente : " + documentoConsultado.NombreReceptor;
         // The voucher's items are loaded into the POS so they can be edited or cancelled.
         POS.CargarLista(documentoConsultado.ListaItem);
 
