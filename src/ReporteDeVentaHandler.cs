@@ -151,7 +151,7 @@ public class ReporteDeVentaHandler : MonoBehaviour
     }
 
     /// <summary>
-    /// Paginacion exists only after a non-empty result has been loaded through ListarItemsReporte
+    /// Paginacion exists only after a result has been loaded through ListarItemsReporte
     /// or one of the sort and filter methods.
     /// </summary>
     public void SiguientePagina()
@@ -253,10 +253,12 @@ public class ReporteDeVentaHandler : MonoBehaviour
     {
         LimpiarListaItems();
 
-        // An empty result clears every list and total and returns early, so the pagination from
-        // the previous result is left in place.
+        // An empty result clears every list and total, resets the pagination and returns early.
         if (DataManager.Instance.itemsVendidos.Count == 0)
         {
+            ventasRegistradas = new List<ItemVendidoViewModel>();
+            ventasActuales = new List<ItemVendidoViewModel>();
+            InicializarPaginacion(0);
             LimpiarListaItems();
             LimpiarListaCategorias();
             LimpiarTotales();
