@@ -197,8 +197,8 @@ public class ServiciosHandler : MonoBehaviour
             f.Bonificacion.text = "No ingresada"; // O lo que quieras mostrar si es null
         }
         
-        // Minutos is read with .Value, so a service without a duration throws here.
-        f.HH.text = ConvertirMinutosAHoras(s.Minutos.Value);
+        // A service without a duration shows "No ingresada".
+        f.HH.text = s.Minutos.HasValue ? ConvertirMinutosAHoras(s.Minutos.Value) : "No ingresada";
         f.SetId(s.Id);
     }
 
