@@ -105,7 +105,9 @@ public class ServiciosOperadorHandler : MonoBehaviour
         }
         else
         {
-            LimpiarLista(StockContent);
+            serviciosFiltrado = serviciosConsultados;
+            LimpiarFormulario();
+            MontoTotalBonos_Text.text = "";
             OutText.text = "0 Servicos proporcioando por el Colaborador .";
         }
     }
@@ -190,6 +192,7 @@ public class ServiciosOperadorHandler : MonoBehaviour
         // Obtener los índices de inicio y fin según la página actual
         int indiceInicio = paginacion.ObtenerIndiceInicio();
         int indiceFinal = paginacion.ObtenerIndiceFinal();
+        LimpiarLista(StockContent);
 
         // Verificar que los índices no excedan la cantidad de elementos en la lista
         for (int i = indiceInicio; i < Mathf.Min(indiceFinal, serviciosFiltrado.Count); i++)
