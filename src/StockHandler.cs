@@ -282,7 +282,7 @@ public class StockHandler : MonoBehaviour
             (p.NumerosParte != null && p.NumerosParte.Any(np => np.Contains(filtro, StringComparison.OrdinalIgnoreCase)));
 
         // Opcional: Si se usa '*' para coincidencias exactas
-        return filtro.EndsWith("*") ? (match && EsCoincidenciaExacta(p, filtro.TrimEnd('*'))) : match;
+        return filtro.EndsWith("*") ? EsCoincidenciaExacta(p, filtro.TrimEnd('*')) : match;
     }
     private bool EsCoincidenciaExacta(Producto p, string filtro)
     {
