@@ -75,8 +75,8 @@ public class StockNegocioHandler : MonoBehaviour
 
     public void ListarStock()
     {
-        // The empty case returns before InicializarPaginacion, so the counters and page buttons
-        // keep the values of the previous listing.
+        // The empty case returns before InicializarPaginacion, after clearing the counters and
+        // page buttons of the previous listing.
         LimpiarLista(StockContent);
         
         if (DataManager.Instance.stockConsultado.Count == 0)
@@ -85,6 +85,8 @@ public class StockNegocioHandler : MonoBehaviour
             BotonMoverStock.SetActive(false);
             BotonRotacionStock.SetActive(false);
             StockTotal = 0;
+            LimpiarFormulatio();
+            facturasHandler.UpdateValorTotalStock();
             return;
         }
 
