@@ -135,8 +135,9 @@ public class VehiculoHandler : MonoBehaviour
 
     }
     /// <summary>
-    /// Copies the form into vActual. Only a missing plate or a bad year makes it return false. Bad
-    /// mileage values only add text to the warning and leave the old value in place.
+    /// Copies the form into vActual. A missing plate, a bad mileage or a bad year makes it return
+    /// false. Bad service or exit mileage values only add text to the warning and leave the old
+    /// value in place.
     /// </summary>
     public bool ValidarVehiculo()
     {
@@ -163,11 +164,14 @@ public class VehiculoHandler : MonoBehaviour
         {
 
             // int.TryParse rejects decimals and thousands separators, so "12.500" fails and the
-            // warning grows, but valido is not changed.
+            // warning grows and valido is set to false.
             if (int.TryParse(kmInput, out int km))
                 vActual.Kilometraje = km;
             else
+            {
                 warning = warning + "Kilometraje debe ser un número válido, ";
+                valido = false;
+            }
 
         }
         if (proxInput != "")
