@@ -96,9 +96,8 @@ public class VistaCaja : MonoBehaviour
             warning += " Debe ingresar un nombre para la Caja,";
             formOK = false;
         }
-        // Unlike the other forms, -1 is not rejected here; any value the dropdown holds is
-        // accepted.
-        if (!SucursalDropdown.SelectedId.HasValue )
+        // As in the other forms, -1 means no branch is selected and is rejected.
+        if (!SucursalDropdown.SelectedId.HasValue || SucursalDropdown.SelectedId.Value == -1)
         {
             warning += " Debe seleccionar una Sucursal,";
             formOK = false;
