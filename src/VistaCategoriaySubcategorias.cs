@@ -177,9 +177,9 @@ public class VistaCategoriaySubcategorias : MonoBehaviour
     public void PopulateDropdownModificarSubcategoria()
     {
         List<DropdownOption> options = new List<DropdownOption>();
-        // Same precondition as the subcategory handler: the parent dropdown must point to an
-        // existing category.
+        // With no parent category selected, or one not in the list, the subcategory list is left empty.
         Categoria CategoriaSeleccionada = DataManager.Instance.categorias.Find(p => p.Id == CategoriaAModificarSubcategoriaDropdown.SelectedId);
+        if (CategoriaSeleccionada != null)
         foreach (Subcategoria subcategoria in CategoriaSeleccionada.Subcategorias)
         {
             DropdownOption option = new DropdownOption(subcategoria.Nombre, subcategoria.Id);
