@@ -122,7 +122,7 @@ public class VistaColaborador : MonoBehaviour
         calle_field.SetInput(ColaboradorConsultado.Persona.Direccion.direccion);
         comuna_field.SetInput(ColaboradorConsultado.Persona.Direccion.comuna);
         ciudad_field.SetInput(ColaboradorConsultado.Persona.Direccion.ciudad);
-        passwordInputField.text = ColaboradorConsultado.password;
+        passwordInputField.text = string.Empty;
         CargoDropdown.SelectById(ColaboradorConsultado.id_cargo);
         SucursalDropdown.SelectById(ColaboradorConsultado.id_sucursal);
         SetDropdownValue(Estado, ColaboradorConsultado.estado);
