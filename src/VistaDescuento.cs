@@ -105,6 +105,7 @@ public class VistaDescuento : MonoBehaviour
         // request.
         this.DescuentoServicio = new CrearDescuentoYRelacionarServicioViewModel();
         this.servicioSelecionado = DataManager.Instance.ServicioConsultado;
+        this.PorcentajeIngresado = 0;
 
         // The active/inactive selector only makes sense when editing, so it is hidden for
         // creation.
@@ -496,7 +497,6 @@ public class VistaDescuento : MonoBehaviour
         {
             Debug.LogWarning("BAJA ESTADO");
             this.descuentoModificado.Estado = false;    
-            validado = true;
         }
         return validado;
     }
