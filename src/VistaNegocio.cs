@@ -206,9 +206,8 @@ public class VistaNegocio : MonoBehaviour
     }
     public void AsignarCostoDesUltimaFactura()
     {
-        // The cost is written with the default ToString, so the field later parses it with es-CL
-        // rules.
-        CostoFactura_field.SetInput(facturaHandler.GetCostoCostoUltimaFactura().ToString());
+        // The cost is written with es-CL, matching how the field is later parsed.
+        CostoFactura_field.SetInput(facturaHandler.GetCostoCostoUltimaFactura().ToString(cultura));
         // Discounts from the latest invoice are stored here and subtracted inside CalcularCosto,
         // so any later recalculation keeps applying them until LimpiarCostos runs.
         descuentos = facturaHandler.GetDescuentosUltimaFactura();
@@ -313,28 +312,27 @@ public class VistaNegocio : MonoBehaviour
             float _fleteporcentaje = DataManager.Instance.NegocioConsultado.FletePorcentaje.HasValue ? (float)DataManager.Instance.NegocioConsultado.FletePorcentaje.Value : 0.0f;
             decimal _flete = DataManager.Instance.NegocioConsultado.Flete;
             float _creditoporcentaje = DataManager.Instance.NegocioConsultado.CreditoPorcentaje.HasValue ? (float)DataManager.Instance.NegocioConsultado.CreditoPorcentaje.Value : 0.0f;
-            // Unlike the other percentages, VariacionPorcentaje and Margen are read with .Value
-            // and have no HasValue fallback.
-            float _variacionporcentaje = (float)DataManager.Instance.NegocioConsultado.VariacionPorcentaje.Value;
+            // VariacionPorcentaje and Margen fall back to 0 like the other percentages.
+            float _variacionporcentaje = DataManager.Instance.NegocioConsultado.VariacionPorcentaje.HasValue ? (float)DataManager.Instance.NegocioConsultado.VariacionPorcentaje.Value : 0.0f;
             decimal _otroscostos = DataManager.Instance.NegocioConsultado.OtrosCostos;
-            float _margen = (float)DataManager.Instance.NegocioConsultado.Margen.Value;
+            float _margen = DataManager.Instance.NegocioConsultado.Margen.HasValue ? (float)DataManager.Instance.NegocioConsultado.Margen.Value : 0.0f;
 
             Debug.Log("_costo_factura_neto : " + _costo_factura_neto.ToString());
             Debug.Log("_precio_venta : " + PrecioVentaFinal.ToString());
 
             CostoFactura_field.SetInput(_costo_factura_neto.ToString("N0", cultura));
-            LeyRep_field.SetInput(_leyrep.ToString());
+            LeyRep_field.SetInput(_leyrep.ToString(cultura));
             LeyRep_Porcentaje_field.SetInput(_leyrepporcentaje.ToString());
 
-            Flete_field.SetInput(_flete.ToString());
+            Flete_field.SetInput(_flete.ToString(cultura));
             Flete_Porcentaje_field.SetInput(_fleteporcentaje.ToString());
 
             Credito_Procentaje_field.SetInput(_creditoporcentaje.ToString());
             Variacion_Porcentaje_field.SetInput(_variacionporcentaje.ToString());
 
-            OtrosCostos_field.SetInput(_otroscostos.ToString());
+            OtrosCostos_field.SetInput(_otroscostos.ToString(cultura));
             Margen_Porcentaje_field.SetInput(_margen.ToString("N0", cultura));
-            PrecioVentaPublico_field.SetInput(_precio_venta.ToString());
+            PrecioVentaPublico_field.SetInput(_precio_venta.ToString(cultura));
 
             ValorNeto = PrecioVentaFinal / 1.19m;
 
@@ -349,9 +347,9 @@ public class VistaNegocio : MonoBehaviour
                 decimal PrecioNeto = CostoTotal * 1.19m;
                 decimal Sugerido = PrecioNeto;
 
-                // MargenIngresado is not loaded from the record here, so the suggestion uses
-                // whatever the form last held, which is 0 right after the field is parsed and
-                // fails.
+                // MargenIngresado is loaded from the record here, so the suggestion uses the
+                // stored margin.
+                MargenIngresado = _margen;
                 if (MargenIngresado > 0)
                     Sugerido = Sugerido * (1 + ((decimal)MargenIngresado / 100));
 
@@ -420,9 +418,8 @@ public class VistaNegocio : MonoBehaviour
         string K = Margen_Porcentaje_field.GetValue();
         if (B != "")
         {
-            // decimal.Parse uses the current culture, not es-CL, and throws on text it cannot
-            // read, whereas the percentage fields fall back to 0.
-            NegocioIngresado.LeyRep = decimal.Parse(B);
+            // Amounts are parsed with es-CL and fall back to 0, like the percentage fields.
+            NegocioIngresado.LeyRep = decimal.TryParse(B, System.Globalization.NumberStyles.Any, cultura, out decimal _leyrepval) ? _leyrepval : 0;
         }
         else
         {
@@ -430,7 +427,7 @@ public class VistaNegocio : MonoBehaviour
         }
         if (C != "")
         {
-            NegocioIngresado.Flete = decimal.Parse(C);
+            NegocioIngresado.Flete = decimal.TryParse(C, System.Globalization.NumberStyles.Any, cultura, out decimal _fleteval) ? _fleteval : 0;
         }
         else
         {
@@ -470,15 +467,15 @@ public class VistaNegocio : MonoBehaviour
         }
         if (H != "")
         {
-            NegocioIngresado.OtrosCostos = decimal.Parse(H);
+            NegocioIngresado.OtrosCostos = decimal.TryParse(H, System.Globalization.NumberStyles.Any, cultura, out decimal _otrosval) ? _otrosval : 0;
         }
         else
         {
             NegocioIngresado.OtrosCostos = 0;
         }
-        if (A != "")
+        if (A != "" && decimal.TryParse(A, System.Globalization.NumberStyles.Any, cultura, out decimal _costofacturaval))
         {
-            NegocioIngresado.CostoFacturaNeto = decimal.Parse(A);
+            NegocioIngresado.CostoFacturaNeto = _costofacturaval;
         }
         else
         {
@@ -524,9 +521,9 @@ public class VistaNegocio : MonoBehaviour
             warning += "Valor IVA, no puede ser 0,";
             valid = false;
         }
-        if (I != "")
+        if (I != "" && decimal.TryParse(I, System.Globalization.NumberStyles.Any, cultura, out decimal _preciofinalval))
         {
-            NegocioIngresado.PrecioFinal = decimal.Parse(I);
+            NegocioIngresado.PrecioFinal = _preciofinalval;
         }
         else
         {
