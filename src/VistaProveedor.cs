@@ -147,6 +147,7 @@ public class VistaProveedor : MonoBehaviour
         razonSocial.text = "";
         ResultadoEmpresa.text = "";
         ResultadoProductos.text = "";
+        rutProveedor = "";
     }
 
     /// <summary>
@@ -466,6 +467,7 @@ public class VistaProveedor : MonoBehaviour
         // If the id is not linked, FirstOrDefault returns null and Remove removes nothing.
         ProductosProveedor.Remove(ProductosProveedor.FirstOrDefault(p => p.Id == id));
         PopulateList(ProductosProveedorTransform, filaProductoProveedor, ProductosProveedor);
+        InicializarPaginacion(ProductosProveedor.Count);
     }
 
     // POPULATE LISTAS
