@@ -114,10 +114,10 @@ public class VistaRetiro : MonoBehaviour
             flag = false;
             warning += " Debe ingresar una descripcion del retiro,";
         }
-        if (monto != "")
+        if (monto != "" && decimal.TryParse(monto, out decimal valorMonto))
         {
-            // decimal.Parse throws on non-numeric text; only an empty string is caught as invalid.
-            retiro.Monto = decimal.Parse(monto);
+            // Empty or non-numeric text falls through to the warning below.
+            retiro.Monto = valorMonto;
 
         }
         else
