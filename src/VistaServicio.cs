@@ -122,8 +122,8 @@ public class VistaServicio : MonoBehaviour
         NombrePlaza.text = DataManager.Instance.ObtenerNombrePlazaPorIdSucursal(idSucursal);
         NombreSucursal.text = DataManager.Instance.ObtenerNombreSucursalPorId(idSucursal);
         
-        // .Value requires BonificacionPorcentaje to be non-null for the service being edited.
-        BonificacionPorcentaje_field.SetInput($"{(float)ServicioSelecionado.BonificacionPorcentaje.Value}");
+        // A service without a bonus percentage leaves the field empty.
+        BonificacionPorcentaje_field.SetInput(ServicioSelecionado.BonificacionPorcentaje.HasValue ? $"{(float)ServicioSelecionado.BonificacionPorcentaje.Value}" : "");
         BonificacionValor_field.SetInput( $"{ServicioSelecionado.BonificacionValor}");
         
         CategoriaDropdown.SelectById(ServicioSelecionado.IdTipoServicio);
@@ -131,7 +131,7 @@ public class VistaServicio : MonoBehaviour
         DescripcionServicio_field.SetInput(ServicioSelecionado.Descripcion);
         PrecioNeto_field.SetInput($"{ServicioSelecionado.Precio}");
         HH_field.SetInput($"{ServicioSelecionado.Minutos}");
-        var bonificacion = ServicioSelecionado.BonificacionTotal.Value;
+        var bonificacion = ServicioSelecionado.BonificacionTotal.GetValueOrDefault();
         // N0 with es-ES uses a period for thousands, e.g. 12345 shows as "12.345".
         BonificacionTotalText.text = bonificacion.ToString("N0", System.Globalization.CultureInfo.GetCultureInfo("es-ES"));
     }
@@ -339,8 +339,8 @@ public class VistaServicio : MonoBehaviour
             ServicioIngresado.IdTipoServicio = (int)CategoriaDropdown.SelectedId;
         }
 
-        // Uses the last value from CalcularBonificacionTotal; if that never ran after the fields
-        // changed, the stored total can be stale.
+        // Recomputes the total from the current fields before storing it.
+        CalcularBonificacionTotal();
         ServicioIngresado.BonificacionTotal = BonificacionTotal;
         return flag;
     }
@@ -436,6 +436,7 @@ public class VistaServicio : MonoBehaviour
             ServicioIngresado.IdTipoServicio = (int)CategoriaDropdown.SelectedId;
         }
 
+        CalcularBonificacionTotal();
         ServicioIngresado.BonificacionTotal = BonificacionTotal;
         return flag;
     }
