@@ -214,7 +214,7 @@ public class VistaStock : MonoBehaviour
         }
 
 
-        if (c != "") { StockIngresado.Cantidad = Convert.ToInt32(c); }
+        if (c != "" && int.TryParse(c, out int cantidad)) { StockIngresado.Cantidad = cantidad; }
         else
         {
             warning += " Debe ingresar una cantidad Stock,";
