@@ -280,8 +280,8 @@ public class VistaSucursal : MonoBehaviour
             formOK = false;
 
         }
-        // The secondary phone is optional; an empty value is accepted and leaves
-        // TelefonoSecundario unset.
+        // The secondary phone is optional; an empty value is accepted and clears
+        // TelefonoSecundario.
         if (telefono_secundario != "")
         {
 
@@ -292,7 +292,7 @@ public class VistaSucursal : MonoBehaviour
             }
             else
             {
-                // A bad secondary phone only adds warning text and does not set formOK to false.
+                // A bad secondary phone adds warning text and sets formOK to false.
                 if (telefono_secundario.Length < 8) warning += " Teléfono secundario debe tener al menos 10 dígitos después del '+',";
                                                                                                                                          //Check + length > 1
                 if (telefono_secundario.StartsWith("+") && telefono_secundario.Length > 1)
@@ -307,7 +307,12 @@ public class VistaSucursal : MonoBehaviour
                 {
                     warning += " Teléfono secundario debe incluir símbolo '+',";
                 }
+                formOK = false;
             }
+        }
+        else
+        {
+            sucursalIngresada.TelefonoSecundario = telefono_secundario;
         }
 
         // -1 is treated the same as no selection.
