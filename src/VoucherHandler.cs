@@ -146,6 +146,7 @@ public class VoucherHandler : MonoBehaviour
 
     public void VaciarVoucher()
     {
+        documentoAEmitir = new AltaOModificacionDocumentoViewModel();
         LimpiarTextos();
         LimpiarFormulario();
         POS.LimpiarCarro();
