@@ -5,6 +5,7 @@ using SimpleJSON;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -64,11 +65,11 @@ public partial class ApiController : MonoBehaviour
                         CodigoInterno = itemNode["codigoInterno"],
                         Descripcion = itemNode["descripcion"],
                         Cantidad = itemNode["cantidad"].AsInt,
-                        PrecioUnitario = itemNode["precioUnitario"].AsDecimal,
-                        DescuentoUnitario = itemNode["descuentoUnitario"].AsDecimal,
-                        ValorTotal = itemNode["valorTotal"].AsDecimal,
+                        PrecioUnitario = decimal.TryParse(itemNode["precioUnitario"], NumberStyles.Float, CultureInfo.InvariantCulture, out decimal precioUnitario) ? precioUnitario : 0,
+                        DescuentoUnitario = decimal.TryParse(itemNode["descuentoUnitario"], NumberStyles.Float, CultureInfo.InvariantCulture, out decimal descuentoUnitario) ? descuentoUnitario : 0,
+                        ValorTotal = decimal.TryParse(itemNode["valorTotal"], NumberStyles.Float, CultureInfo.InvariantCulture, out decimal valorTotal) ? valorTotal : 0,
                         Estado = itemNode["estado"].AsBool,
-                        DescuentoTotal = itemNode["descuentoTotal"].AsDecimal,
+                        DescuentoTotal = decimal.TryParse(itemNode["descuentoTotal"], NumberStyles.Float, CultureInfo.InvariantCulture, out decimal descuentoTotal) ? descuentoTotal : 0,
                         IdUbicacionStock = itemNode["idUbicacionStock"].AsInt,
                     };
                     // Items keep the order of the response array. There is no de-duplication by
