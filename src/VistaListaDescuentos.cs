@@ -109,13 +109,13 @@ public class VistaListaDescuentos : MonoBehaviour
 
 
     /// <summary>
-    /// The percentage is cut to a whole number before use. Price 1000 at 15%: discount 150, price
+    /// The full percentage is used, as the sale applies it. Price 1000 at 15%: discount 150, price
     /// shown 850, rounded to no decimals.
     /// </summary>
     private void PopulateDatosDescuentoServicio(int pos, Fila_DescuentoProductoPOS f, DescuentoActivoServicioViewModel s)
     {
         decimal valor = servicioConsultado.Precio;
-        decimal aux = valor * ((int)s.ProcentajeDescuento / 100m);
+        decimal aux = valor * ((decimal)s.ProcentajeDescuento / 100m);
         decimal aux2 = valor - aux;
 
         f.SetId(s.IdDescuento);
@@ -195,7 +195,7 @@ public class VistaListaDescuentos : MonoBehaviour
     private void PopulateDatosDescuento(int pos, Fila_DescuentoProductoPOS f, DescuentoActivoProductoViewModel s)
     {
         decimal valor = productoConsultado.Precio;
-        decimal aux = valor * ((int)s.PorcentajeDescuento / 100m);
+        decimal aux = valor * ((decimal)s.PorcentajeDescuento / 100m);
         decimal aux2 = valor - aux;
 
         f.SetId(s.IdDescuento);
