@@ -149,7 +149,7 @@ public class Campo : MonoBehaviour
         // An all-zero entry is rejected here and the text is left untouched, so no dash is added.
         if (_rut.All(c => c == '0'))
         {
-            UpdateOutText("Rut inválido - solo contiene ceros");
+            UpdateOutText(_rut.Length == 0 ? "" : "Rut inválido - solo contiene ceros");
         }
         else
         {
