@@ -119,12 +119,16 @@ public class CotizacionesHandler : MonoBehaviour
 
         LimpiarLista();
 
-        // On an empty list the paging is neither rebuilt nor refreshed, so the page labels and
-        // buttons keep their previous values.
+        // On an empty list the page labels are reset and the paging buttons disabled.
         if (documentosActuales.Count == 0)
         {
 
             TituloText.text = $"0 Cotizaciones encontrados.";
+            totalElementosText.text = "0";
+            paginaActualText.text = "0";
+            TotalPaginasText.text = "0";
+            botonPaginaAnterior.interactable = false;
+            botonPaginaSiguiente.interactable = false;
             return;
 
         }

@@ -91,11 +91,16 @@ public class DocumentosHandler : MonoBehaviour
 
         LimpiarLista();
 
-        // An empty result leaves the earlier page labels and button states unchanged.
+        // An empty result resets the page labels and disables the paging buttons.
         if (documentosActuales.Count == 0)
         {
 
             TituloText.text = $"0 Documentos encontrados.";
+            totalElementosText.text = "0";
+            paginaActualText.text = "0";
+            TotalPaginasText.text = "0";
+            botonPaginaAnterior.interactable = false;
+            botonPaginaSiguiente.interactable = false;
             return;
 
         }

@@ -87,6 +87,11 @@ public class POSVoucherHandler : MonoBehaviour
         if (documentosActuales.Count == 0)
         {
             TituloText.text = "0 Vouchers encontrados.";
+            totalElementosText.text = "0";
+            paginaActualText.text = "0";
+            TotalPaginasText.text = "0";
+            botonPaginaAnterior.interactable = false;
+            botonPaginaSiguiente.interactable = false;
         }
         else
         {
