@@ -198,11 +198,11 @@ public UnityEvent ModalAdmin;
     public void CargarOrdenSiguiente()
     {
         List<OrdenDeTrabajo> ordenes = DataManager.Instance.ordenesConsultadas;
-        // A -1 index passes the bounds check and loads the first order in the list, if it has one.
         int index = ordenes.FindIndex(o => o.Id == ordenConsultada.Id);
 
-        // At the last order the index equals Count-1, so nothing loads.
-        if (index < ordenes.Count-1)
+        // At the last order the index equals Count-1, and a new order is not in the list (-1), so
+        // nothing loads.
+        if (index >= 0 && index < ordenes.Count-1)
         {
             int nextId = ordenes[index+1].Id;
             PopulateOTbyId(nextId);
