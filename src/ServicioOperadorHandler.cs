@@ -261,7 +261,7 @@ public class ServicioOperadorHandler : MonoBehaviour
         }
         f.Nombre.text = s.Nombre;
         f._operadorServicio = os;
-        f.TiempoEstimado.text = ConvertirMinutosAHoras(s.Minutos.Value);
+        f.TiempoEstimado.text = ConvertirMinutosAHoras(s.Minutos.GetValueOrDefault());
     }
 
     public void CalcularTotalesCarro()
@@ -270,9 +270,9 @@ public class ServicioOperadorHandler : MonoBehaviour
         cantidadTotalSerivios = 0;
         foreach (var d in operadoresActuales)
         {
-            // This sums every entry across all pages, not only the visible one. It requires every
-            // service to have Minutos set.
-            totalTiempo += DataManager.Instance.ObtenerServicioPorId(d.IdServicio).Minutos.Value;
+            // This sums every entry across all pages, not only the visible one. A service without
+            // Minutos counts as 0.
+            totalTiempo += DataManager.Instance.ObtenerServicioPorId(d.IdServicio).Minutos.GetValueOrDefault();
             cantidadTotalSerivios++;
         }
         CantidadTotalServicios.text = cantidadTotalSerivios.ToString();

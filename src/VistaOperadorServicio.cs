@@ -86,8 +86,8 @@ public class VistaOperadorServicio : MonoBehaviour
         Nombre_text.text = servicioSeleccionado.Nombre.ToString();
         Descripcion_text.text = servicioSeleccionado.Descripcion.ToString();
         Precio_text.text = servicioSeleccionado.Precio.ToString();
-        // The minutes are cast to int, so any fraction is dropped before formatting.
-        HH_text.text = ConvertirMinutosAHoras((int)servicioSeleccionado.Minutos);
+        // A service without minutes shows 0.
+        HH_text.text = ConvertirMinutosAHoras(servicioSeleccionado.Minutos.GetValueOrDefault());
     }
 
     /// <summary>
