@@ -135,9 +135,8 @@ public class VehiculoHandler : MonoBehaviour
 
     }
     /// <summary>
-    /// Copies the form into vActual. A missing plate, a bad mileage or a bad year makes it return
-    /// false. Bad service or exit mileage values only add text to the warning and leave the old
-    /// value in place.
+    /// Copies the form into vActual. A missing plate, a bad mileage (entry, exit or next service)
+    /// or a bad year makes it return false.
     /// </summary>
     public bool ValidarVehiculo()
     {
@@ -180,7 +179,10 @@ public class VehiculoHandler : MonoBehaviour
             if (int.TryParse(proxInput, out int prox))
                 vActual.ProximoServicio = prox;
             else
+            {
                 warning = warning + "Proximo Servicio debe ser un número válido, ";
+                valido = false;
+            }
 
         }
         if (kmsInput != "")
@@ -188,7 +190,10 @@ public class VehiculoHandler : MonoBehaviour
             if (int.TryParse(kmsInput, out int kms))
                 vActual.KilometrajeSalida = kms;
             else
+            {
                 warning = warning + "Kilometraje Salida debe ser un número válido, ";
+                valido = false;
+            }
 
         }
 
