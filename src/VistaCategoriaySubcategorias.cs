@@ -117,11 +117,9 @@ public class VistaCategoriaySubcategorias : MonoBehaviour
     {
         if (selectedId != null)
         {
-            // Precondition: CategoriaAModificarSubcategoriaDropdown has a category selected that
-            // exists in DataManager.Instance.categorias. Its Subcategorias list is read on the
-            // next line.
+            // With no parent category selected the field is cleared.
             Categoria CategoriaSeleccionada = DataManager.Instance.categorias.Find(p => p.Id == CategoriaAModificarSubcategoriaDropdown.SelectedId);
-            Subcategoria subcategoria = CategoriaSeleccionada.Subcategorias.Find(p => p.Id == selectedId);
+            Subcategoria subcategoria = CategoriaSeleccionada?.Subcategorias.Find(p => p.Id == selectedId);
             if (subcategoria != null)
             {
                 NombreSubcategoriaModificada.SetInput(subcategoria.Nombre);
