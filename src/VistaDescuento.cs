@@ -325,10 +325,6 @@ public class VistaDescuento : MonoBehaviour
         {
             Debug.LogWarning("BAJA ESTADO");
             this.descuentoModificado.Estado = false;    
-            // Has no effect on its own: validado is already true or false from the checks above,
-            // and assigning true here does override a failed name or percentage check when
-            // deactivating.
-            validado = true;
         }
         return validado;
     }

@@ -242,9 +242,6 @@ public class VistaDescuentoSucursal : MonoBehaviour
         {
             Debug.LogWarning("BAJA ESTADO");
             this.descuentoModificado.Estado = false;    
-            // Assigning true here also lets a deactivation pass even when the name or percentage
-            // checks failed.
-            validado = true;
         }
         return validado;
     }
