@@ -304,9 +304,8 @@ public class MoverStock : MonoBehaviour
         }
 
         // An empty quantity is rejected like any other invalid amount.
-        if (cantidadAMover != "")
+        if (cantidadAMover != "" && int.TryParse(cantidadAMover, out int valorMover))
         {
-            int valorMover = Convert.ToInt32(cantidadAMover);
             if (valorMover > 0)
             {
                 // The amount must be from 1 to the available stock. For example, with 10 units

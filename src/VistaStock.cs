@@ -140,7 +140,6 @@ public class VistaStock : MonoBehaviour
     }
     /// <summary>
     /// A missing reason returns at once, so the quantity errors are not added in that case.
-    /// Convert.ToInt32 throws on text that is not numeric.
     /// </summary>
     private bool ValidarModificarStock()
     {
@@ -162,14 +161,14 @@ public class VistaStock : MonoBehaviour
             validar = false;
             return validar;
         }
-        if (c != "") { StockIngresado.Cantidad = Convert.ToInt32(c); }
+        if (c != "" && int.TryParse(c, out int cantidad)) { StockIngresado.Cantidad = cantidad; }
         else
         {
             warning += " Debe ingresar una cantidad Stock,";
             validar = false;
         }
 
-        if (c2 != "") { StockIngresado.StockCritico = Convert.ToInt32(c2); }
+        if (c2 != "" && int.TryParse(c2, out int critico)) { StockIngresado.StockCritico = critico; }
         else
         {
             warning += " Debe ingresar una cantidad para Stock Crítico,";
@@ -221,7 +220,7 @@ public class VistaStock : MonoBehaviour
             validar = false;
         }
 
-        if (c2 != "") { StockIngresado.StockCritico = Convert.ToInt32(c2); }
+        if (c2 != "" && int.TryParse(c2, out int critico)) { StockIngresado.StockCritico = critico; }
         else
         {
             warning += " Debe ingresar una cantidad para Stock Crítico,";
