@@ -124,12 +124,12 @@ public class VistaServicio : MonoBehaviour
         
         // A service without a bonus percentage leaves the field empty.
         BonificacionPorcentaje_field.SetInput(ServicioSelecionado.BonificacionPorcentaje.HasValue ? $"{(float)ServicioSelecionado.BonificacionPorcentaje.Value}" : "");
-        BonificacionValor_field.SetInput( $"{ServicioSelecionado.BonificacionValor}");
+        BonificacionValor_field.SetInput(ServicioSelecionado.BonificacionValor?.ToString(CultureInfo.GetCultureInfo("es-ES")));
         
         CategoriaDropdown.SelectById(ServicioSelecionado.IdTipoServicio);
         NombreServicio_field.SetInput(ServicioSelecionado.Nombre);
         DescripcionServicio_field.SetInput(ServicioSelecionado.Descripcion);
-        PrecioNeto_field.SetInput($"{ServicioSelecionado.Precio}");
+        PrecioNeto_field.SetInput(ServicioSelecionado.Precio.ToString(CultureInfo.GetCultureInfo("es-ES")));
         HH_field.SetInput($"{ServicioSelecionado.Minutos}");
         var bonificacion = ServicioSelecionado.BonificacionTotal.GetValueOrDefault();
         // N0 with es-ES uses a period for thousands, e.g. 12345 shows as "12.345".
@@ -271,10 +271,10 @@ public class VistaServicio : MonoBehaviour
         string bonificacionValor = BonificacionValor_field.GetValue();
         string hh = HH_field.GetInput();
 
-        // Convert.ToDecimal uses the current culture and throws on text it cannot parse.
-        if (!string.IsNullOrEmpty(bonificacionValor))
+        // Amounts are read with es-ES, as they are written; text that cannot be read counts as empty.
+        if (decimal.TryParse(bonificacionValor, NumberStyles.Number, CultureInfo.GetCultureInfo("es-ES"), out decimal valorBonificacion))
         {
-            ServicioIngresado.BonificacionValor = Convert.ToDecimal(bonificacionValor);
+            ServicioIngresado.BonificacionValor = valorBonificacion;
         }
         else
         {
@@ -290,9 +290,9 @@ public class VistaServicio : MonoBehaviour
             ServicioIngresado.BonificacionPorcentaje = null;
         }
 
-        if (!string.IsNullOrEmpty(precioNeto))
+        if (decimal.TryParse(precioNeto, NumberStyles.Number, CultureInfo.GetCultureInfo("es-ES"), out decimal precio))
         {
-            ServicioIngresado.Precio = Convert.ToDecimal(precioNeto);
+            ServicioIngresado.Precio = precio;
         }
         else
         {
@@ -319,9 +319,9 @@ public class VistaServicio : MonoBehaviour
             warning += "Debe ingresar una descripción para el servicio,";
             flag = false;
         }
-        if (!string.IsNullOrEmpty(hh))
+        if (int.TryParse(hh, out int minutos))
         {
-            ServicioIngresado.Minutos = Convert.ToInt32(hh);
+            ServicioIngresado.Minutos = minutos;
         }
         else
         {
@@ -358,9 +358,9 @@ public class VistaServicio : MonoBehaviour
         string bonificacionValor = BonificacionValor_field.GetValue();
         string hh = HH_field.GetInput();
 
-        if(!string.IsNullOrEmpty(bonificacionValor))
+        if (decimal.TryParse(bonificacionValor, NumberStyles.Number, CultureInfo.GetCultureInfo("es-ES"), out decimal valorBonificacion))
         {
-            ServicioIngresado.BonificacionValor = Convert.ToDecimal(bonificacionValor);
+            ServicioIngresado.BonificacionValor = valorBonificacion;
         }
         else
         {
@@ -375,9 +375,9 @@ public class VistaServicio : MonoBehaviour
             ServicioIngresado.BonificacionPorcentaje = null;
         }
 
-        if (!string.IsNullOrEmpty(precioNeto))
+        if (decimal.TryParse(precioNeto, NumberStyles.Number, CultureInfo.GetCultureInfo("es-ES"), out decimal precio))
         {
-            ServicioIngresado.Precio = Convert.ToDecimal(precioNeto);
+            ServicioIngresado.Precio = precio;
         }
         else
         {
@@ -385,9 +385,9 @@ public class VistaServicio : MonoBehaviour
             flag = false;
         }
 
-        if (!string.IsNullOrEmpty(hh))
+        if (int.TryParse(hh, out int minutos))
         {
-            ServicioIngresado.Minutos = Convert.ToInt32(hh);
+            ServicioIngresado.Minutos = minutos;
         }
         else
         {
