@@ -180,6 +180,9 @@ public class VistaClienteParticular : MonoBehaviour
             {
                 warning += " Telefono secundario debe incluir simbolo '+',";
             }
+            // An empty secondary phone clears the stored one; a bad one makes the form invalid.
+            clienteIngresado.telefono_secundario = telefonoSecundario;
+            if (telefonoSecundario != "") v = false;
         }
         // This is a fixed customer-type id for this form. The company form uses 1004.
         clienteIngresado.id_tipoCliente = 1003;

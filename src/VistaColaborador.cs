@@ -235,6 +235,11 @@ public class VistaColaborador : MonoBehaviour
         {
             ColaboradorIngresado.TelefonoSecundario = telefono_secundario_f;
         }
+        else if (telefono_secundario_f != "")
+        {
+            warning += " Teléfono secundario incorrecto,";
+            esValido = false;
+        }
 
         if (calle_f != "")
         {
