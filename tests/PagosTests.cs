@@ -194,5 +194,8 @@ public class ReporteDeVentasTests : PruebaDeVentas
         Ejecutar($"escribir ReporteDeVentaHandler.datePickerFin.dayInput {ayer.Day}", $"escribir ReporteDeVentaHandler.datePickerFin.monthInput {ayer.Month}",
             $"escribir ReporteDeVentaHandler.datePickerFin.yearInput {ayer.Year}", "pulsar ReporteDeVentaHandler.SolicitarReporteDeVentas");
         Assert.Equal(("0 Items encontrados en el rango de fechas.", 0), (Texto("ReporteDeVentaHandler.OutConsultaText"), Filas("Numero").Length));
+        // Sorting the empty result does not bring back the previous range's rows.
+        Ejecutar("pulsar ReporteDeVentaHandler.OrdenarPorTipo");
+        Assert.Equal((0, "Total vendido en Productos 0; Total vendido en Servicios 0; Total vendido en Otros 0"), (Filas("Numero").Length, Totales()));
     }
 }

@@ -149,6 +149,10 @@ public class StockTests : Prueba
         Ejecutar("escribir VistaStock.ModificarStock_field 9", "escribir VistaStock.ComentarioModificar_field Merma", "pulsar VistaStock.ModificarStock",
             "pulsar StockNegocioHandler.SolicitarStock " + producto);
         Assert.Equal("9", Texto("StockNegocioHandler.StockContent[1].Cantidad"));
+        // A product with no stock, listed after one with stock, shows none.
+        var otro = Producto("AJ-2", "Pastilla sin stock");
+        Ejecutar("abrir StockNegocioHandler", "pulsar StockNegocioHandler.SolicitarStock " + otro);
+        Assert.Equal(("0", 0), (Ver<TMP_InputField>("StockNegocioHandler.StockTotalText").text, Ver<Transform>("StockNegocioHandler.StockContent").childCount - 1));
     }
 
     [Fact]
@@ -190,6 +194,9 @@ public class StockTests : Prueba
         Assert.Contains("Modal: Revisar los siguientes valores :  El Stock a Mover debe ser menor o igual que el Stock Disponible.",
             Ejecutar("escribir MoverStock.CantidadAMover_field 11", "escribir MoverStock.Comentario_field Reponer sucursal", "pulsar MoverStock.IntentarMoverStock"));
         Assert.Contains("Modal: Stock movido con éxito.", Ejecutar("escribir MoverStock.CantidadAMover_field 4", "pulsar MoverStock.IntentarMoverStock"));
+        Assert.Equal((6, 4), (Cantidad(producto, origen), Cantidad(producto, destino)));
+        // Emptying the quantity after a move does not send the last amount again.
+        Assert.Contains("Debe ingresar la cantidad a mover", Ejecutar("escribir MoverStock.CantidadAMover_field", "pulsar MoverStock.IntentarMoverStock"));
         Assert.Equal((6, 4), (Cantidad(producto, origen), Cantidad(producto, destino)));
         var fila = Fila("MV-1", "BODEGA DESTINO");
         Assert.Equal(("SUCURSAL TRASLADO", "4"), (Texto(fila + ".Sucursal"), Texto(fila + ".Cantidad")));
@@ -307,7 +314,9 @@ public class StockTests : Prueba
         var sala = Ubicacion("Sala Ventas");
         Agregar("VT-1", "Sala Ventas", 4);
         Agregar("VT-2", "Sala Ventas", 1);
-        Assert.Contains("Warning: Problema al Actualizar Stock", ActualizarStock((a, sala, 2, 5), (b, sala, 2, 5)));
+        var salida = ActualizarStock((a, sala, 2, 5), (b, sala, 2, 5));
+        Assert.Contains("Warning: Problema al Actualizar Stock", salida);
+        Assert.Contains("Modal: El stock de VT-2 en SALA VENTAS no puede quedar en -1: hay 1.", salida);
         Assert.Equal((4, 1), (Cantidad(a, sala), Cantidad(b, sala)));
         Assert.Contains("Warning: Problema al Actualizar Stock", ActualizarStock((a, sala, 1, 99)));
         var exitos = Contar("StockModificacionOAltaExitoso");
