@@ -226,6 +226,7 @@ public class CatalogoTests : Prueba
         Assert.Equal("EMPRESA DEMO SPA", Ver<TMP_Text>("VistaProducto.ProveedoresTransform[1].Nombre").text);
         Ejecutar("abrir VistaProveedor", "pulsar VistaProveedor.FormularioAltaProveedor", "escribir VistaProveedor.CodigoProducto pv-1", "pulsar VistaProveedor.BuscarProducto", "pulsar VistaProveedor.ProductosTransform[1].AgregarProducto");
         Assert.Equal(2, Ver<Transform>("VistaProveedor.ProductosProveedorTransform").childCount);
+        Assert.Contains("Modal: Revisar los siguientes valores :  Rut.", Ejecutar("pulsar VistaProveedor.AltaProveedor"));
     }
 
     [Fact]
@@ -256,8 +257,10 @@ public class CatalogoTests : Prueba
         Assert.Contains("Modal: Servicio modificado exitosamente.", Ejecutar("escribir VistaServicio.HH_field 45", "pulsar VistaServicio.ModificarServicio"));
         fila = "ServiciosHandler.ColumnTransform[" + Fila("ServiciosHandler.ColumnTransform", "ALINEACION TOTAL") + "]";
         Assert.Equal(("12.500", "45 min"), (Ver<TMP_Text>(fila + ".Precio").text, Ver<TMP_Text>(fila + ".HH").text));
+        // An edit closed and opened again saves the bonus total of its fields: 1000 + 10% of 12500
+        Ejecutar("cerrar VistaServicio", "abrir VistaServicio", "pulsar VistaServicio.ModificarServicio");
         Ejecutar("pulsar ServiciosHandler.RecargarSucursales");
-        Assert.Contains(DataManager.Instance.servicios, s => s.Nombre == "ALINEACION TOTAL" && s.BonificacionValor == 1000 && s.BonificacionPorcentaje == 10);
+        Assert.Contains(DataManager.Instance.servicios, s => s.Nombre == "ALINEACION TOTAL" && s.BonificacionValor == 1000 && s.BonificacionPorcentaje == 10 && s.BonificacionTotal == 2250);
     }
 
     [Fact]
@@ -298,11 +301,12 @@ public class CatalogoTests : Prueba
             ConRuta(Llenar("DescargarPlantillaProductos", Producto("", "Sin codigo")), "pulsar ExcelFileLoader.OpenFileAndLoadPlanillaProductos"));
 
         var servicios = Llenar("DescargarPlantillaServicios", new object[] { "Lavado full", "Lavado exterior e interior", 15000, 40, "lavado" },
-            new object[] { "Encerado", "", 9000, 30, "lavado" });
+            new object[] { "Encerado", "", 9000, 30, "lavado" }, new object[] { "Pulido", "Pulido de focos", 7000, "", "lavado" });
         Ejecutar("abrir ServiciosHandler");
         salida = ConRuta(servicios, "pulsar ExcelFileLoader.OpenFileAndLoadPlanillaServicios");
         Assert.Contains("Modal: Fila 3: Descripción del servicio inválida. Servicio descartado.", salida);
         Assert.Contains("Modal: Carga masiva de servicios exitosa.", salida);
+        Assert.Equal("No ingresada", Ver<TMP_Text>("ServiciosHandler.ColumnTransform[" + Fila("ServiciosHandler.ColumnTransform", "Pulido") + "].HH").text);
         Assert.Contains(DataManager.Instance.servicios, s => s.Nombre == "Lavado full" && s.Precio == 15000 && s.Minutos == 40 && s.IdSucursal == 1);
         Assert.Contains("Modal: Servicio modificado exitosamente.", Ejecutar("pulsar ServiciosHandler.ColumnTransform[" + Fila("ServiciosHandler.ColumnTransform", "Lavado full") + "].ModificarServicio",
             "pulsar VistaServicio.ModificarServicio"));

@@ -86,6 +86,8 @@ public class DescuentosTests : Prueba
         Assert.Contains("Modal: Descuento modificado exitosamente.", Descuento("Liquidacion total", "12", "CalcularDescuentoProducto", "ModificarDescuentoProducto"));
         Ejecutar("pulsar DescuentoNegocioHandler.SolicitarDescuentos " + producto);
         Assert.Equal(("LIQUIDACION TOTAL", "12%"), (Texto("DescuentoNegocioHandler.descuentoContent[1].Descuento"), Texto("DescuentoNegocioHandler.descuentoContent[1].Procentaje")));
+        Assert.Contains("Modal: Debe calcular un porcetaje de descuento mayor a 0.", Ejecutar("abrir VistaDescuento", "pulsar VistaDescuento.FormularioAltaDescuentoServicio",
+            "escribir VistaDescuento.DescripccionDescuento_field Verano", "pulsar VistaDescuento.AltaDescuentoServicio"));
     }
 
     [Fact]
@@ -310,7 +312,9 @@ public class DescuentosEnVentaTests : Prueba
     {
         Preparar();
         Carro();
+        Ejecutar("pulsar ApiController.CrearDescuentoSucursal {\"NombreDescuento\":\"MEDIO\",\"IdSucursal\":1,\"PorcentajeDescuento\":12.5,\"SinTermino\":true}");
         Ejecutar("abrir AplicarDescuentoSucursal");
+        Assert.Equal(("MEDIO", "59.150"), (Texto("AplicarDescuentoSucursal.ColumnTransform[3].NombreDescuento"), Texto("AplicarDescuentoSucursal.ColumnTransform[3].PrecioConDescuento")));
         Assert.Equal(("FLOTA", "10", "60.840"), (Texto("AplicarDescuentoSucursal.ColumnTransform[2].NombreDescuento"), Texto("AplicarDescuentoSucursal.ColumnTransform[2].Porcentaje"),
             Texto("AplicarDescuentoSucursal.ColumnTransform[2].PrecioConDescuento")));
         Ejecutar("pulsar AplicarDescuentoSucursal.ColumnTransform[2].AplicarDescuento");
