@@ -59,6 +59,13 @@ public class AdministracionTests : Prueba
         Assert.Contains("Modal: Sucursal actualizada con éxito.",
             Ejecutar("escribir VistaSucursal.NombreSucursal_field Sucursal Oriente Alto", "pulsar VistaSucursal.AltaSucursal"));
         Assert.Equal("SUCURSAL ORIENTE ALTO", Texto(fila + ".Nombre"));
+        // A malformed secondary phone is refused; a good one stays with its branch and is not sent when editing another
+        Assert.Contains("Teléfono secundario debe tener al menos 10 dígitos", Ejecutar("pulsar " + fila + ".ModificarSucursal",
+            "escribir VistaSucursal.telefono_secundario_field +5622", "pulsar VistaSucursal.AltaSucursal"));
+        Ejecutar("escribir VistaSucursal.telefono_secundario_field +56922220001", "pulsar VistaSucursal.AltaSucursal",
+            "pulsar SucursalesHandler.SucursalesTransform[1].ModificarSucursal", "pulsar VistaSucursal.AltaSucursal");
+        Assert.Equal(("+56922220001", ""), (Datos.sucursales.Single(s => s.Nombre == "SUCURSAL ORIENTE ALTO").Contacto.telefono_secundario,
+            Datos.sucursales.Single(s => s.id == 1).Contacto.telefono_secundario));
     }
 
     [Fact]

@@ -99,6 +99,12 @@ public class FacturasTests : Prueba
         Assert.Equal((7, 4521, "REPUESTOS DEL SUR SPA", 85000m, 2), (factura.IdTipoDocumento, factura.NumeroDocumento, factura.NombreEmisor, factura.Neto, factura.ListaItem.Items.Count));
         Assert.Equal(("4521", "45.000", true), (F("NumeroFactura_field"), Campo(Fila(2) + ".Valor_Input"), Ver<GameObject>("FacturaCargarStock").activeSelf));
         Assert.Contains("4521", Numeros());
+        // An invoice typed without the lookup, opened and saved after 4521 got a comment, keeps neither 4521's giro nor its comment
+        Ejecutar(new[] { "pulsar FacturaHandler.LimpiarFactura", "escribir FacturaHandler.Rut_field 761112228", "escribir FacturaHandler.NombreRazonSocial_field Repuestos del Sur SpA",
+            "escribir FacturaHandler.NumeroFactura_field 4522" }.Concat(Lineas("Bodega Ingreso", "if-1 10000 1")).Append("pulsar FacturaGuardar").ToArray());
+        Ejecutar($"pulsar DocumentoFacturaHandler.FacturasTransform[{Array.IndexOf(Numeros(), "4521") + 1}].Seleccionar", "escribir FacturaHandler.ComentarioFactura_field Urgente", "pulsar FacturaGuardar");
+        Ejecutar($"pulsar DocumentoFacturaHandler.FacturasTransform[{Array.IndexOf(Numeros(), "4522") + 1}].Seleccionar", "pulsar FacturaGuardar");
+        Assert.Equal((4522, null, null), (Datos.documentoConsultado.NumeroDocumento, Datos.documentoConsultado.GiroEmisor, Datos.documentoConsultado.Comentarios));
     }
 
     [Fact]
@@ -230,6 +236,9 @@ public class FacturasTests : Prueba
         Assert.Equal(("9.000", "40", ""), (Campo("VistaNegocio.CostoFactura_field.Contenido"), Campo("VistaNegocio.Margen_Porcentaje_field.Contenido"), Texto("VistaNegocio.NegocioOutText")));
         Ejecutar("escribir VistaNegocio.PrecioVentaPublico_field 16000", "pulsar VistaNegocio.AltaNegocio", $"pulsar ApiController.ObtenerHistorialNegocio {producto} 1");
         Assert.Equal(new[] { 16000m, 15000m }, Datos.historialNegocios.Select(n => n.PrecioFinal));
+        // A freight with decimals is saved and shown again as typed
+        Ejecutar("escribir VistaNegocio.Flete_field 50,5", "escribir VistaNegocio.PrecioVentaPublico_field 16000", "pulsar VistaNegocio.AltaNegocio");
+        Assert.Equal((50.5m, "50,5"), (Ultimo(producto).Flete, Campo("VistaNegocio.Flete_field.Contenido")));
 
         // A discount made from the pricing screen is listed at the current price
         Ejecutar("pulsar NegocioCrearDescuento", "escribir VistaDescuento.DescripccionDescuento_field Temporada", "escribir VistaDescuento.Procentaje_field 10",
