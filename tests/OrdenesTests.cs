@@ -121,6 +121,7 @@ public class OrdenesTests : Prueba
         Assert.Equal("3", Texto("ListasOTHandler.totalElementosText"));
         Ejecutar("escribir ListasOTHandler.Patente_Input sin", "tecla Return");
         Assert.Equal("No hay Ordenes registradas este dia.", Texto("ListasOTHandler.OutText_OTs"));
+        Assert.Equal(("0", "0"), (Texto("ListasOTHandler.totalElementosText"), Texto("ListasOTHandler.TotalPaginasText")));
         var todas = Datos.ordenesConsultadas.Count;
         Ejecutar("tecla Delete", "pulsar ListasOTHandler.SolicitarOTsDia");
         Assert.Equal(todas, Datos.ordenesConsultadas.Count);
@@ -225,6 +226,10 @@ public class OrdenesTests : Prueba
         Assert.Equal(new[] { (1, 3), (1, 4), (2, 1) }, Datos.operadoresConsultados.Select(o => (o.IdServicio, o.IdEstadoServicio)).OrderBy(x => x));
         Assert.All(Datos.operadoresConsultados, o => Assert.Equal(2, o.IdOperador));
         Assert.Equal(("En Pausa", "Realizado"), (Opcion("ServicioOperadorHandler.ItemsTransform[1].EstadoServicio"), Opcion("ServicioOperadorHandler.ItemsTransform[3].EstadoServicio")));
+        // A service value of more than 7 digits with cents is read back whole
+        Ejecutar(OrdenSimple("VAL101", "Valor").Replace("\"ListaItem\":{}", "\"ListaItem\":{},\"OperadoresServicios\":[{\"IdServicio\":1,\"IdEstadoServicio\":1,\"ValorServicio\":123456789.5}]"));
+        Ejecutar("pulsar ApiController.ObtenerOperadoresPorOrdenDeTrabajo " + Datos.ordenConsultada.Id);
+        Assert.Equal(123456789.5m, Datos.operadoresConsultados.Single().ValorServicio);
     }
 
     [Fact]
@@ -296,6 +301,7 @@ public class OrdenesTests : Prueba
         Assert.Equal("MARTA RIOS", Campo("ClienteOTHandler.NombreRazonSocial_field"));
         Assert.Contains("Modal: Revisar los siguientes valores :  Debe ingresar una Patente.", salida);
         Assert.Contains("Modal: Revisar los siguientes valores :  Debe ingresar datos del Vehiculo y Guardar OT.", salida);
+        Assert.Contains("Kilometraje debe ser un número válido", Ejecutar("escribir VehiculoHandler.Patente_field err101", "escribir VehiculoHandler.Kilometraje_field 45,5", "pulsar OTHandler.GenerarOT"));
 
         salida = Ejecutar(new[] { "escribir VehiculoHandler.Patente_field err101", "escribir VehiculoHandler.Kilometraje_field 1000" }.Concat(Carro(1))
             .Concat(new[] { "elegir OTHandler.EstadoOT Cerrado" }).ToArray());

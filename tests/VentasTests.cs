@@ -268,6 +268,12 @@ public class VentasTests : Prueba
 
         Ejecutar("pulsar VoucherHandler.SolicitarVoucherSemana", "escribir VoucherHandler.searchNombre caja", "tecla Return");
         Assert.Equal(2, Filas("VoucherHandler.ColumnTransform"));
+        // A sale validated after clearing the screen does not overwrite the voucher loaded before.
+        Ejecutar("pulsar VoucherHandler.ColumnTransform[1].Seleccionar", "pulsar VoucherHandler.VaciarVoucher", "abrir PosHandler");
+        AlCarro("CJ-1");
+        Ejecutar("cerrar PosHandler", "escribir VoucherHandler.Rut_field 11111111-1", "escribir VoucherHandler.NombreRazonSocial_field Otra Persona",
+            "escribir VoucherHandler.telefono_principal_field +56911110000", "pulsar VoucherHandler.ValidarVoucher", "pulsar VoucherHandler.SolicitarVouchersDia");
+        Assert.Equal("LUIS CAJA", Datos.documentos.Single(d => d.Id == primero.Id).NombreReceptor);
     }
 
     [Fact]
