@@ -84,6 +84,7 @@ public class Campo : MonoBehaviour
     }
     private void ConvertirAMayusculas(string texto)
     {
+        if (!soloMayusculas) return;
         Contenido.text = texto.ToUpper(); // Convierte el input a mayúsculas
     }
     /// <summary>
@@ -148,7 +149,7 @@ public class Campo : MonoBehaviour
         // An all-zero entry is rejected here and the text is left untouched, so no dash is added.
         if (_rut.All(c => c == '0'))
         {
-            UpdateOutText("Rut inválido - solo contiene ceros");
+            UpdateOutText(_rut.Length == 0 ? "" : "Rut inválido - solo contiene ceros");
         }
         else
         {
@@ -251,6 +252,7 @@ public class Campo : MonoBehaviour
 
     public void DatoObligatorio()
     {
+        if (OutText == null) return;
         OutText.text = "Dato Obligatorio";
     }
 

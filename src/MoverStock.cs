@@ -303,11 +303,9 @@ public class MoverStock : MonoBehaviour
             StockIngresado.IdUbicacionStockOrigen = (int)Origen_UbicacionesDropdown.SelectedId;
         }
 
-        // An empty quantity skips the amount checks entirely, so Cantidad keeps whatever the view
-        // model already held (0 after FormularioModificarStock).
-        if (cantidadAMover != "")
+        // An empty quantity is rejected like any other invalid amount.
+        if (cantidadAMover != "" && int.TryParse(cantidadAMover, out int valorMover))
         {
-            int valorMover = Convert.ToInt32(cantidadAMover);
             if (valorMover > 0)
             {
                 // The amount must be from 1 to the available stock. For example, with 10 units
@@ -327,6 +325,12 @@ public class MoverStock : MonoBehaviour
                 return valido;
             }
 
+        }
+        else
+        {
+            warning += " Debe ingresar la cantidad a mover,";
+            valido = false;
+            return valido;
         }
         // Only reached when every earlier check passed.
         StockIngresado.IdColaborador = DataManager.Instance.Credenciales.id;

@@ -135,8 +135,8 @@ public class VehiculoHandler : MonoBehaviour
 
     }
     /// <summary>
-    /// Copies the form into vActual. Only a missing plate or a bad year makes it return false. Bad
-    /// mileage values only add text to the warning and leave the old value in place.
+    /// Copies the form into vActual. A missing plate, a bad mileage (entry, exit or next service)
+    /// or a bad year makes it return false.
     /// </summary>
     public bool ValidarVehiculo()
     {
@@ -163,11 +163,14 @@ public class VehiculoHandler : MonoBehaviour
         {
 
             // int.TryParse rejects decimals and thousands separators, so "12.500" fails and the
-            // warning grows, but valido is not changed.
+            // warning grows and valido is set to false.
             if (int.TryParse(kmInput, out int km))
                 vActual.Kilometraje = km;
             else
+            {
                 warning = warning + "Kilometraje debe ser un número válido, ";
+                valido = false;
+            }
 
         }
         if (proxInput != "")
@@ -176,7 +179,10 @@ public class VehiculoHandler : MonoBehaviour
             if (int.TryParse(proxInput, out int prox))
                 vActual.ProximoServicio = prox;
             else
+            {
                 warning = warning + "Proximo Servicio debe ser un número válido, ";
+                valido = false;
+            }
 
         }
         if (kmsInput != "")
@@ -184,7 +190,10 @@ public class VehiculoHandler : MonoBehaviour
             if (int.TryParse(kmsInput, out int kms))
                 vActual.KilometrajeSalida = kms;
             else
+            {
                 warning = warning + "Kilometraje Salida debe ser un número válido, ";
+                valido = false;
+            }
 
         }
 

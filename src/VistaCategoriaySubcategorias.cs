@@ -117,11 +117,9 @@ public class VistaCategoriaySubcategorias : MonoBehaviour
     {
         if (selectedId != null)
         {
-            // Precondition: CategoriaAModificarSubcategoriaDropdown has a category selected that
-            // exists in DataManager.Instance.categorias. Its Subcategorias list is read on the
-            // next line.
+            // With no parent category selected the field is cleared.
             Categoria CategoriaSeleccionada = DataManager.Instance.categorias.Find(p => p.Id == CategoriaAModificarSubcategoriaDropdown.SelectedId);
-            Subcategoria subcategoria = CategoriaSeleccionada.Subcategorias.Find(p => p.Id == selectedId);
+            Subcategoria subcategoria = CategoriaSeleccionada?.Subcategorias.Find(p => p.Id == selectedId);
             if (subcategoria != null)
             {
                 NombreSubcategoriaModificada.SetInput(subcategoria.Nombre);
@@ -177,9 +175,9 @@ public class VistaCategoriaySubcategorias : MonoBehaviour
     public void PopulateDropdownModificarSubcategoria()
     {
         List<DropdownOption> options = new List<DropdownOption>();
-        // Same precondition as the subcategory handler: the parent dropdown must point to an
-        // existing category.
+        // With no parent category selected, or one not in the list, the subcategory list is left empty.
         Categoria CategoriaSeleccionada = DataManager.Instance.categorias.Find(p => p.Id == CategoriaAModificarSubcategoriaDropdown.SelectedId);
+        if (CategoriaSeleccionada != null)
         foreach (Subcategoria subcategoria in CategoriaSeleccionada.Subcategorias)
         {
             DropdownOption option = new DropdownOption(subcategoria.Nombre, subcategoria.Id);

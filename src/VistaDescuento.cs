@@ -105,6 +105,7 @@ public class VistaDescuento : MonoBehaviour
         // request.
         this.DescuentoServicio = new CrearDescuentoYRelacionarServicioViewModel();
         this.servicioSelecionado = DataManager.Instance.ServicioConsultado;
+        this.PorcentajeIngresado = 0;
 
         // The active/inactive selector only makes sense when editing, so it is hidden for
         // creation.
@@ -324,10 +325,6 @@ public class VistaDescuento : MonoBehaviour
         {
             Debug.LogWarning("BAJA ESTADO");
             this.descuentoModificado.Estado = false;    
-            // Has no effect on its own: validado is already true or false from the checks above,
-            // and assigning true here does override a failed name or percentage check when
-            // deactivating.
-            validado = true;
         }
         return validado;
     }
@@ -496,7 +493,6 @@ public class VistaDescuento : MonoBehaviour
         {
             Debug.LogWarning("BAJA ESTADO");
             this.descuentoModificado.Estado = false;    
-            validado = true;
         }
         return validado;
     }

@@ -122,16 +122,16 @@ public class VistaServicio : MonoBehaviour
         NombrePlaza.text = DataManager.Instance.ObtenerNombrePlazaPorIdSucursal(idSucursal);
         NombreSucursal.text = DataManager.Instance.ObtenerNombreSucursalPorId(idSucursal);
         
-        // .Value requires BonificacionPorcentaje to be non-null for the service being edited.
-        BonificacionPorcentaje_field.SetInput($"{(float)ServicioSelecionado.BonificacionPorcentaje.Value}");
-        BonificacionValor_field.SetInput( $"{ServicioSelecionado.BonificacionValor}");
+        // A service without a bonus percentage leaves the field empty.
+        BonificacionPorcentaje_field.SetInput(ServicioSelecionado.BonificacionPorcentaje.HasValue ? $"{(float)ServicioSelecionado.BonificacionPorcentaje.Value}" : "");
+        BonificacionValor_field.SetInput(ServicioSelecionado.BonificacionValor?.ToString(CultureInfo.GetCultureInfo("es-ES")));
         
         CategoriaDropdown.SelectById(ServicioSelecionado.IdTipoServicio);
         NombreServicio_field.SetInput(ServicioSelecionado.Nombre);
         DescripcionServicio_field.SetInput(ServicioSelecionado.Descripcion);
-        PrecioNeto_field.SetInput($"{ServicioSelecionado.Precio}");
+        PrecioNeto_field.SetInput(ServicioSelecionado.Precio.ToString(CultureInfo.GetCultureInfo("es-ES")));
         HH_field.SetInput($"{ServicioSelecionado.Minutos}");
-        var bonificacion = ServicioSelecionado.BonificacionTotal.Value;
+        var bonificacion = ServicioSelecionado.BonificacionTotal.GetValueOrDefault();
         // N0 with es-ES uses a period for thousands, e.g. 12345 shows as "12.345".
         BonificacionTotalText.text = bonificacion.ToString("N0", System.Globalization.CultureInfo.GetCultureInfo("es-ES"));
     }
@@ -271,10 +271,10 @@ public class VistaServicio : MonoBehaviour
         string bonificacionValor = BonificacionValor_field.GetValue();
         string hh = HH_field.GetInput();
 
-        // Convert.ToDecimal uses the current culture and throws on text it cannot parse.
-        if (!string.IsNullOrEmpty(bonificacionValor))
+        // Amounts are read with es-ES, as they are written; text that cannot be read counts as empty.
+        if (decimal.TryParse(bonificacionValor, NumberStyles.Number, CultureInfo.GetCultureInfo("es-ES"), out decimal valorBonificacion))
         {
-            ServicioIngresado.BonificacionValor = Convert.ToDecimal(bonificacionValor);
+            ServicioIngresado.BonificacionValor = valorBonificacion;
         }
         else
         {
@@ -290,9 +290,9 @@ public class VistaServicio : MonoBehaviour
             ServicioIngresado.BonificacionPorcentaje = null;
         }
 
-        if (!string.IsNullOrEmpty(precioNeto))
+        if (decimal.TryParse(precioNeto, NumberStyles.Number, CultureInfo.GetCultureInfo("es-ES"), out decimal precio))
         {
-            ServicioIngresado.Precio = Convert.ToDecimal(precioNeto);
+            ServicioIngresado.Precio = precio;
         }
         else
         {
@@ -319,9 +319,9 @@ public class VistaServicio : MonoBehaviour
             warning += "Debe ingresar una descripción para el servicio,";
             flag = false;
         }
-        if (!string.IsNullOrEmpty(hh))
+        if (int.TryParse(hh, out int minutos))
         {
-            ServicioIngresado.Minutos = Convert.ToInt32(hh);
+            ServicioIngresado.Minutos = minutos;
         }
         else
         {
@@ -339,8 +339,8 @@ public class VistaServicio : MonoBehaviour
             ServicioIngresado.IdTipoServicio = (int)CategoriaDropdown.SelectedId;
         }
 
-        // Uses the last value from CalcularBonificacionTotal; if that never ran after the fields
-        // changed, the stored total can be stale.
+        // Recomputes the total from the current fields before storing it.
+        CalcularBonificacionTotal();
         ServicioIngresado.BonificacionTotal = BonificacionTotal;
         return flag;
     }
@@ -358,9 +358,9 @@ public class VistaServicio : MonoBehaviour
         string bonificacionValor = BonificacionValor_field.GetValue();
         string hh = HH_field.GetInput();
 
-        if(!string.IsNullOrEmpty(bonificacionValor))
+        if (decimal.TryParse(bonificacionValor, NumberStyles.Number, CultureInfo.GetCultureInfo("es-ES"), out decimal valorBonificacion))
         {
-            ServicioIngresado.BonificacionValor = Convert.ToDecimal(bonificacionValor);
+            ServicioIngresado.BonificacionValor = valorBonificacion;
         }
         else
         {
@@ -375,9 +375,9 @@ public class VistaServicio : MonoBehaviour
             ServicioIngresado.BonificacionPorcentaje = null;
         }
 
-        if (!string.IsNullOrEmpty(precioNeto))
+        if (decimal.TryParse(precioNeto, NumberStyles.Number, CultureInfo.GetCultureInfo("es-ES"), out decimal precio))
         {
-            ServicioIngresado.Precio = Convert.ToDecimal(precioNeto);
+            ServicioIngresado.Precio = precio;
         }
         else
         {
@@ -385,9 +385,9 @@ public class VistaServicio : MonoBehaviour
             flag = false;
         }
 
-        if (!string.IsNullOrEmpty(hh))
+        if (int.TryParse(hh, out int minutos))
         {
-            ServicioIngresado.Minutos = Convert.ToInt32(hh);
+            ServicioIngresado.Minutos = minutos;
         }
         else
         {
@@ -436,6 +436,7 @@ public class VistaServicio : MonoBehaviour
             ServicioIngresado.IdTipoServicio = (int)CategoriaDropdown.SelectedId;
         }
 
+        CalcularBonificacionTotal();
         ServicioIngresado.BonificacionTotal = BonificacionTotal;
         return flag;
     }
