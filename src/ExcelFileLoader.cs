@@ -102,10 +102,7 @@ public class ExcelFileLoader : MonoBehaviour
         }
         catch (System.Exception ex)
         {
-            Debug.LogError("Error al leer el archivo Excel: " + ex.Message);
-            infoText.text = "Error al leer el archivo Excel: " + ex.Message;
-            Modal.Raise("Error al leer el archivo Excel: " + ex.Message);
-            OffCarga.Raise();
+            MostrarErrorDeLectura(ex);
         }
     }
 
@@ -138,6 +135,17 @@ public class ExcelFileLoader : MonoBehaviour
             Modal.Raise("No se seleccionó ningún archivo.");
             OffCarga.Raise();
         }
+    }
+
+    /// <summary>
+    /// Shows a file that could not be opened or read, and ends the loading state.
+    /// </summary>
+    private void MostrarErrorDeLectura(System.Exception ex)
+    {
+        Debug.LogError("Error al leer el archivo Excel: " + ex.Message);
+        infoText.text = "Error al leer el archivo Excel: " + ex.Message;
+        Modal.Raise("Error al leer el archivo Excel: " + ex.Message);
+        OffCarga.Raise();
     }
 
     /// <summary>
@@ -260,10 +268,7 @@ public class ExcelFileLoader : MonoBehaviour
         }
         catch (System.Exception ex)
         {
-            Debug.LogError("Error al leer el archivo Excel: " + ex.Message);
-            infoText.text = "Error al leer el archivo Excel: " + ex.Message;
-            Modal.Raise("Error al leer el archivo Excel: " + ex.Message);
-            OffCarga.Raise();
+            MostrarErrorDeLectura(ex);
         }
     }
 
@@ -382,10 +387,7 @@ public class ExcelFileLoader : MonoBehaviour
         }
         catch (System.Exception ex)
         {
-            Debug.LogError("Error al leer el archivo Excel: " + ex.Message);
-            infoText.text = "Error al leer el archivo Excel: " + ex.Message;
-            Modal.Raise("Error al leer el archivo Excel: " + ex.Message);
-            OffCarga.Raise();
+            MostrarErrorDeLectura(ex);
         }
     }
 
@@ -592,10 +594,7 @@ public class ExcelFileLoader : MonoBehaviour
         }
         catch (System.Exception ex)
         {
-            Debug.LogError("Error al leer el archivo Excel: " + ex.Message);
-            infoText.text = "Error al leer el archivo Excel: " + ex.Message;
-            Modal.Raise("Error al leer el archivo Excel: " + ex.Message);
-            OffCarga.Raise();
+            MostrarErrorDeLectura(ex);
         }
     }
 

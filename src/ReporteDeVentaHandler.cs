@@ -256,7 +256,6 @@ public class ReporteDeVentaHandler : MonoBehaviour
         // An empty result clears every list and total, resets the pagination and returns early.
         if (DataManager.Instance.itemsVendidos.Count == 0)
         {
-            ventasRegistradas = new List<ItemVendidoViewModel>();
             ventasActuales = new List<ItemVendidoViewModel>();
             InicializarPaginacion(0);
             LimpiarListaItems();
