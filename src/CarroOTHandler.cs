@@ -123,16 +123,18 @@ public class CarroOTHandler : MonoBehaviour
     }
     public void InicializarPaginacion()
     {
-        // The product count here sums quantities, not rows, and type 3 extras are left out.
+        // The product count here sums quantities, not rows, and type 3 extras are left out. The
+        // pagers count the rows that ActualizarPagina draws, and are rebuilt here, when the list
+        // changes, so the page buttons can move past page 1.
         int sumCantidad = ListaActual.Where(item => item.IdTipoItem == 1).Sum(item => item.Cantidad);
         int sumCantidad2 = ListaActual.Where(item => item.IdTipoItem == 2).Sum(item => item.Cantidad);
 
         int total = sumCantidad + sumCantidad2;
 
-        paginacion = new Paginacion(sumCantidad, elementosPorPagina, 1);
+        paginacion = new Paginacion(ListaActual.Count(item => item.IdTipoItem != 2), elementosPorPagina, 1);
         totalElementosTextProductos.text = sumCantidad.ToString();
 
-        paginacionServicios = new Paginacion(sumCantidad2, elementosPorPaginaServicios, 1);
+        paginacionServicios = new Paginacion(ListaActual.Count(item => item.IdTipoItem == 2), elementosPorPaginaServicios, 1);
         totalElementosTextServicios.text = sumCantidad2.ToString();
 
         totalElementosTextServiciosYProductos.text = total.ToString();
@@ -580,11 +582,6 @@ public class CarroOTHandler : MonoBehaviour
         // Obtener elementos para la página actual
         List<Item> itemsEnPagina = ListaActual.Where(item => item.IdTipoItem != 2).ToList();
 
-        // Pagination is rebuilt at page 1 on every refresh, so the page buttons' move is reset
-        // right away and only the first page of rows is ever drawn.
-        paginacion = new Paginacion(itemsEnPagina.Count, elementosPorPagina, 1);
-
-
         // The end index is clamped to the list size, so the last page draws only the remaining
         // rows.
         for (int i = paginacion.ObtenerIndiceInicio(); i < Mathf.Min(paginacion.ObtenerIndiceFinal(), itemsEnPagina.Count); i++)
@@ -624,10 +621,6 @@ public class CarroOTHandler : MonoBehaviour
         TotalPaginasText.text = paginacion.TotalPaginas.ToString();
         /////PAGINACION SERVICIOS
         List<Item> itemsEnPaginaServicios = ListaActual.Where(item => item.IdTipoItem == 2).ToList();
-
-        // The services pager uses elementosPorPagina, not elementosPorPaginaServicios.
-        paginacionServicios = new Paginacion(itemsEnPaginaServicios.Count, elementosPorPagina, 1);
-
 
         for (int i = paginacionServicios.ObtenerIndiceInicio(); i < Mathf.Min(paginacionServicios.ObtenerIndiceFinal(), itemsEnPaginaServicios.Count); i++)
         {

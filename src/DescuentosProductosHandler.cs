@@ -73,11 +73,16 @@ public class DescuentosProductosHandler : MonoBehaviour
     {
         LimpiarLista();
 
-        // An empty result raises the modal message instead of drawing rows, and paging controls
-        // keep their old state.
+        // An empty result raises the modal message instead of drawing rows, resets the page
+        // labels and disables the paging buttons.
         if (DescuentosActuales.Count == 0)
         {
             RespuestaConsulta("0 Descuentos en Productos encontrados.");
+            totalElementosText.text = "0";
+            paginaActualText.text = "0";
+            TotalPaginasText.text = "0";
+            botonPaginaAnterior.interactable = false;
+            botonPaginaSiguiente.interactable = false;
         }
         else
         {

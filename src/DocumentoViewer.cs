@@ -228,10 +228,14 @@ public class DocumentoViewer : MonoBehaviour
 
         LimpiarLista();
 
-        // An empty item list leaves paginacion and the paging texts as they were for the previous
-        // document.
+        // An empty item list resets the paging texts and disables the paging buttons.
         if (DocumentoActual.ListaItem.Items.Count == 0)
         {
+            totalElementosText.text = "0";
+            paginaActualText.text = "0";
+            TotalPaginasText.text = "0";
+            botonPaginaAnterior.interactable = false;
+            botonPaginaSiguiente.interactable = false;
         }
         else
         {

@@ -124,11 +124,15 @@ public class POSServiciosHandler : MonoBehaviour
     {
         LimpiarListaServicios();
 
-        // An empty result clears the rows but leaves the previous pagination object and page texts
-        // untouched.
+        // An empty result clears the rows, resets the page texts and disables the paging buttons.
         if (serviciosActuales.Count == 0)
         {
             RespuestaConsulta("No se encontraron servicios.");
+            totalElementosText.text = "0";
+            paginaActualText.text = "0";
+            TotalPaginasText.text = "0";
+            botonPaginaAnterior.interactable = false;
+            botonPaginaSiguiente.interactable = false;
         } 
         else
         {

@@ -123,11 +123,16 @@ public class RotacionStockHandler : MonoBehaviour
     {
         LimpiarLista(StockContent);
         ActualizarTotalesStock();
-        // When nothing matches, the pagination texts keep their earlier values. Only the rows are
-        // cleared and the totals go to zero.
+        // When nothing matches, the rows are cleared, the totals and pagination texts go to zero
+        // and the paging buttons are disabled.
         if (stockFiltrado.Count == 0)
         {
             OutText.text = "0 Movimientos encontrados en el período seleccionado.";
+            totalElementosText.text = "0";
+            paginaActualText.text = "0";
+            TotalPaginasText.text = "0";
+            botonPaginaAnterior.interactable = false;
+            botonPaginaSiguiente.interactable = false;
         }
         else
         {

@@ -100,8 +100,7 @@ public class ServiciosHandler : MonoBehaviour
     }
 
     /// <summary>
-    /// An empty list returns before InicializarPaginacion, so paginacion keeps its value from the
-    /// previous list.
+    /// An empty list resets the page labels and disables the paging buttons.
     /// </summary>
     public void ListarServicios()
     {
@@ -110,6 +109,11 @@ public class ServiciosHandler : MonoBehaviour
         if (DataManager.Instance.servicios.Count == 0)
         {
             RespuestaConsulta($"0 Servicios encontrados.");
+            totalElementosText.text = "0";
+            paginaActualText.text = "0";
+            TotalPaginasText.text = "0";
+            botonPaginaAnterior.interactable = false;
+            botonPaginaSiguiente.interactable = false;
             return;
         }
 

@@ -69,10 +69,14 @@ public class UbicacionesHandler : MonoBehaviour
     {
         LimpiarLista();
 
-        // An empty list returns before the counters and page buttons are updated, so they keep
-        // their previous values.
+        // An empty list resets the counters and disables the page buttons.
         if (ubicaciones.Count == 0)
         {
+            totalElementosText.text = "0";
+            paginaActualText.text = "0";
+            TotalPaginasText.text = "0";
+            botonPaginaAnterior.interactable = false;
+            botonPaginaSiguiente.interactable = false;
             return;
         }
 

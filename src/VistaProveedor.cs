@@ -459,8 +459,9 @@ public class VistaProveedor : MonoBehaviour
         }
         ResultadoProductos.text = "";
         ProductosProveedor.Add(DataManager.Instance.ObtenerProductoPorId(id));
-        // Redraws the whole list without paging and without the alternating row colours.
+        // Redraws the whole list without the alternating row colours and rebuilds the pager.
         PopulateList(ProductosProveedorTransform, filaProductoProveedor, ProductosProveedor);
+        InicializarPaginacion(ProductosProveedor.Count);
     }
     public void QuitarProductoAProveedor(int id)
     {
