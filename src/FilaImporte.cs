@@ -78,7 +78,7 @@ public class FilaImporte : MonoBehaviour
         {
             abono = result;
             string formatted = result.ToString("N0", new CultureInfo("es-CL"));
-            int oldLen = raw.Length;
+            int oldLen = text.Length;
             int newLen = formatted.Length;
             int delta = newLen - oldLen;
             AbonoInput.text = formatted;

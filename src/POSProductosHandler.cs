@@ -236,10 +236,10 @@ public class POSProductosHandler : MonoBehaviour
     /// </summary>
     private bool MatchesWildcard(string input, string pattern)
     {
-        if (pattern.StartsWith("\"") && pattern.EndsWith("\""))
+        if (pattern.Length >= 2 && pattern.StartsWith("\"") && pattern.EndsWith("\""))
         {
             // The quoted check runs before Trim, so the quotes must be the outermost characters. A
-            // lone "\"" is still one character long, so Substring(1, -1) is reached for it.
+            // lone "\"" is filtered as plain text.
             string exactPattern = pattern.Substring(1, pattern.Length - 2); // Remueve comillas
             // Regex.Escape turns "*" into "\*", which is why the escaped star is swapped for ".*".
             // For example, "\"ab*\"" becomes ^ab.*$ and matches "ABC" but not "xab".
@@ -351,10 +351,16 @@ public class POSProductosHandler : MonoBehaviour
     {
         LimpiarListaProductos();
 
-        // An empty result skips pagination setup and leaves the list cleared.
+        // An empty result leaves the list cleared, resets the page texts and disables the paging
+        // buttons.
         if (productosActuales.Count == 0)
         {
             RespuestaConsulta("0 Productos encontrados.");
+            totalElementosText.text = "0";
+            paginaActualText.text = "0";
+            TotalPaginasText.text = "0";
+            botonPaginaAnterior.interactable = false;
+            botonPaginaSiguiente.interactable = false;
             return;
         }
 

@@ -233,6 +233,7 @@ public class PosHandler : MonoBehaviour
         ClearList();
         LimpiarTotales();
         LimpiarListaItems();
+        LimpiarDatosPaginacion();
     }
 
     public void LimpiarTextos()
@@ -306,8 +307,7 @@ public class PosHandler : MonoBehaviour
 
 
         // When the cart is afecto, TOTAL is the item value less the extra discount. When it is
-        // exento, TOTAL is the neto less every discount, including item discounts that are already
-        // in valor.
+        // exento, TOTAL is the neto less the extra discount; item discounts are already in valor.
         if (EsAfecto)
         {
             NETO = auxiliar;
@@ -319,7 +319,7 @@ public class PosHandler : MonoBehaviour
             // exento
             NETO = auxiliar;
             IVA = auxiliar2;
-            TOTAL = NETO - TOTAL_DESCUENTOS;
+            TOTAL = NETO - DESCUENTO_EXTRA;
         }
 
         TotalDescuentosText.text = TOTAL_DESCUENTOS.ToString("N0", CultureInfo.GetCultureInfo("es-ES"));
@@ -1126,11 +1126,10 @@ public class PosHandler : MonoBehaviour
     {
         if (ValidarDocumento() && PopulateDocumentoEliminacion())
         {
-            // Clearing stockActual before GetStock makes every original product count as removed,
-            // so each one is sent with its quantity negated. stockActual points at the same list
-            // as ListaActual, which ValidarDocumento set just above, so this also empties the cart
-            // list that CarroActual.Items refers to.
-            stockActual.Clear();
+            // An empty stockActual before GetStock makes every original product count as removed,
+            // so each one is sent with its quantity negated. It is a new list, because the old one
+            // is ListaActual, the cart list that the voided voucher keeps.
+            stockActual = new List<Item>();
             if (GetStock(DataManager.Instance.sucursalActual.id) != null)
             {
                 ApiController.Instance.ActualizarStockMultiple(GetStock(DataManager.Instance.sucursalActual.id));

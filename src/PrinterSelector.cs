@@ -1645,9 +1645,9 @@ public class PrinterSelector : MonoBehaviour
     
     private string FormatearDecimal(decimal value)
     {
-        // The fraction is dropped, not rounded, before formatting with es-ES grouping. For
-        // example, 1234567.89 prints as "1.234.567" and 99.99 prints as "99".
-        string RoundedValue = System.Math.Truncate((decimal)value).ToString("N0", 
+        // The amount is rounded to whole pesos before formatting with es-ES grouping. For
+        // example, 1234567.89 prints as "1.234.568" and 99.99 prints as "100".
+        string RoundedValue = System.Math.Round((decimal)value, 0).ToString("N0", 
             System.Globalization.CultureInfo.GetCultureInfo("es-ES"));
         return RoundedValue;
     }

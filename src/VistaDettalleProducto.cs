@@ -48,6 +48,7 @@ public class VistaDettalleProducto : MonoBehaviour
     public Color evenColor; // Color para filas pares
 
     [SerializeField] private GameEventIntIntSO AgregarProductoACarro;
+    public GameEventStringSO Modal;
 
 
     private void LimpiarDatos(){
@@ -77,9 +78,9 @@ public class VistaDettalleProducto : MonoBehaviour
         NombreText.text = string.IsNullOrEmpty(productoActual.NombreCorto) ? "NO INGRESADO" : productoActual.NombreCorto;
         MedidaText.text = string.IsNullOrEmpty(productoActual.Medida) ? "NO INGRESADO" : productoActual.Medida;
         DescripccionText.text = string.IsNullOrEmpty(productoActual.DescripcionProducto) ? "NO INGRESADO" : productoActual.DescripcionProducto;
-        // Both category and subcategory come from the single IdSubcategoria; without it, both show
-        // NO INGRESADO.
-        CategoriaText.text = productoActual.IdSubcategoria.HasValue ? DataManager.Instance.GetNombreCategoriaBySubcategoriaId(productoActual.IdSubcategoria.Value) : "NO INGRESADO";
+        // The category comes from IdCategoria and the subcategory from IdSubcategoria; without
+        // one, it shows NO INGRESADO.
+        CategoriaText.text = productoActual.IdCategoria.HasValue ? DataManager.Instance.GetCategoria(productoActual.IdCategoria.Value) : "NO INGRESADO";
         SubcategoriaText.text = productoActual.IdSubcategoria.HasValue ? DataManager.Instance.GetNombreSubcategoriaById(productoActual.IdSubcategoria.Value) : "NO INGRESADO";
         MarcaText.text = productoActual.IdMarca.HasValue ? DataManager.Instance.GetMarca(productoActual.IdMarca.Value) : "NO INGRESADO";
 
@@ -132,8 +133,16 @@ public class VistaDettalleProducto : MonoBehaviour
 
     public void Agregar(){
         if(productoActual != null){
-            // IdUbicacionStock is nullable; .Value throws when it has no value.
-            AgregarProductoACarro.Raise(productoActual.Id, productoActual.IdUbicacionStock.Value);
+            // A product with no stock at the branch has no IdUbicacionStock, and is refused as
+            // its row refuses it.
+            if (productoActual.TotalStock > 0)
+            {
+                AgregarProductoACarro.Raise(productoActual.Id, productoActual.IdUbicacionStock.Value);
+            }
+            else
+            {
+                Modal.Raise("Stock Insuficiente");
+            }
         }
     }
 

@@ -251,13 +251,12 @@ public class VoucherHandler : MonoBehaviour
     private void ActualizarBotonesNavegacion()
     {
         var documentos = DataManager.Instance.documentos;
-        // FindIndex returns -1 when the loaded voucher is no longer in the list; then "previous"
-        // is hidden and "next" points at the first voucher.
+        // FindIndex returns -1 when the loaded voucher is not in the list; then both are hidden.
         int currentIndex = documentos.FindIndex(o => o.Id == documentoConsultado.Id);
 
         // Actualiza el estado de los botones según si se puede navegar
         BotonAnteriorVoucher.SetActive(currentIndex > 0);
-        BotonSiguienteVoucher.SetActive(currentIndex < documentos.Count - 1);
+        BotonSiguienteVoucher.SetActive(currentIndex >= 0 && currentIndex < documentos.Count - 1);
     }
 
     public void CargarVoucherAnterior()
@@ -278,7 +277,8 @@ public class VoucherHandler : MonoBehaviour
         var documentos = DataManager.Instance.documentos;
         int currentIndex = documentos.FindIndex(o => o.Id == documentoConsultado.Id);
 
-        if (currentIndex < documentos.Count - 1)
+        // A voucher that is not in the list (-1) loads nothing.
+        if (currentIndex >= 0 && currentIndex < documentos.Count - 1)
         {
             int nextVoucherId = documentos[currentIndex + 1].Id.Value;
             CargarVoucher(nextVoucherId);
@@ -526,11 +526,15 @@ public class VoucherHandler : MonoBehaviour
     public void ListarVoucher()
     {
         LimpiarLista();
-        // When the list is empty, paging is not rebuilt and the buttons and page texts keep the
-        // last state.
+        // When the list is empty, the page texts are reset and the paging buttons disabled.
         if (documentosActuales.Count == 0)
         {
             TituloText.text = "0 Vouchers encontrados.";
+            totalElementosText.text = "0";
+            paginaActualText.text = "0";
+            TotalPaginasText.text = "0";
+            botonPaginaAnterior.interactable = false;
+            botonPaginaSiguiente.interactable = false;
         }
         else
         {
@@ -729,8 +733,8 @@ public class VoucherHandler : MonoBehaviour
             ok = false;
         }
 
-        // An empty or invalid email does not fail validation; the model simply keeps its earlier
-        // email.
+        // An empty or invalid email does not fail validation; an empty one is sent empty, and an
+        // invalid one keeps the model's earlier email.
         if (email != "")
         {
             if (EmailValidator.IsValidEmail(email))
@@ -738,6 +742,10 @@ public class VoucherHandler : MonoBehaviour
                 documentoAEmitir.EmailReceptor = email;
             }
 
+        }
+        else
+        {
+            documentoAEmitir.EmailReceptor = "";
         }
 
 
