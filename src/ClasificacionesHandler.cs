@@ -76,13 +76,11 @@ public class ClasificacionesHandler : MonoBehaviour
     }
     public void ListarMarcas()
     {
-        // With no brands the early return skips clearing, so rows from a previous listing stay on
-        // screen.
+        LimpiarLista(MarcasTransform);
         if (DataManager.Instance.marcas.Count == 0)
         {
             return;
         }
-        LimpiarLista(MarcasTransform);
 
         int contentHeight = DataManager.Instance.marcas.Count * MarcaItemHeight;
 

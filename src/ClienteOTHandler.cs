@@ -247,8 +247,6 @@ public class ClienteOTHandler : MonoBehaviour
 
             valido = false;
         }
-        // Problems in the secondary phone add warnings but never set valido to false, so they only
-        // show when another field fails.
         if (telefonoSecundario != "" && telefono_secundario_field.CheckNumber(telefonoSecundario))
         {
             ClienteActual.TelefonoSecundarioCliente = telefonoSecundario;
@@ -271,6 +269,9 @@ public class ClienteOTHandler : MonoBehaviour
                 warning += " Telefono secundario debe incluir simbolo '+'" + ",";
 
             }
+            // An empty secondary phone clears the stored one; a bad one makes the form invalid.
+            ClienteActual.TelefonoSecundarioCliente = telefonoSecundario;
+            if (telefonoSecundario != "") valido = false;
         }
 
         // Email, address, commune and city are copied without any check and may be empty.

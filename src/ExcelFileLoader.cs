@@ -162,7 +162,6 @@ public class ExcelFileLoader : MonoBehaviour
             using (var reader = ExcelReaderFactory.CreateReader(stream))
             {
                 List<Producto> productos = new List<Producto>();
-                // Declared but never filled, so repeated Código Interno values are all sent.
                 HashSet<string> codigosInternos = new HashSet<string>();
                 bool isHeader = true;
                 int rowIndex = 0;
@@ -191,6 +190,13 @@ public class ExcelFileLoader : MonoBehaviour
                     if (string.IsNullOrWhiteSpace(codigoInterno))
                     {
                         validationErrors.AppendLine($"Fila {rowIndex}: Código Interno vacío. Producto descartado.");
+                        continue;
+                    }
+
+                    // Validar duplicado de código interno
+                    if (!codigosInternos.Add(codigoInterno))
+                    {
+                        validationErrors.AppendLine($"Fila {rowIndex}: Código Interno '{codigoInterno}' duplicado. Producto descartado.");
                         continue;
                     }
 
@@ -297,7 +303,7 @@ public class ExcelFileLoader : MonoBehaviour
         else
         {
             infoText.text = "No se seleccionó ningún archivo.";
-            // Unlike the other pickers, a cancel here shows no modal.
+            Modal.Raise("No se seleccionó ningún archivo.");
             OffCarga.Raise();
         }
     }

@@ -861,8 +861,7 @@ public class FacturaHandler : MonoBehaviour
 
         if (!ValidacionesGenerales())
         {
-            // ValidacionesGenerales runs again here, so any warning text it adds appears twice.
-            return ValidacionesGenerales();
+            return false;
         }
 
         return resul;
@@ -917,7 +916,7 @@ public class FacturaHandler : MonoBehaviour
 
         if (!ValidacionesGenerales())
         {
-            return ValidacionesGenerales();
+            return false;
         }
 
         return resul;

@@ -470,9 +470,7 @@ public UnityEvent ModalAdmin;
             OTActual.TelefonoCliente = ClienteActual.TelefonoCliente;
             OTActual.DireccionCliente = ClienteActual.DireccionCliente;
             OTActual.ComunaCliente = ClienteActual.ComunaCliente;
-            // City is filled from the comuna value, so the city and comuna fields carry the same
-            // text.
-            OTActual.CiudadCliente = ClienteActual.ComunaCliente;
+            OTActual.CiudadCliente = ClienteActual.CiudadCliente;
             OTActual.EmailCliente = ClienteActual.EmailCliente;
             OTActual.TelefonoSecundarioCliente = ClienteActual.TelefonoSecundarioCliente;
         }

@@ -26,9 +26,9 @@ internal class Rut
             }
             char[] charCorte = { '-' };
             string[] rutTemp = rut.Split(charCorte);
-            // int.Parse throws OverflowException if the number part has more than about 10 digits,
-            // because the regex does not limit its length.
-            if (dv != Digito(int.Parse(rutTemp[0])))
+            // The regex does not limit the number part's length; one too long for an int is not
+            // valid.
+            if (!int.TryParse(rutTemp[0], out int numero) || dv != Digito(numero))
             {
                 return false;
             }

@@ -58,6 +58,7 @@ public class VistaClienteEmpresa : MonoBehaviour
     }
     public void FormularioModificarEmpresaCliente()
     {
+        clienteIngresado = new ClienteEmpresa();
         Titulo.text = "Modificar datos de Empresa";
         LimpiarFormulario();
         // Data is loaded after clearing, so no stale values remain. The Rut field is then locked,
@@ -167,8 +168,8 @@ public class VistaClienteEmpresa : MonoBehaviour
 
             v = false;
         }
-        // The secondary phone is optional. When it is filled in, it must be all digits with at
-        // least 9 characters, and no '+' is accepted.
+        // The secondary phone is optional; an empty one is sent empty. When it is filled in, it
+        // must be all digits with at least 9 characters, and no '+' is accepted.
         if (telefonoSecundario != "")
         {
             if (NumericValidator.IsNumericAndMinLength(telefonoSecundario, 9))
@@ -181,11 +182,12 @@ public class VistaClienteEmpresa : MonoBehaviour
                 v = false;
             }
         }
-        // Giro is optional. If it is left empty, the field is not assigned.
-        if (giro != "")
+        else
         {
-            clienteIngresado.giro = giro;
+            clienteIngresado.telefono_secundario = telefonoSecundario;
         }
+        // Giro is optional; an empty one is sent empty.
+        clienteIngresado.giro = giro;
         // This is a fixed customer-type id for this form. The private-customer form uses 1003.
         clienteIngresado.id_tipoCliente = 1004;
         // Address parts are copied without any checks and may be empty strings.

@@ -185,9 +185,9 @@ public class VistaDescuento : MonoBehaviour
         this.BotonAltaDescuentoProducto.SetActive(true);
         this.BotonCalcularDescuentoProducto.SetActive(true);
 
-        // Runs the service calculation on an empty field, so only its fallback branch runs: the
-        // labels show 0.00 and the business PrecioFinal.
-        this.CalcularDescuentoServicio();
+        // Runs the calculation on an empty field, so only its fallback branch runs: the labels
+        // show 0.00 and the business PrecioFinal.
+        this.CalcularDescuentoProducto();
         
     }
 
@@ -332,7 +332,7 @@ public class VistaDescuento : MonoBehaviour
     /// <summary>
     /// Example: PrecioFinal 1500 at 10% gives a discount of 150 and a total of 1350, both shown
     /// with no decimals. Outside 1..99 or unparsable text, the labels show 0.00 and the full price,
-    /// and PorcentajeIngresado is left as it was.
+    /// and PorcentajeIngresado goes to 0, so the form refuses to save.
     /// </summary>
     public void CalcularDescuentoProducto(){
         if (int.TryParse(Procentaje_field.GetInput(), out int Porcentaje))
@@ -349,12 +349,14 @@ public class VistaDescuento : MonoBehaviour
                 this.Descuento_text.text = Descuento.ToString("F0");
                 this.ValorConDescuento_text.text = ValorTotalDescuento.ToString("F0");
             }else{
+                PorcentajeIngresado = 0;
                 this.Descuento_text.text = "0.00";
                 this.ValorConDescuento_text.text = DataManager.Instance.NegocioConsultado.PrecioFinal.ToString("0.00");
             }
         }
         else
         {
+            PorcentajeIngresado = 0;
             this.Descuento_text.text = "0.00";
             this.ValorConDescuento_text.text = DataManager.Instance.NegocioConsultado.PrecioFinal.ToString("0.00");
         }
@@ -366,8 +368,7 @@ public class VistaDescuento : MonoBehaviour
             if(Porcentaje >= 1 && Porcentaje <= 99){
                 PorcentajeIngresado = Porcentaje;
                 
-                // Services base the discount on their own Precio, but the fallback branches below
-                // show the business PrecioFinal instead.
+                // Services base the discount on their own Precio, as the fallback branches show it.
                 decimal PrecioPeso = this.servicioSelecionado.Precio;
                 
                 decimal Descuento = PrecioPeso * ((decimal)Porcentaje / 100);
@@ -376,14 +377,16 @@ public class VistaDescuento : MonoBehaviour
                 this.Descuento_text.text = Descuento.ToString("F0");
                 this.ValorConDescuento_text.text = ValorTotalDescuento.ToString("F0");
             }else{
+                PorcentajeIngresado = 0;
                 this.Descuento_text.text = "0.00";
-                this.ValorConDescuento_text.text = DataManager.Instance.NegocioConsultado.PrecioFinal.ToString("0.00");
+                this.ValorConDescuento_text.text = this.servicioSelecionado.Precio.ToString("0.00");
             }
         }
         else
         {
+            PorcentajeIngresado = 0;
             this.Descuento_text.text = "0.00";
-            this.ValorConDescuento_text.text = DataManager.Instance.NegocioConsultado.PrecioFinal.ToString("0.00");
+            this.ValorConDescuento_text.text = this.servicioSelecionado.Precio.ToString("0.00");
         }
     }
 

@@ -167,11 +167,12 @@ public class VistaNegocio : MonoBehaviour
         if (decimal.TryParse(PrecioVentaPublico_field.GetInput(), System.Globalization.NumberStyles.Any, cultura, out _precioventaIngresado))
         {
             PrecioVentaFinal = _precioventaIngresado;
-            // A price of zero or less shows the modal and leaves the earlier net and VAT values
-            // unchanged.
+            // A price of zero or less shows the modal and sets the net and VAT to 0, so the save
+            // is refused.
             if (PrecioVentaFinal <= 0)
             {
                 Modal.Raise("No es posible calcular IVA y Neto con un Precio de Venta menor o igual a 0.");
+                ValorNeto = 0; IvaCalculado = 0; ActualizarTextos();
             }
             else
             {

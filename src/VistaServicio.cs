@@ -187,9 +187,8 @@ public class VistaServicio : MonoBehaviour
     private void PopulateDatosDescuento(int pos, FilaDescuentoProducto f, DescuentoActivoServicioViewModel s)
     {
         var precioNeto = ServicioSelecionado.Precio;
-        // The percentage is cut to an int first; e.g. price 20000 at 15% gives 3000 off, 17000
-        // shown.
-        var descuentoCalculo = (precioNeto * ((int)s.ProcentajeDescuento / 100m));
+        // The full percentage is used; e.g. price 20000 at 12.5% gives 2500 off, 17500 shown.
+        var descuentoCalculo = (precioNeto * ((decimal)s.ProcentajeDescuento / 100m));
         var valorConDescuento = precioNeto - descuentoCalculo;
         f.SetId(s.IdDescuento);
         f.Numero.text = pos.ToString();
