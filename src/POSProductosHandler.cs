@@ -179,8 +179,7 @@ public class POSProductosHandler : MonoBehaviour
         .ThenBy(p => p.DescripcionProducto)
         .ToList();
 
-        InicializarPaginacion(productosActuales.Count);
-        ActualizarPagina();
+        ListarProductos();
     }
 
     public void LimpiarFiltros()

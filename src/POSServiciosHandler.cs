@@ -388,9 +388,8 @@ public class POSServiciosHandler : MonoBehaviour
             (FiltroCategorias.value == 0 || s.IdTipoServicio == categorias[FiltroCategorias.value - 1].Id) 
         ).ToList();
 
-        // The pager is rebuilt from the filtered count before drawing; otherwise page bounds would
-        // come from the previous list.
-        InicializarPaginacion(serviciosActuales.Count); 
-        ActualizarPagina();
+        // ListarServicios rebuilds the pager from the filtered count before drawing; otherwise page
+        // bounds would come from the previous list.
+        ListarServicios();
     }
 }

@@ -189,6 +189,12 @@ public class AdministracionTests : Prueba
         Assert.Contains("Modal: Cliente creado con éxito.", Ejecutar("pulsar VistaClienteEmpresa.FormularioAltaEmpresaCliente", "escribir VistaClienteEmpresa.Rut_field 77222333-1",
             "escribir VistaClienteEmpresa.NombreRazonSocial_field Taller Los Lagos SpA", "escribir VistaClienteEmpresa.Email_field contacto@loslagos.cl",
             "escribir VistaClienteEmpresa.telefono_principal_field +56225558888", "pulsar VistaClienteEmpresa.AltaCliente"));
+        // A company edited right after another keeps nothing of the first one's giro or secondary phone.
+        Ejecutar("escribir ClientesHandler.searchInputField los andes", "pulsar ClientesHandler.ColumnTransform[1].ModificarCliente", "escribir VistaClienteEmpresa.Giro_field Repuestos",
+            "escribir VistaClienteEmpresa.telefono_secundario_field 225559999", "pulsar VistaClienteEmpresa.AltaCliente", "escribir ClientesHandler.searchInputField los lagos",
+            "pulsar ClientesHandler.ColumnTransform[1].ModificarCliente", "pulsar VistaClienteEmpresa.AltaCliente", "escribir ClientesHandler.searchInputField los lagos",
+            "pulsar ClientesHandler.ColumnTransform[1].ModificarCliente");
+        Assert.Equal(("", ""), (Ver<TMP_InputField>("VistaClienteEmpresa.Giro_field.Contenido").text, Ver<TMP_InputField>("VistaClienteEmpresa.telefono_secundario_field.Contenido").text));
     }
 
     [Fact]
@@ -281,6 +287,8 @@ public class AdministracionTests : Prueba
         Assert.Equal("Rut inválido - solo contiene ceros", Texto("ConsultarRutCliente.OutText"));
         Ejecutar("escribir ConsultarRutCliente.Contenido 15.345.678K");
         Assert.Equal(("", true), (Texto("ConsultarRutCliente.OutText"), boton.interactable));
+        Ejecutar("escribir ConsultarRutCliente.Contenido 98765432101");
+        Assert.Equal(("Rut inválido", false), (Texto("ConsultarRutCliente.OutText"), boton.interactable));
     }
 
     [Fact]

@@ -210,7 +210,7 @@ public class CatalogoTests : Prueba
         Assert.Equal("EMPRESA DEMO SPA", Ver<TMP_Text>("VistaProveedor.razonSocial").text);
         Assert.Contains("Modal: Revisar los siguientes valores :  Debe al menos ingresar un producto por Proveedo.", Ejecutar("pulsar VistaProveedor.AltaProveedor"));
         Ejecutar("escribir VistaProveedor.CodigoProducto pv-1", "pulsar VistaProveedor.BuscarProducto", "pulsar VistaProveedor.ProductosTransform[1].AgregarProducto");
-        Assert.Equal("PV-1", Ver<TMP_Text>("VistaProveedor.ProductosProveedorTransform[1].CodInterno").text);
+        Assert.Equal(("PV-1", "1"), (Ver<TMP_Text>("VistaProveedor.ProductosProveedorTransform[1].CodInterno").text, Ver<TMP_Text>("VistaProveedor.totalElementosText").text));
         Ejecutar("pulsar VistaProveedor.AltaProveedor");
         Assert.False(Ver<GameObject>("VistaProveedor").activeSelf);
         Assert.Contains("ProveedoresHandler.ColumnTransform[1].Rut: 11111111-1", Ejecutar("ver ProveedoresHandler.ColumnTransform[1]"));
@@ -288,9 +288,10 @@ public class CatalogoTests : Prueba
         Clasificar("Ford", "Usa", "Suspension", "Resortes");
         Ejecutar("abrir VistaCategoriaServicios", "escribir VistaCategoriaServicios.NombreCategoriaNueva_field Lavado", "pulsar VistaCategoriaServicios.AgregarCatServicio");
         var hoja = Llenar("DescargarPlantillaProductos", Producto("CM-1", "Resorte delantero", "usa", "ford", "suspension", "resortes"),
-            Producto("CM-2", "SIN DESCRIPCIÓN"), Producto("CM-3", "Resorte trasero"));
+            Producto("CM-2", "SIN DESCRIPCIÓN"), Producto("CM-3", "Resorte trasero"), Producto("CM-1", "Resorte repetido"));
         var salida = ConRuta(hoja, "pulsar ExcelFileLoader.OpenFileAndLoadPlanillaProductos");
         Assert.Contains("Modal: Fila 3: Descripción del Producto inválida. Producto descartado.", salida);
+        Assert.Contains("Fila 5: Código Interno 'CM-1' duplicado. Producto descartado.", salida);
         Assert.Contains("Modal: Carga masiva de productos: 2 creados, 0 actualizados.", salida);
         Ejecutar("abrir ProductosHandler", "escribir ProductosHandler.searchCodigo CM-*", "tecla Return");
         Assert.Equal(new[] { "CM-1", "CM-3" }, Ver<Transform>("ProductosHandler.ColumnTransform").Cast<Transform>().Skip(1).Select(f => f.GetComponent<FilaProducto>().CodInterno.text));

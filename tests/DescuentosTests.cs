@@ -86,6 +86,8 @@ public class DescuentosTests : Prueba
         Assert.Contains("Modal: Descuento modificado exitosamente.", Descuento("Liquidacion total", "12", "CalcularDescuentoProducto", "ModificarDescuentoProducto"));
         Ejecutar("pulsar DescuentoNegocioHandler.SolicitarDescuentos " + producto);
         Assert.Equal(("LIQUIDACION TOTAL", "12%"), (Texto("DescuentoNegocioHandler.descuentoContent[1].Descuento"), Texto("DescuentoNegocioHandler.descuentoContent[1].Procentaje")));
+        Assert.Contains("Modal: Debe calcular un porcetaje de descuento mayor a 0.", Ejecutar("pulsar DescuentoNegocioHandler.descuentoContent[1].Modificar",
+            "escribir VistaDescuento.Procentaje_field 150", "pulsar VistaDescuento.CalcularDescuentoProducto", "pulsar VistaDescuento.ModificarDescuentoProducto"));
         Assert.Contains("Modal: Debe calcular un porcetaje de descuento mayor a 0.", Ejecutar("abrir VistaDescuento", "pulsar VistaDescuento.FormularioAltaDescuentoServicio",
             "escribir VistaDescuento.DescripccionDescuento_field Verano", "pulsar VistaDescuento.AltaDescuentoServicio"));
     }
@@ -297,7 +299,10 @@ public class DescuentosEnVentaTests : Prueba
         Assert.Equal(("3.570", "7.140", "40.460", "0"), (Texto("PosHandler.ItemsTransform[1].Descuento"), Texto("PosHandler.ItemsTransform[1].DescuentoTotal"),
             Texto("PosHandler.ItemsTransform[1].Valor"), Texto("PosHandler.ItemsTransform[2].Descuento")));
         Assert.Equal(("60.460", "7.140", "50.807"), Totales());
-        Ejecutar("pulsar VistaListaDescuentos.SolicitarQuitarDescuento");
+        // Exempt, the row's discount is not taken off the neto a second time.
+        Ejecutar("elegir PosHandler.TipoAfecto Exento");
+        Assert.Equal(("50.807", "7.140", "50.807"), Totales());
+        Ejecutar("elegir PosHandler.TipoAfecto Afecto", "pulsar VistaListaDescuentos.SolicitarQuitarDescuento");
         Assert.Equal(("0", "47.600"), (Texto("PosHandler.ItemsTransform[1].Descuento"), Texto("PosHandler.ItemsTransform[1].Valor")));
         Assert.Equal(("67.600", "0", "56.807"), Totales());
 

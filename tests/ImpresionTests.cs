@@ -149,10 +149,12 @@ public class ImpresionTests : PruebaDeVentas
             "Vendedor: Administrador General", "DISCO IMPRESO x 2 $11.900", "$23.800", "Neto: $20.000", "IVA 19%: $3.800", "TOTAL: $23.800" })
             Assert.Contains(linea, texto);
 
-        var cotizacion = Guardar("Cotizacion", "IV-1", 1);
+        // With a charge of 3.100 the neto and VAT carry cents, and print rounded to whole pesos.
+        var cotizacion = Guardar("Cotizacion", "IV-1", 1, "abrir VistaCargoExtra", "pulsar VistaCargoExtra.FormularioCargoExtra", "escribir VistaCargoExtra.descripccionInput Despacho",
+            "escribir VistaCargoExtra.valorInput 3100", "pulsar VistaCargoExtra.AgregarCargoExtra");
         Assert.Equal(("Cotización N° Documento : " + cotizacion.NumeroDocumento, "BotonImprimirCotizacion"), (Encabezado, Visibles.Single()));
         texto = Impreso(() => Ejecutar("pulsar PrinterSelector.BotonImprimirCotizacion"), "DISCO IMPRESO x 1").Texto;
-        foreach (var linea in new[] { "Cotización", "N° " + cotizacion.NumeroDocumento, "EMPRESA DEMO SPA", "Neto: $10.000", "IVA 19%: $1.900", "TOTAL: $11.900",
+        foreach (var linea in new[] { "Cotización", "N° " + cotizacion.NumeroDocumento, "EMPRESA DEMO SPA", "Neto: $12.605", "IVA 19%: $2.395", "TOTAL: $15.000",
             "Esta cotizacion no genera una reserva" })
             Assert.Contains(linea, texto);
     }

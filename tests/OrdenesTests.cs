@@ -88,6 +88,7 @@ public class OrdenesTests : Prueba
     public void SeCreaUnaOrdenConClienteVehiculoYCarroYElStockSigueASusProductos()
     {
         Preparar();
+        Escena.Poner("CarroOTHandler.elementosPorPagina", 1);
         var stock = Stock();
         var salida = Ejecutar(Cabecera("abcd12").Concat(Carro(2)).Concat(new[] { "abrir VistaCargoExtra", "pulsar VistaCargoExtra.FormularioCargoExtra",
             "escribir VistaCargoExtra.valorInput 5000", "escribir VistaCargoExtra.descripccionInput Retiro", "pulsar VistaCargoExtra.AgregarCargoExtra",
@@ -99,6 +100,8 @@ public class OrdenesTests : Prueba
         Assert.Equal(orden.NumeroOrden.ToString(), Texto("OTHandler.NumeroText"));
         Assert.Equal(("ABCD12", 45000, "MARTA RIOS", 3), (orden.Patente, orden.Kilometraje, Campo("ClienteOTHandler.NombreRazonSocial_field"), orden.Carro.Items.Count));
         Assert.Equal("48.800", Texto("CarroOTHandler.TotalText"));
+        Ejecutar("pulsar CarroOTHandler.botonPaginaSiguiente");
+        Assert.Equal(("2", "2", "E"), (Texto("CarroOTHandler.paginaActualText"), Texto("CarroOTHandler.TotalPaginasText"), Texto("CarroOTHandler.ItemsTransform[1].Tipo")));
         Assert.Equal("PEDRO SOTO", Texto("ServicioOperadorHandler.ItemsTransform[1].NombreOperario"));
         Assert.True(Ver<GameObject>("OTHandler.BotonImprimirOT").activeSelf);
 
@@ -198,7 +201,8 @@ public class OrdenesTests : Prueba
         var voucher = Datos.documentoConsultado;
         Assert.Contains("Modal: Documento registrado con éxito", salida);
         Assert.Contains($"Modal: Voucher - Orden de trabajo N° {voucher.NumeroDocumento} asignado a la orden de trabajo N° {Datos.ordenConsultada.NumeroOrden}.", salida);
-        Assert.Equal((13, "16000001-5", 31900m, "Administrador General"), (voucher.IdTipoDocumento, voucher.RutReceptor, voucher.Total, voucher.NombreVendedor));
+        Assert.Equal((13, "16000001-5", 31900m, "Administrador General", "SANTIAGO"), (voucher.IdTipoDocumento, voucher.RutReceptor, voucher.Total, voucher.NombreVendedor,
+            voucher.CiudadReceptor));
         Ejecutar("pulsar OTHandler.SolicitarOTPorIdActual", "pulsar OTHandler.GenerarVoucher");
         Assert.Equal(voucher.Id, Datos.ordenConsultada.NumeroDocumento);
         Assert.Equal((voucher.Id, voucher.NumeroDocumento), (Datos.documentoConsultado.Id, Datos.documentoConsultado.NumeroDocumento));

@@ -95,6 +95,10 @@ public class VentasTests : Prueba
         Assert.Equal(("2", ((total + 9) / 10).ToString(), total.ToString()), (Texto("POSProductosHandler.paginaActualText"),
             Texto("POSProductosHandler.TotalPaginasText"), Texto("POSProductosHandler.totalElementosText")));
         Assert.Equal(System.Math.Min(10, total - 10), Filas("POSProductosHandler.ProductosTransform"));
+        Ejecutar("escribir POSProductosHandler.searchCodigo ninguno-bp");
+        Assert.Equal(("0", "0", "0", false, false), (Texto("POSProductosHandler.paginaActualText"), Texto("POSProductosHandler.TotalPaginasText"),
+            Texto("POSProductosHandler.totalElementosText"), Ver<UnityEngine.UI.Button>("POSProductosHandler.botonPaginaAnterior").interactable,
+            Ver<UnityEngine.UI.Button>("POSProductosHandler.botonPaginaSiguiente").interactable));
 
         Ejecutar("elegir POSServiciosHandler.FiltroCategorias FRENOS BS");
         Assert.Equal(("RECTIFICADO BS", "20.000", "30 min"), (Texto("POSServiciosHandler.ServiciosTransform[1].Nombre"),
@@ -174,7 +178,7 @@ public class VentasTests : Prueba
         Assert.Equal(new[] { ("VO-1", 2, 23800m), ("", 1, 3000m) }, voucher.ListaItem.Items.Select(i => (i.CodigoInterno, i.Cantidad, i.ValorTotal)));
         Assert.Equal(3, Cantidad(producto));
         Assert.False(Ver<GameObject>("VistaDocumento").activeSelf);
-        Assert.Equal(0, Filas("PosHandler.ItemsTransform"));
+        Assert.Equal((0, "0", "0"), (Filas("PosHandler.ItemsTransform"), Texto("PosHandler.totalElementosText"), Texto("PosHandler.paginaActualText")));
 
         // The cart was cleared with the voucher: the next sale is a new voucher, not the first one again.
         AlCarro("VO-1");
@@ -235,6 +239,8 @@ public class VentasTests : Prueba
         Assert.Equal("3", Ver<TMP_InputField>("PosHandler.ItemsTransform[1].cantidad").text);
         Assert.Contains("Modal: Voucher anulado exitosamente", Ejecutar("pulsar PosHandler.EliminarVoucher"));
         Assert.Equal((6, 16, voucher.Id), (Cantidad(producto), Datos.documentoParaImpresion.IdTipoDocumento, Datos.documentoParaImpresion.Id));
+        Ejecutar("pulsar ApiController.ObtenerDocumentoConListaItems " + voucher.Id);
+        Assert.Equal(("MO-1", 3), (Datos.documentoConsultado.ListaItem.Items.Single().CodigoInterno, Datos.documentoConsultado.ListaItem.Items.Single().Cantidad));
         Assert.Equal(("-", 0), (Texto("PosHandler.NumeroDocumentoText"), Filas("PosHandler.ItemsTransform")));
     }
 
