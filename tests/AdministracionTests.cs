@@ -192,7 +192,7 @@ public class AdministracionTests : Prueba
         // A company edited right after another keeps nothing of the first one's giro or secondary phone.
         Ejecutar("escribir ClientesHandler.searchInputField los andes", "pulsar ClientesHandler.ColumnTransform[1].ModificarCliente", "escribir VistaClienteEmpresa.Giro_field Repuestos",
             "escribir VistaClienteEmpresa.telefono_secundario_field 225559999", "pulsar VistaClienteEmpresa.AltaCliente", "escribir ClientesHandler.searchInputField los lagos",
-            "pulsar ClientesHandler.ColumnTransform[1].ModificarCliente", "pulsar VistaClienteEmpresa.AltaCliente", "escribir ClientesHandler.searchInputField los lagos",
+            "pulsar ClientesHandler.ColumnTransform[1].ModificarCliente", "pulsar VistaClienteEmpresa.AltaCliente", "escribir ClientesHandler.searchInputField lagos",
             "pulsar ClientesHandler.ColumnTransform[1].ModificarCliente");
         Assert.Equal(("", ""), (Ver<TMP_InputField>("VistaClienteEmpresa.Giro_field.Contenido").text, Ver<TMP_InputField>("VistaClienteEmpresa.telefono_secundario_field.Contenido").text));
     }
