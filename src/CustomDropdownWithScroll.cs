@@ -21,9 +21,10 @@ public class CustomDropdownWithScroll : MonoBehaviour
     public List<string> allNames;
     private List<string> filteredNames = new List<string>();
     /// <summary>
-    /// A relative path under Assets, opened straight from disk through File.Exists and File.Open.
+    /// The sheet in StreamingAssets, which a built player keeps as files, opened straight from disk
+    /// through File.Exists and File.Open.
     /// </summary>
-    private string excelFilePath = "Assets/Data/DataSet.xlsx"; // Ruta a tu archivo Excel
+    private string excelFilePath => Path.Combine(Application.streamingAssetsPath, "DataSet.xlsx"); // Ruta a tu archivo Excel
     public string columnName = "Comuna"; // Nombre de la columna en el Excel
 
     void OnEnable()

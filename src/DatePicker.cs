@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using TMPro;
 using UnityEngine;
 
@@ -28,10 +29,10 @@ public class DatePicker : MonoBehaviour
     private int currentDay = DateTime.Now.Day;
 
     /// <summary>
-    /// Dropdown years are limited to this list; a current year outside it makes IndexOf return -1
-    /// in the preload methods, and SetDate only logs a warning for it.
+    /// Dropdown years are limited to this list, from 2024 to the current year; SetDate only logs a
+    /// warning for a year outside it.
     /// </summary>
-    private List<int> years = new List<int> { 2024, 2025 }; // Definir los años disponibles
+    private List<int> years = Enumerable.Range(2024, DateTime.Now.Year - 2023).ToList(); // Definir los años disponibles
     public bool preselectCurrentDay = true;
     public bool preselectFirstDayCurrentMonth = false;
     /// <summary>

@@ -888,7 +888,7 @@ public UnityEvent ModalAdmin;
         documento.IdSucursal = DataManager.Instance.sucursalActual.id;
         documento.RutEmisor = casamatriz.rut_empresa;
         documento.NombreEmisor = casamatriz.razon_social;
-        documento.GiroEmisor = casamatriz.razon_social;
+        documento.GiroEmisor = casamatriz.giro;
         documento.DireccionEmisor = casamatriz.direccion.direccion;
         documento.ComunaEmisor = casamatriz.direccion.comuna;
         documento.CiudadEmisor = casamatriz.direccion.ciudad;

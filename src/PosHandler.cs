@@ -180,12 +180,14 @@ public class PosHandler : MonoBehaviour
     public void SiguientePagina()
     {
         paginacion.SiguientePagina();
+        LimpiarListaItems();
         ActualizarPagina();
     }
 
     public void PaginaAnterior()
     {
         paginacion.PaginaAnterior();
+        LimpiarListaItems();
         ActualizarPagina();
     }
 
@@ -307,7 +309,8 @@ public class PosHandler : MonoBehaviour
 
 
         // When the cart is afecto, TOTAL is the item value less the extra discount. When it is
-        // exento, TOTAL is the neto less the extra discount; item discounts are already in valor.
+        // exento, TOTAL is the neto less the extra discount, with no IVA; item discounts are
+        // already in valor.
         if (EsAfecto)
         {
             NETO = auxiliar;
@@ -318,7 +321,7 @@ public class PosHandler : MonoBehaviour
         {
             // exento
             NETO = auxiliar;
-            IVA = auxiliar2;
+            IVA = 0;
             TOTAL = NETO - DESCUENTO_EXTRA;
         }
 
@@ -343,10 +346,12 @@ public class PosHandler : MonoBehaviour
     public void AgregarDescuentoAdicional(float porcentaje)
     {
         // Any earlier additional percentage is removed first, so percentages do not stack on one
-        // another.
+        // another; a discount in value stays.
         if (DescuentoAdicional > 0)
         {
+            decimal descuentoEnValor = DESCUENTO_EXTRA;
             QuitarDescuentoAdicional();
+            DESCUENTO_EXTRA = descuentoEnValor;
         }
 
         DescuentoAdicional = porcentaje;

@@ -704,8 +704,8 @@ public class PrinterSelector : MonoBehaviour
             y += smallLineHeight + 5;
             
             y += 5;
-            // The payment-type line is skipped when IdTipoPago is 0.
-            if (doc.IdTipoPago != 0 ){
+            // The payment-type line is skipped when IdTipoPago is 0 or null.
+            if ((doc.IdTipoPago ?? 0) != 0 ){
                 string textoTipoPago = "Tipo de pago: " + ParsearTipoDePago(doc.IdTipoPago.Value);
                 xPos = e.MarginBounds.Left + (e.MarginBounds.Width - e.Graphics.MeasureString(textoTipoPago, boldFont).Width) / 2f;
                 e.Graphics.DrawString(textoTipoPago, boldFont, Brushes.Black, xPos, y);

@@ -315,7 +315,7 @@ public class ProductosHandler : MonoBehaviour
         if (string.IsNullOrEmpty(input) || string.IsNullOrEmpty(pattern)) return false;
 
         // Si el patrón está entre comillas, búsqueda exacta de frase
-        if (pattern.StartsWith("\"") && pattern.EndsWith("\""))
+        if (pattern.Length >= 2 && pattern.StartsWith("\"") && pattern.EndsWith("\""))
         {
             string exactPhrase = pattern.Substring(1, pattern.Length - 2);
             // Quoted pattern must match the whole input; an asterisk inside the quotes still

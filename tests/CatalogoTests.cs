@@ -178,6 +178,8 @@ public class CatalogoTests : Prueba
         Assert.Equal(4, Ver<Transform>("ProductosHandler.ColumnTransform").childCount);
         Ejecutar("tecla Delete", "escribir ProductosHandler.searchInputField *4W40", "pulsar ProductosHandler.AplicarFiltros");
         Assert.Equal("LU-04", Ver<TMP_Text>("ProductosHandler.ColumnTransform[1].CodInterno").text);
+        Assert.DoesNotContain("Error", Ejecutar("tecla Delete", "escribir ProductosHandler.searchCodigo \"", "pulsar ProductosHandler.AplicarFiltros"));
+        Assert.Equal("0", Ver<TMP_Text>("ProductosHandler.totalElementosText").text);
     }
 
     [Fact]

@@ -331,6 +331,9 @@ public class DescuentosEnVentaTests : Prueba
 
         Ejecutar(new[] { "escribir AplicarDescuentoSucursal.DescuentoValor 5.000", "pulsar AplicarDescuentoSucursal.ValidadDescuentoValorManual" }.Concat(Admin("ADMIN123")).ToArray());
         Assert.Equal(("55.840", "11.760", "5.000"), (Texto("PosHandler.TotalText"), Texto("PosHandler.TotalDescuentosText"), Texto("PosHandler.DescuentoAdicionalText")));
+        // Another percentage takes the place of the first, and the value stays.
+        Ejecutar("pulsar AplicarDescuentoSucursal.ColumnTransform[1].AplicarDescuento");
+        Assert.Equal(("59.220", "5.000"), (Texto("PosHandler.TotalText"), Texto("PosHandler.DescuentoAdicionalText")));
         Assert.Contains("Modal: Descuentos Removidos.", Ejecutar("pulsar AplicarDescuentoSucursal.QuitarDescuento"));
         Assert.Equal(("67.600", "0", "56.807"), Totales());
     }

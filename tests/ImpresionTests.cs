@@ -140,6 +140,8 @@ public class ImpresionTests : PruebaDeVentas
     public void UnVoucherYUnaCotizacionGuardadosSeImprimenConSuEmisorItemsYTotales()
     {
         IniciarSesion();
+        // Before any document, the voucher button prints an empty one.
+        Impreso(() => Ejecutar("abrir PrinterSelector", "pulsar PrinterSelector.BotonImprimirVoucher"), "^Documento Desconocido$");
         Producto("IV-1", "Disco impreso", 11900);
         var voucher = Guardar("Voucher", "IV-1", 2);
         Assert.Equal("Voucher - Venta de Sala N° Documento : " + voucher.NumeroDocumento, Encabezado);

@@ -203,6 +203,7 @@ public class OrdenesTests : Prueba
         Assert.Contains($"Modal: Voucher - Orden de trabajo N° {voucher.NumeroDocumento} asignado a la orden de trabajo N° {Datos.ordenConsultada.NumeroOrden}.", salida);
         Assert.Equal((13, "16000001-5", 31900m, "Administrador General", "SANTIAGO"), (voucher.IdTipoDocumento, voucher.RutReceptor, voucher.Total, voucher.NombreVendedor,
             voucher.CiudadReceptor));
+        Assert.Equal("SERVITECA, VENTA DE REPUESTOS Y ACCESORIOS DE VEHICULOS", voucher.GiroEmisor);
         Ejecutar("pulsar OTHandler.SolicitarOTPorIdActual", "pulsar OTHandler.GenerarVoucher");
         Assert.Equal(voucher.Id, Datos.ordenConsultada.NumeroDocumento);
         Assert.Equal((voucher.Id, voucher.NumeroDocumento), (Datos.documentoConsultado.Id, Datos.documentoConsultado.NumeroDocumento));

@@ -129,7 +129,13 @@ public class VentasTests : Prueba
         Assert.Equal(new[] { "1", "2" }, Ver<Transform>("PosHandler.ItemsTransform").Cast<Transform>().Skip(1).Select(f => f.GetComponent<FilaItem>().cantidad.text));
         Assert.Equal(("35.210", "6.690", "41.900"), (Texto("PosHandler.NetoText"), Texto("PosHandler.IVAText"), Texto("PosHandler.TotalText")));
         Ejecutar("elegir PosHandler.TipoAfecto Exento");
-        Assert.Equal(("35.210", "35.210"), (Texto("PosHandler.NetoText"), Texto("PosHandler.TotalText")));
+        Assert.Equal(("35.210", "0", "35.210"), (Texto("PosHandler.NetoText"), Texto("PosHandler.IVAText"), Texto("PosHandler.TotalText")));
+
+        // A page button shows that page's rows alone.
+        Escena.Poner("PosHandler.elementosPorPagina", 1);
+        Ejecutar("pulsar PosHandler.ItemsTransform[1].IncrementarCantidad", "pulsar PosHandler.botonPaginaSiguiente");
+        Assert.Equal(("2", "S"), (Texto("PosHandler.paginaActualText"), Texto("PosHandler.ItemsTransform[1].Tipo")));
+        Assert.Equal(1, Filas("PosHandler.ItemsTransform"));
     }
 
     [Fact]

@@ -226,8 +226,8 @@ public class WidgetsTests : Objetos
             Assert.Equal(new[] { "Santiago", "Pasando" }, Filas(contenido));
             contenido.GetChild(1).GetComponent<Button>().OnSubmit(null);
             Assert.Equal(("Pasando", false), (campo.text, vista.gameObject.activeSelf));
-            Directory.CreateDirectory("Assets/Data");
-            Hoja("Assets/Data/DataSet.xlsx", new[] { "Region", "comuna" }, new[] { "RM", "Maipú" }, new[] { "RM", "" }, new[] { "VII", "Curicó" });
+            Directory.CreateDirectory("Assets/StreamingAssets");
+            Hoja("Assets/StreamingAssets/DataSet.xlsx", new[] { "Region", "comuna" }, new[] { "RM", "Maipú" }, new[] { "RM", "" }, new[] { "VII", "Curicó" });
             Raiz.SetActive(false);
             Raiz.SetActive(true);
             Assert.Equal(new[] { "Maipú", "Curicó" }, comunas.allNames);
@@ -262,7 +262,8 @@ public class WidgetsTests : Objetos
         mes.onValueChanged.AddPersistentListener(_ => fecha.OnMonthOrYearChanged());
         Raiz.SetActive(true);
         var hoy = DateTime.Today;
-        Assert.Equal(new[] { "2024", "2025" }, año.options.Select(o => o.text));
+        Assert.Equal(Enumerable.Range(2024, hoy.Year - 2023).Select(a => a.ToString()), año.options.Select(o => o.text));
+        Assert.Equal(hoy, fecha.GetSelectedDate());
         Assert.Equal("12", mes.options.Last().text);
         Assert.Equal((hoy.Month - 1, hoy.Day - 1, DateTime.DaysInMonth(fecha.GetSelectedYear(), hoy.Month)), (mes.value, dia.value, dia.options.Count));
         fecha.SetDate(new DateTime(2024, 2, 29));

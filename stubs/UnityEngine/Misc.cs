@@ -45,6 +45,9 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>As in the editor: Assets/StreamingAssets under the current folder.</summary>
+        public static string streamingAssetsPath => Path.GetFullPath(Path.Combine("Assets", "StreamingAssets"));
+
         public static void Quit() => QuitRequested = true;
         public static void OpenURL(string url) => Console.Out.WriteLine("OpenURL: " + url);
 
